@@ -1,0 +1,9 @@
+namespace plugin_command_manager
+{
+    /// <summary>
+    /// Carries no members.
+    /// </summary>
+    public class CommandArgs
+    {
+    }
+}

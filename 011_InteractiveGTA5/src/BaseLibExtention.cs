@@ -1,0 +1,8 @@
+namespace InteractiveGTA5
+{
+    internal class BaseLibExtention
+    {
+    
+
+    }
+}

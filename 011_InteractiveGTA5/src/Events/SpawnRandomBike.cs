@@ -1,0 +1,27 @@
+using EventsIO.Interfaces;
+using ModHelper.Interfaces;
+using System.Collections.Generic;
+
+namespace InteractiveGTA5.Events
+{
+    /// <summary>
+    /// Спавнит случайный мотоцикл перед игроком
+    /// </summary>
+    public class SpawnRandomBike : IStoryModeConsoleCommandWithData
+    {
+        public string Id => "spawn_random_bike";
+
+        public bool Execute(IEnumerable<string> args) => false;
+
+        public bool Execute(IEnumerable<string> args, IEventsData data)
+        {
+            // The requesting username is passed along with the spawn. The plain overload above
+            // returns false and spawns nothing.
+            HelperVehicles.SpawnRandomVehForward(HelperVehicles.Bikes, data.Username);
+
+            return true;
+        }
+
+        public bool IsValidCommandArgs(IEnumerable<string> args) => true;
+    }
+}

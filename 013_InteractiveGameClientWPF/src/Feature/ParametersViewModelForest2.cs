@@ -1,0 +1,18 @@
+using HelperIO;
+using InteractiveGameClientWPF.Feature;
+using InteractiveGameClientWPF.GamesEffects;
+using StreamerConfigUtility.Model;
+using System.Windows;
+
+namespace InteractiveGameClientWPF.Feature
+{
+    /// <summary>
+    /// Only supplies the game name to the base class.
+    /// </summary>
+    public class ParametersViewModelForest2 : GameParametersVM
+    {
+        public ParametersViewModelForest2() : base(GameNames.Forest2.ToString())
+        {
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using HelperIO;
+
+namespace InteractiveGameClientWPF.Feature
+{
+    /// <summary>
+    /// The info argument is not used; the base gets only the game name.
+    /// </summary>
+    class ParametersViewModelGTA_SA_DE : GameParametersVM
+    {
+        public ParametersViewModelGTA_SA_DE(IGameInfo info) : base(GameNames.GTA_SA_DE.ToString())
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using HelperIO;
+
+namespace InteractiveGameClientWPF.Feature
+{
+    public class ParametersViewModelPratfall : GameParametersVM
+    {
+        public ParametersViewModelPratfall(IGameInfo info) : base(GameNames.GarbageBikePratfall.ToString())
+        {
+        }
+    }
+}

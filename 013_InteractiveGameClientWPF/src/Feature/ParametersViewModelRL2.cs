@@ -1,0 +1,11 @@
+using HelperIO;
+using InteractiveGameClientWPF.Feature.Pages.Settings;
+
+namespace InteractiveGameClientWPF.Feature;
+/// <summary>
+/// This page has no game-specific parameters.
+/// </summary>
+public class ParametersViewModelRL2(): GameParametersVM(GameNames.RL2.ToString())
+{
+
+}

@@ -1,0 +1,13 @@
+namespace InteractiveGameClientWPF.Feature
+{
+	/// <summary>
+	/// Names which statistic changed, so listeners refresh only that value.
+	/// </summary>
+	public enum ShowStatsChanged
+	{
+		SessionTime,
+		ViwersAmount,
+		EventsAmount,
+		TransactionsAmount,
+	}
+}

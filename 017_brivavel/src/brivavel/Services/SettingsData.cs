@@ -1,0 +1,7 @@
+namespace brivavel.Services
+{
+    public sealed class SettingsData
+    {
+        public bool applyEffectsToAll = true;
+    }
+}

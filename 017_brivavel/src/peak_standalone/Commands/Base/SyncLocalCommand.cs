@@ -1,0 +1,17 @@
+using peak_standalone.Commands.Interfaces;
+using peak_standalone.Services;
+
+namespace peak_standalone.Commands.Base
+{
+    /// <summary>
+    /// Effects run locally. Whether they are also sent to other players depends only on the
+    /// applyEffectsToAll setting.
+    /// </summary>
+    internal abstract class SyncLocalCommand : INetworkSyncCommand
+    {
+        public bool NeedSendToOthers()
+        {
+            return SettingsManager.Data.applyEffectsToAll;
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using ModHelper;
+using System;
+
+namespace ror2_interactive_mod
+{
+    public class SettingsData
+    {
+        public bool isAllPlayers = true;
+    }
+
+    /// <summary>
+    /// Holds the current settings. A null or failed load keeps the previous values, which start as
+    /// the defaults (isAllPlayers true).
+    /// </summary>
+    public class SettingsManager
+    {
+        private static SettingsData data = new SettingsData();
+        public static SettingsData Data { get => data; }
+
+        //LoadSettings
+
+        public static void LoadSettings()
+        {
+            try
+            {
+                var data = UtilitySettings.LoadSettings<SettingsData>(Tools.Logger);
+                if (data != null)
+                {
+                    SettingsManager.data = data;
+                }
+                else
+                {
+                    Tools.Log("LoadSettings using default.");
+                }
+            }
+            catch(Exception ex)
+            {
+                Tools.Log(string.Format("LoadSettings error: {0}", ex));
+            }
+        }
+    }
+}

@@ -1,0 +1,16 @@
+namespace ModHelper.Interfaces
+{
+	public interface ITranslation
+	{
+		string GetTrans(string key, Languages lang);
+
+		string GetTrans(string key, string lang);
+
+		/// <summary>
+		/// Replaces the loaded translations from JSON text.
+		/// </summary>
+		void InitFromString(string data);
+
+		void InitFromFile(string path);
+	}
+}
