@@ -1,0 +1,10 @@
+using Xunit;
+
+namespace Core.Tests
+{
+    public class EventsIOTests
+    {
+        [Fact]
+        public void Smoke() { Assert.True(true); }
+    }
+}
