@@ -1,4 +1,3 @@
-using InteractiveGameClientWPF.Reward;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -1,4 +1,3 @@
-using InteractiveGameClientWPF.Reward;
 using System;
 using System.Text.RegularExpressions;
 using System.Windows;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using System.Diagnostics;
 using HelperIO;
 using InteractiveGameClientWPF.Extension;

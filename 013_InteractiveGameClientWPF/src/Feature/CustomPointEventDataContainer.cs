@@ -1,7 +1,6 @@
 using InteractiveGameClientWPF.HelperUI;
 using InteractiveGameClientWPF.Service.ChannelPoints;
 using UnitySharedTools.Data;
-using UnitySharedTools.Extension;
 using Newtonsoft.Json;
 
 namespace InteractiveGameClientWPF.Feature

@@ -1,4 +1,3 @@
-using InteractiveGameClientWPF.Service.PresetItemConfig;
 
 namespace InteractiveGameClientWPF.Feature
 {

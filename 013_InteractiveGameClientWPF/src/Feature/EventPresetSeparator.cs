@@ -1,4 +1,3 @@
-using InteractiveGameClientWPF.Service.PresetItemConfig;
 using System.Windows.Controls;
 
 namespace InteractiveGameClientWPF.Feature

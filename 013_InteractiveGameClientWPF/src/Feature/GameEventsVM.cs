@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Input;
 using HelperIO;
 using InteractiveGameClientWPF.Command;
-using InteractiveGameClientWPF.Data;
 using InteractiveGameClientWPF.Extension;
 using InteractiveGameClientWPF.HelperUI;
 using InteractiveGameClientWPF.Service;

@@ -1,12 +1,10 @@
 using EventsIO;
 using EventsIO.Interfaces;
 using HelperIO;
-using HelperNet;
 using InteractiveGameClientWPF.Extension;
 using InteractiveGameClientWPF.HelperUI;
 using InteractiveGameClientWPF.Service;
 using InteractiveGameClientWPF.Service.SMM;
-using InteractiveGameClientWPF.Service.Web;
 using InteractiveGameClientWPF.Utility;
 using Newtonsoft.Json;
 using StreamerConfigUtility.Interfaces;

@@ -3,7 +3,6 @@ using EventsIO.Interfaces;
 using HelperIO;
 using InteractiveGameClientWPF.HelperUI;
 using InteractiveGameClientWPF.Service.LauncherManager;
-using InteractiveGameClientWPF.Service.TikTok;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

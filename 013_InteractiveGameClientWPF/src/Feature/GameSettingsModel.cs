@@ -229,7 +229,7 @@ namespace InteractiveGameClientWPF.Feature
         /// reinstall and reports no info; with differing versions it reports no reinstall; with
         /// equal versions the result is the opposite of the console's NeedUpdate.
         /// </summary>
-        public override async Task<(bool IsNeedReinstall, bool IsInfoExists)> IsToolFilesActual(ThirdPartyToolSetupInfo tool)
+        public override async Task<(bool result, bool needUpdate)> IsToolFilesActual(ThirdPartyToolSetupInfo tool)
         {
             IUpdateSettings settingsRemote = await UpdateSettingsFactory.GetOrDownloadActualUpdateSettings();
             ThirdPartyToolVersion remoteToolInfo = settingsRemote?.GetThirdPartyToolVersionData(tool.Id);

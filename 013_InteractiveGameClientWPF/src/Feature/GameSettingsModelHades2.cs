@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using HelperIO;
 using EventsIO;
 using EventsIO.Interfaces;
-using InteractiveGameClientWPF.Feature.Pages.Settings.Game.Hades2;
 
 namespace InteractiveGameClientWPF.Feature
 {

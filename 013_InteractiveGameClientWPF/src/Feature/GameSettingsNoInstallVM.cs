@@ -5,7 +5,6 @@ using InteractiveGameClientWPF.HelperUI;
 using InteractiveGameClientWPF.Command;
 using InteractiveGameClientWPF.Feature;
 using System.Windows;
-using InteractiveGameClientWPF.Feature.Mod;
 
 namespace InteractiveGameClientWPF.Feature
 {

@@ -1,7 +1,6 @@
 using InteractiveGameClientWPF.Command;
 using InteractiveGameClientWPF.Extension;
 using InteractiveGameClientWPF.HelperUI;
-using InteractiveGameClientWPF.Models;
 using InteractiveGameClientWPF.Service;
 using System;
 using System.Threading.Tasks;

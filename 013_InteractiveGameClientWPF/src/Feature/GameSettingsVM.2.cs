@@ -2,14 +2,13 @@ using HelperIO;
 
 using InteractiveGameClientWPF.Command;
 using InteractiveGameClientWPF.Extension;
-using InteractiveGameClientWPF.Feature.CommonDataModel;
 using InteractiveGameClientWPF.Feature.Popup.Notify;
 using InteractiveGameClientWPF.HelperUI;
 using InteractiveGameClientWPF.Service;
 using InteractiveGameClientWPF.Service.EventEmitter;
 using InteractiveGameClientWPF.Service.EventSource;
 using InteractiveGameClientWPF.Service.ExternalEvents.Data;
-using InteractiveGameClientWPF.Service.ExternalEvents.Data.ChangeIntegrationStatus;
+using static InteractiveGameClientWPF.Service.ExternalEvents.Data.ChangeIntegrationStatus;
 using InteractiveGameClientWPF.Service.SMM;
 using InteractiveGameClientWPF.Utility;
 
@@ -17,7 +16,6 @@ using Microsoft.WindowsAPICodePack.Dialogs;
 
 using StreamerConfigUtility.Data;
 using StreamerConfigUtility.Interfaces;
-using StreamerConfigUtility.SettingSubscription;
 
 using System;
 using System.Collections.Generic;

@@ -10,7 +10,6 @@ using HelperIO;
 using InteractiveGameClientWPF.HelperUI;
 using InteractiveGameClientWPF.Command;
 using InteractiveGameClientWPF.Feature;
-using InteractiveGameClientWPF.Feature.Mod;
 using InteractiveGameClientWPF.Service.EventSource;
 using InteractiveGameClientWPF.Service.ExternalEvents.Data;
 using InteractiveGameClientWPF.Extension;

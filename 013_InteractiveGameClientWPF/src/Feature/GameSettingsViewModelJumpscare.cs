@@ -5,18 +5,13 @@ using System.Windows;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Newtonsoft.Json;
 using HelperIO;
-using HelperUI;
 using InteractiveGameClientWPF.Extension;
 using InteractiveGameClientWPF.Feature;
 using InteractiveGameClientWPF.HelperUI;
-using InteractiveGameClientWPF.Plugins;
 using InteractiveGameClientWPF.Service;
-using InteractiveGameClientWPF.Service.BufferData;
 using InteractiveGameClientWPF.Service.EventSource;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
-using SimpleTwitchBots.Channel;
-using SimpleTwitchBots.Common;
 using UnitySharedTools;
 
 namespace InteractiveGameClientWPF.Feature

@@ -3,7 +3,6 @@ using System;
 using InteractiveGameClientWPF.Extension;
 using InteractiveGameClientWPF.HelperUI;
 using InteractiveGameClientWPF.Service;
-using InteractiveGameClientWPF.Models;
 using InteractiveGameClientWPF.Command;
 
 namespace InteractiveGameClientWPF.Feature

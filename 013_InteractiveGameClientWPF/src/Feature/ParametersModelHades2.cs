@@ -1,6 +1,5 @@
 using HelperIO;
 using InteractiveGameClientWPF.HelperUI;
-using SimpleTwitchBots.Channel;
 using Newtonsoft.Json;
 
 namespace InteractiveGameClientWPF.Feature

@@ -1,7 +1,5 @@
 using HelperIO;
 using InteractiveGameClientWPF.Feature;
-using InteractiveGameClientWPF.GamesEffects;
-using StreamerConfigUtility.Model;
 using System.Windows;
 
 namespace InteractiveGameClientWPF.Feature

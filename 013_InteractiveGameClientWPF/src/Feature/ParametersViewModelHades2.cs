@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using HelperIO;
-using HelperUI;
 using InteractiveGameClientWPF.HelperUI;
-using SimpleTwitchBots.Channel;
 using Newtonsoft.Json;
 
 namespace InteractiveGameClientWPF.Feature

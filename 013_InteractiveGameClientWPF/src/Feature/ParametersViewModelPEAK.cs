@@ -1,10 +1,7 @@
 using HelperIO;
 using InteractiveGameClientWPF.Feature;
-using InteractiveGameClientWPF.GamesEffects;
 using InteractiveGameClientWPF.HelperUI;
 using Newtonsoft.Json;
-using StreamerConfigUtility.Model;
-using StreamerConfigUtility.Model.ConfigParts;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,6 +1,5 @@
 using HelperIO;
 using InteractiveGameClientWPF.Extension;
-using InteractiveGameClientWPF.Feature.Interfaces;
 using InteractiveGameClientWPF.Feature.Pages.Settings.Game.UnityGameChallenger;
 using InteractiveGameClientWPF.HelperUI;
 using InteractiveGameClientWPF.Service;

@@ -12,10 +12,8 @@ using HelperIO;
 using InteractiveGameClientWPF.Utility;
 using InteractiveGameClientWPF.HelperUI;
 using InteractiveGameClientWPF.Service;
-using HelperIO.Tools;
 using InteractiveGameClientWPF.Command;
 using StreamerConfigUtility.Interfaces;
-using StreamerConfigUtility.Config;
 
 namespace InteractiveGameClientWPF.Feature
 {

@@ -1,11 +1,9 @@
 using HelperIO;
 using InteractiveGameClientWPF.Extension;
-using InteractiveGameClientWPF.Feature.TikTokTrigger;
 using InteractiveGameClientWPF.Service;
 using InteractiveGameClientWPF.Service.TikTokGifts.Data;
 using Newtonsoft.Json;
 using StreamerConfigUtility.Interfaces;
-using StreamerConfigUtility.Structs;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using HelperIO;
 using InteractiveGameClientWPF.Service;
-using InteractiveGameClientWPF.Service.TikTokController;
+using static InteractiveGameClientWPF.Service.TikTokController;
 using StreamerConfigUtility.Interfaces;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using HelperIO;
 using InteractiveGameClientWPF.Feature.EventSender.Data;
-using InteractiveGameClientWPF.Feature.QueueHandlers;
 using InteractiveGameClientWPF.Feature.Pages.Settings.Game.UnityGameChallenger;
 using InteractiveGameClientWPF.HelperUI;
 using Newtonsoft.Json;

@@ -12,10 +12,8 @@ using InteractiveGameClientWPF.HelperUI;
 using InteractiveGameClientWPF.Service;
 using InteractiveGameClientWPF.Service.WebSocket.Data;
 using InteractiveGameClientWPF.Extension;
-using InteractiveGameClientWPF.Service.PresetItemConfig;
 using StreamerConfigUtility.Interfaces;
 using UnitySharedTools.Data;
-using BasePlugin.Events.Events;
 
 namespace InteractiveGameClientWPF.Feature
 {

@@ -167,7 +167,7 @@ namespace InteractiveGameClientWPF.Service
         }
         private bool UseBrowserMode()
         {
-            return AppSettingsProvider.GetInstance().CommonSettings.SettingsModel.SettingsData.TikTokIntegrationMode == CommonAppSettings.RegisterType.ModeBrowser; 
+            return AppSettingsProvider.GetInstance().CommonSettings.SettingsModel.SettingsData.TikTokIntegrationMode == IntegrationConnectionMethod.Browser; 
         }
         #region connection
 

@@ -3,7 +3,7 @@ using MacrosUtility;
 using System;
 using static MacrosUtility.GlobalHook.KeyboardHook;
 using static MacrosUtility.GlobalHook.Win32;
-using static MacrosUtility.Keyboard;
+using MacrosUtility.Keyboard;
 
 namespace InteractiveGameClientWPF.Service
 {

@@ -3,7 +3,6 @@ using InteractiveGameClientWPF.Extension;
 using InteractiveGameClientWPF.Feature;
 using InteractiveGameClientWPF.HelperUI;
 using InteractiveGameClientWPF.Service.ExternalEvents.Data;
-using InteractiveGameClientWPF.Service.ModuleInterfaces.Common;
 using InteractiveGameClientWPF.Utility;
 using System;
 using System.Collections.Generic;

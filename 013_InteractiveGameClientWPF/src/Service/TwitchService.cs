@@ -1,6 +1,5 @@
 using HelperIO;
 using InteractiveGameClientWPF.Extension;
-using InteractiveGameClientWPF.LangProvider;
 using InteractiveGameClientWPF.Service.TwitchData;
 using Newtonsoft.Json;
 using System;

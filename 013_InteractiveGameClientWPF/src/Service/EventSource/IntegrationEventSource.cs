@@ -10,7 +10,6 @@ namespace InteractiveGameClientWPF.Service.EventSource
     using HelperIO;
     using HelperUI;
     using Platform;
-    using Service.EC;
     using ExternalEvents;
     using ExternalEvents.Data;
     using Service.TwitchData;

@@ -4,7 +4,6 @@ using InteractiveGameClientWPF.HelperUI;
 using InteractiveGameClientWPF.Command;
 using InteractiveGameClientWPF.Service;
 using HelperIO;
-using InteractiveGameClientWPF.HelperUI.HelperTexts;
 
 namespace InteractiveGameClientWPF.Feature.Popup.GetResult
 {

@@ -1,5 +1,4 @@
 using HelperIO;
-using UnityShared;
 
 namespace InteractiveGameClientWPF.Service.ExternalEvents.Data
 {

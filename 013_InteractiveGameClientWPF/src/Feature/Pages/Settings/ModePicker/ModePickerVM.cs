@@ -4,7 +4,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using static InteractiveGameClientWPF.Feature.Pages.Settings.GameSettingsModelModes.ModeInfoUI;
+using static InteractiveGameClientWPF.Feature.GameSettingsModelModes.ModeInfoUI;
 
 namespace InteractiveGameClientWPF.Feature.Pages.Settings.ModePicker
 {

@@ -4,7 +4,6 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using TikTokLiveSharp.Models.Protobuf.Messages;
-using TikTokLiveSharp.Models.Protobuf.Messages.Generic;
 
 namespace InteractiveGameClientWPF.Feature.Popup.TikTokBrowser.TikTokDecoder
 {

@@ -1,7 +1,6 @@
 using HelperIO;
 using InteractiveGameClientWPF.Command;
 using InteractiveGameClientWPF.HelperUI;
-using InteractiveGameClientWPF.Model.EventsConfig;
 using InteractiveGameClientWPF.Service;
 using InteractiveGameClientWPF.Service.DedicatedMods;
 using InteractiveGameClientWPF.Service.ModPacks;

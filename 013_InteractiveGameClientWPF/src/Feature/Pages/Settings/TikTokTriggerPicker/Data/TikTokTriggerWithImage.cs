@@ -1,4 +1,3 @@
-using InteractiveGameClientWPF.Service.EventsConfig.Schema;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Media.Imaging;

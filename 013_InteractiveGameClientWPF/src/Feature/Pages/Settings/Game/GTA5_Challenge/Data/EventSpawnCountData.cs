@@ -1,6 +1,5 @@
 using System;
 using InteractiveGameClientWPF.HelperUI;
-using InteractiveGameClientWPF.Model;
 
 namespace InteractiveGameClientWPF.Feature.Pages.Settings.Game.GTA5_Challenge.Data
 {
