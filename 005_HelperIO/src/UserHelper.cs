@@ -167,7 +167,7 @@ namespace HelperIO
             }
         }
 
-        public static void SafeOpenFolderInExplorer(string folderPath, string selectFile)
+        public static void SafeOpenFolderInExplorer(string folderPath, string selectFile = null)
         {
             try
             {

@@ -164,15 +164,15 @@ namespace InteractiveGameClientWPF.Feature
         private bool NeedStopSession()
         {
             GetResultVM vmGetResult = new(
-                btnFirst: Lang.Instance.CommonStopBtn,
-                btnSecond: Lang.Instance.CommonCancelBtn,
+                buttonLeft: Lang.Instance.CommonStopBtn,
+                buttonRight: Lang.Instance.CommonCancelBtn,
                 question: Lang.Instance.SessionQuestionOnCancelAuth,
                 title: Lang.Instance.SessionTitleOnCancelAuth,
 
                  // assume first button is "stop session, cancel auth"
                  // and second button is something like "cancel everything, don't stop session"
-                resultFirst: "yes",
-                resultSecond: "no")
+                leftResult: "yes",
+                rightResult: "no")
             { UseRedLeftButton = true };
             GetResultWindow errorWindow = new(vmGetResult, true);
             errorWindow.ShowDialog();
@@ -214,7 +214,7 @@ namespace InteractiveGameClientWPF.Feature
                             // The completion callback is dispatched and not awaited, so the
                             // command finishes without waiting for it, and its failures are only
                             // logged.
-                            _ = DispatcherUtilityUI.RunAsyncDispatchedTask(async () =>
+                            DispatcherUtilityUI.RunAsyncDispatchedTask(async () =>
                             {
                                 if (OnAuthRequestFinished is not null)
                                     await OnAuthRequestFinished(Platform);
@@ -248,7 +248,7 @@ namespace InteractiveGameClientWPF.Feature
             }
             GameNames sessionGame = session.CurrentSessionGame;
             // An empty session game only logs a warning; the sign-in is still cancelled.
-            if (sessionGame != GameNames.Empty)
+            if (sessionGame != GameNames.is_empty)
             {
                 // stop game session
                 GameSettingsVM gameVM = GameInfoProvider.GetInstance().GetGameVM(session.CurrentSessionGame);

@@ -441,18 +441,18 @@ namespace InteractiveGameClientWPF.Feature
             // send session state
             GameNames gameNameState = gameSession.CurrentSessionGame;
             // With no current game, no session state is sent at all, not even "stop".
-            if (GameNames.none == gameNameState)
+            if (GameNames.is_empty == gameNameState)
             {
                 return;
             }
             GameSettingsVM vm = GameInfoProvider.GetInstance().GetGameVM(gameNameState);
             if (SessionStateEnum.STARTED == gameSession.CurrentSessionState)
             {
-                vm.SendStatusToExternalApps(externalAppsStatus: "start");
+                vm.SendStatusToExternalApps(status: "start");
             }
             else
             {
-                vm.SendStatusToExternalApps(externalAppsStatus: "stop");
+                vm.SendStatusToExternalApps(status: "stop");
             }
         }
 
@@ -538,7 +538,7 @@ namespace InteractiveGameClientWPF.Feature
                     case "stop":
                         {
                             GameNames gameNameStop = gameSession.CurrentSessionGame;
-                            if (GameNames.none == gameNameStop)
+                            if (GameNames.is_empty == gameNameStop)
                             {
                                 return;
                             }
@@ -555,7 +555,7 @@ namespace InteractiveGameClientWPF.Feature
                             string gameId = ExternalEventsUtil.GetValidGameId(eventData.gameId);
                             // GetValidGameId yields the "none" name when no usable game id is
                             // given, and that value is treated here as "no session to start".
-                            if (gameId == GameNames.none.ToString())
+                            if (gameId == GameNames.is_empty.ToString())
                             {
                                 HelperLog.LogWithConsole($"External event change_integration_status warning: latest session is empty");
                                 break;
@@ -634,7 +634,7 @@ namespace InteractiveGameClientWPF.Feature
                     IGlobalHotkeys service = ServiceProvider.GetInstance().GetGlobalHotkeys();
                     IAlertWindowManager alerts = ServiceProvider.GetInstance().GetWindowAlerts();
 
-                    IGameInfo gameInfo = AppSettingsProvider.GetInstance().CommonInfo.GetGameInfo(GameNames.chaos_jumpscare);
+                    IGameInfo gameInfo = AppSettingsProvider.GetInstance().CommonInfo.GetGameInfo(GameNames.jumpscare);
                     if (gameInfo != null)
                     {
                         // The cast yields null when the jumpscare sender is another type, so
@@ -703,7 +703,7 @@ namespace InteractiveGameClientWPF.Feature
         {
             // A two-version model: the dedicated server hides every session and event menu and is
             // not runnable, so it can only be installed.
-            GameNames game = GameNames.the_forest_client;
+            GameNames game = GameNames.forest;
 
             string defaultVersion = ForestVersion.client.ToString();
             string initialVersion = ForestVersion.client.ToString();
@@ -752,7 +752,7 @@ namespace InteractiveGameClientWPF.Feature
         }
 
         // Grand Theft Auto V
-        private GameSettingsModel GenerateGTA5_Model() => new GameSettingsModelLauncher(game: GameNames.gta5)
+        private GameSettingsModel GenerateGTA5_Model() => new GameSettingsModelLauncher(name: GameNames.gta5)
         {
             ExtraMods = new List<BaseModExtraInstallButtonVM>
             {
@@ -832,7 +832,7 @@ namespace InteractiveGameClientWPF.Feature
         // Sons Of The Forest 2
         private GameSettingsModelVersionListValidateExe GenerateForest2Model()
         {
-            GameNames game = GameNames.the_forest_2;
+            GameNames game = GameNames.forest2;
 
             string initialVersion = Forest2Version.client_bep_in_ex.ToString();
 
@@ -862,7 +862,7 @@ namespace InteractiveGameClientWPF.Feature
             };
 
             GameSettingsModelVersionListValidateExe forestModel = new GameSettingsModelVersionListValidateExe(
-                game, defaultVersion: Forest2Version.client_bep_in_ex.ToString(),
+                game, defaultVersionId: Forest2Version.client_bep_in_ex.ToString(),
                 initialVersion, versions)
             {
                 LauncherGameInfo = new LauncherGameInfo
@@ -872,7 +872,7 @@ namespace InteractiveGameClientWPF.Feature
                 GuideURL = "https://modguide.example/configure/forest2",
                 EventSender = new MultiFileSender(
                     new MemoryFileSender("garvivik_events_file", "garvivik_events_mutex", 10000), // heroku play2 event can had long bor/server response
-                    new FileSender(filePathOrNameRelativeToAppSettingsFolder: null, filePathOfNameFullPath: FileSender.GetCustomTempFilePath("sons_of_the_forest.txt"))),
+                    new FileSender(relativeEventFilePath: null, fullEventFilePath: FileSender.GetCustomTempFilePath("sons_of_the_forest.txt"))),
                 VersionExecutableFileList = new Dictionary<string, string>
                 {
                     { Forest2Version.client_bep_in_ex.ToString(), "SonsOfTheForest.exe" },
@@ -934,7 +934,7 @@ namespace InteractiveGameClientWPF.Feature
                 TargetProcessName = "eldenring",
                 LauncherGameInfo = new LauncherGameInfo { SteamGameId = "1245620" },
                 GuideURL = "https://modguide.example/configure/eldenring",
-                EventSender = new WebSocketSender(GameNames.elden_ring, 13715, "/garvivik_mod_console"),
+                EventSender = new WebSocketSender(GameNames.eldenring, 13715, "/garvivik_mod_console"),
                 ExecutableFileName = "eldenring.exe",
                 NeedFindInstallingPath = true,
                 UseExeFileToSelectInstallFolder = true,
@@ -1039,7 +1039,7 @@ namespace InteractiveGameClientWPF.Feature
             // Default is the newest (v2.3.1) while the initial one is v2.2.2. Which one a fresh
             // setup uses depends on how the base class uses these two values.
             GameSettingsModelSkyrim model = new GameSettingsModelSkyrim(
-                GameNames.skyrim_se,
+                GameNames.skyrim,
                 SkyrimVersion.v2_3_1.ToString(),
                 SkyrimVersion.v2_2_2.ToString(),
                 new Dictionary<string, VersionInfo>
@@ -1489,7 +1489,7 @@ namespace InteractiveGameClientWPF.Feature
             var standaloneVersion = MinecraftFabricVersion.standalone.ToString();
 
             // new game model system of versions
-            VersionedWebSocketSender eventSender = new VersionedWebSocketSender(this.modDataStorage, GameNames.minecraft_fabric, 13715, "/garvivik_mc_fabric");
+            VersionedWebSocketSender eventSender = new VersionedWebSocketSender(this.modDataStorage, GameNames.mc_fabric, 13715, "/garvivik_mc_fabric");
             string curseForgeLink = "https://www.curseforge.com/minecraft/mc-mods/minecraft-twitch-integration/files";
             List<BaseModExtraInstallButtonVM> extraCurseForgeMods = new List<BaseModExtraInstallButtonVM>()
             {
@@ -1539,7 +1539,7 @@ namespace InteractiveGameClientWPF.Feature
                 },
             };
             // CurseForge is both default and initial.
-            var gameSettingsModel = new GameSettingsFabricModel(GameNames.minecraft_fabric, curseForgeVersion, curseForgeVersion, versions)
+            var gameSettingsModel = new GameSettingsFabricModel(GameNames.mc_fabric, curseForgeVersion, curseForgeVersion, versions)
             {
                 EventSender = eventSender,
                 GuideURL = "https://modguide.example/configure/minecraft_fabric",
@@ -1550,7 +1550,7 @@ namespace InteractiveGameClientWPF.Feature
         // S.T.A.L.K.E.R.: Anomaly
         private GameSettingsModelVersionListValidateExe GenerateStalkerAnomModel()
         {
-            GameNames game = GameNames.stalker_anomaly;
+            GameNames game = GameNames.stalker_anom;
 
             // Default is 1.5.2 and initial is 1.5.1; they differ on purpose here, unlike most
             // games in this file.
@@ -1596,7 +1596,7 @@ namespace InteractiveGameClientWPF.Feature
             var initialVersion = GreenHellVersion.doorstop.ToString();
 
             var game = new GameSettingsModelGreenHell(
-                GameNames.green_hell,
+                GameNames.greenhell,
                 defaultVersion,
                 initialVersion,
                 new Dictionary<string, VersionInfo>
@@ -1615,7 +1615,7 @@ namespace InteractiveGameClientWPF.Feature
                 })
             {
                 NeedFindInstallingPath = true,
-                EventSender = new WebSocketSender(GameNames.green_hell, 13715, "/garvivik_greenhell"),
+                EventSender = new WebSocketSender(GameNames.greenhell, 13715, "/garvivik_greenhell"),
                 GuideURL = "https://modguide.example/configure/greenhell",
                 ExecutableFileName = "GH.exe",
                 LauncherGameInfo = new LauncherGameInfo { SteamGameId = "815370" },
@@ -1667,7 +1667,7 @@ namespace InteractiveGameClientWPF.Feature
                 })
             {
                 NeedFindInstallingPath = true,
-                EventSender = new FileSender(filePathOrNameRelativeToAppSettingsFolder: null, filePathOfNameFullPath: FileSender.GetCustomTempFilePathByGame(GameNames.hades2, "events.txt")),
+                EventSender = new FileSender(relativeEventFilePath: null, fullEventFilePath: FileSender.GetCustomTempFilePathByGame(GameNames.hades2, "events.txt")),
                 ExecutableFileName = Path.Combine("Ship", "Hades2.exe"),
                 GuideURL = "https://modguide.example/configure/hades2",
                 LauncherGameInfo = new LauncherGameInfo { SteamGameId = "1145350" },
@@ -1791,7 +1791,7 @@ namespace InteractiveGameClientWPF.Feature
             var initialVersion = RoR2Version.standalone.ToString();
 
             GameSettingsModelVersionListValidateExe game = new GameSettingsModelVersionListValidateExe(
-                GameNames.risk_of_rain_2,
+                GameNames.ror2,
                 defaultVersion,
                 initialVersion,
                 new Dictionary<string, VersionInfo>
@@ -1827,7 +1827,7 @@ namespace InteractiveGameClientWPF.Feature
                     },
                 })
             {
-                EventSender = new WebSocketSender(GameNames.risk_of_rain_2, 13715, "/garvivik_ror2"),
+                EventSender = new WebSocketSender(GameNames.ror2, 13715, "/garvivik_ror2"),
                 GuideURL = "https://modguide.example/configure/risk-of-rain-2",
                 ExecutableFileName = "Risk of Rain 2.exe",
                 NeedFindInstallingPath = true,
@@ -2125,7 +2125,7 @@ namespace InteractiveGameClientWPF.Feature
             string steamGameId = "4069520";
 
             GameSettingsModelVersionListValidateExe game = new GameSettingsModelVersionListValidateExe(
-                GameNames.super_battle_golf,
+                GameNames.sbgolf,
                 defaultVersion,
                 initialVersion,
                 new Dictionary<string, VersionInfo>
@@ -2167,7 +2167,7 @@ namespace InteractiveGameClientWPF.Feature
                     },
                 })
             {
-                EventSender = new WebSocketSender(GameNames.super_battle_golf, 13715, "/garvivik_sbgolf"),
+                EventSender = new WebSocketSender(GameNames.sbgolf, 13715, "/garvivik_sbgolf"),
                 GuideURL = "https://modguide.example/configure/sbgolf",
                 ExecutableFileName = "Super Battle Golf.exe",
                 NeedFindInstallingPath = true,
@@ -2195,7 +2195,7 @@ namespace InteractiveGameClientWPF.Feature
             }
             GameSettingsModelLauncherNoInstall zomboidModel = new GameSettingsModelLauncherNoInstall(GameNames.zomboid)
             {
-                EventSender = new FileSender(filePathOrNameRelativeToAppSettingsFolder: null, filePathOfNameFullPath: eventFilePath),
+                EventSender = new FileSender(relativeEventFilePath: null, fullEventFilePath: eventFilePath),
                 GuideURL = "https://modguide.example/configure/project_zomboid",
                 LauncherGameInfo = new LauncherGameInfo { SteamGameId = "108600" },
                 forceSteam = true,
@@ -2209,14 +2209,14 @@ namespace InteractiveGameClientWPF.Feature
         {
             // A modes model built from the GTA5 mode list; the same launcher and ids are set here
             // field by field rather than through an initializer.
-            GameSettingsModelModes model = new GameSettingsModelModes(GameNames.gta5_modes_mod, GameSettingsModelModes.MODES_GTA5);
+            GameSettingsModelModes model = new GameSettingsModelModes(GameNames.gta5_modes, GameSettingsModelModes.MODES_GTA5);
 
             model.ExtraMods = new List<BaseModExtraInstallButtonVM>
             {
                 new ModInstallButtonWithImageVM("gta5_scriptHookV", new TriggerOpenUrl("http://www.dev-c.com/gtav/scripthookv/")),
             };
 
-            model.EventSender = new VersionedWebSocketSender(this.modDataStorage, GameNames.gta5_modes_mod, 13715, "/garvivik_gta5_modes");
+            model.EventSender = new VersionedWebSocketSender(this.modDataStorage, GameNames.gta5_modes, 13715, "/garvivik_gta5_modes");
             model.executableFileName = "GTAVLauncher.exe";
             model.validatingExecutableFileNames = new string[] { "GTA5.exe" };
             model.GuideURL = "https://modguide.example/configure/gta5_modes";
@@ -2336,15 +2336,15 @@ namespace InteractiveGameClientWPF.Feature
             Dictionary<GameNames, GameSettingsModel> gameModels = new Dictionary<GameNames, GameSettingsModel>();
 
             // model
-            gameModels.Add(GameNames.chaos_chaoscraft, new GameSettingsModelNoInstall(GameNames.chaos_chaoscraft)
+            gameModels.Add(GameNames.ugc, new GameSettingsModelNoInstall(GameNames.ugc)
             {
                 EventSender = new WebSocketUGC_Sender(13715, "/garvivik_jumpscare"),
                 GuideURL = "https://modguide.example/configure/chaoscraft",
                 IsRunnable = false, // for techcnical ban only
             });
-            gameModels.Add(GameNames.chaos_jumpscare, new GameSettingsModelNoInstall(GameNames.chaos_jumpscare)
+            gameModels.Add(GameNames.jumpscare, new GameSettingsModelNoInstall(GameNames.jumpscare)
             {
-                EventSender = new WebSocketJumpscareSenderWithAlerts(GameNames.chaos_jumpscare, 13715, "/garvivik_jumpscare"),
+                EventSender = new WebSocketJumpscareSenderWithAlerts(GameNames.jumpscare, 13715, "/garvivik_jumpscare"),
                 GuideURL = "https://modguide.example/configure/jumpscares",
                 IsRunnable = false, // for techcnical ban only
             });
@@ -2354,19 +2354,19 @@ namespace InteractiveGameClientWPF.Feature
             gameModels.Add(GameNames.peak, GeneratePeakModel());
             gameModels.Add(GameNames.repo, GenerateRepoModel());
             gameModels.Add(GameNames.pratfall, GeneratePratfallModel());
-            gameModels.Add(GameNames.minecraft_fabric, GenerateMinecraftFabricModel());
+            gameModels.Add(GameNames.mc_fabric, GenerateMinecraftFabricModel());
             gameModels.Add(GameNames.minecraft, GenerateMinecraftModel());
             gameModels.Add(GameNames.gta5_challenge, GenerateGTA5_Challenge_Model());
             gameModels.Add(GameNames.gta5, GenerateGTA5_Model());
-            gameModels.Add(GameNames.super_battle_golf, GenerateSuperGolfModel());
+            gameModels.Add(GameNames.sbgolf, GenerateSuperGolfModel());
             gameModels.Add(GameNames.hytale, GenerateHytaleModel());
             gameModels.Add(GameNames.ghost_exile, GenerateGhostExile());
-            gameModels.Add(GameNames.elden_ring, GenerateEldenRingModel());
-            gameModels.Add(GameNames.stalker_anomaly, GenerateStalkerAnomModel());
+            gameModels.Add(GameNames.eldenring, GenerateEldenRingModel());
+            gameModels.Add(GameNames.stalker_anom, GenerateStalkerAnomModel());
             gameModels.Add(GameNames.valheim, GenerateValheimModel());
-            gameModels.Add(GameNames.skyrim_se, GenerateSkyrimModel());
-            gameModels.Add(GameNames.the_forest_2, GenerateForest2Model());
-            gameModels.Add(GameNames.the_forest_client, GenerateForestModel());
+            gameModels.Add(GameNames.skyrim, GenerateSkyrimModel());
+            gameModels.Add(GameNames.forest2, GenerateForest2Model());
+            gameModels.Add(GameNames.forest, GenerateForestModel());
             gameModels.Add(
                 GameNames.witcher3,
                 new GameSettingsModelWitcher3(GameNames.witcher3)
@@ -2400,7 +2400,7 @@ namespace InteractiveGameClientWPF.Feature
                     },
                 });
             gameModels.Add(GameNames.raft, GenerateRaftModel());
-            gameModels.Add(GameNames.green_hell, GenerateGreenHellModel());
+            gameModels.Add(GameNames.greenhell, GenerateGreenHellModel());
             gameModels.Add(
                 GameNames.dota2,
                 new GameSettingsModelLauncherNoInstall(GameNames.dota2)
@@ -2410,7 +2410,7 @@ namespace InteractiveGameClientWPF.Feature
                     LauncherGameInfo = new LauncherGameInfo { SteamGameId = "570" },
                     forceSteam = true,
                 });
-            gameModels.Add(GameNames.risk_of_rain_2, GenerateRoR2Model());
+            gameModels.Add(GameNames.ror2, GenerateRoR2Model());
             gameModels.Add(GameNames.hades2, GenerateHades2Model());
             gameModels.Add(
                 GameNames.hades,
@@ -2433,8 +2433,8 @@ namespace InteractiveGameClientWPF.Feature
                 }
             );
             gameModels.Add(
-                GameNames.rogue_legacy_2,
-                new GameSettingsModelLauncher(GameNames.rogue_legacy_2)
+                GameNames.rl2,
+                new GameSettingsModelLauncher(GameNames.rl2)
                 {
                     EventSender = new FileSender(Path.Combine("GarviVik_InteractiveModData", "events.txt")),
                     ExecutableFileName = "Rogue Legacy 2.exe",
@@ -2449,8 +2449,8 @@ namespace InteractiveGameClientWPF.Feature
                 }
             );
             gameModels.Add(
-                GameNames.enter_the_gungeon,
-                new GameSettingsModelLauncher(GameNames.enter_the_gungeon)
+                GameNames.etg,
+                new GameSettingsModelLauncher(GameNames.etg)
                 {
                     EventSender = new FileSender(Path.Combine("BitsForTricks_InteractiveModData", "events.txt")),
                     ExecutableFileName = "EtG.exe",
@@ -2464,8 +2464,8 @@ namespace InteractiveGameClientWPF.Feature
                     LauncherGameInfo = new LauncherGameInfo { SteamGameId = "311690" },
                 }
             );
-            gameModels.Add(GameNames.gtasa,
-                new GameSettingsModel(GameNames.gtasa, true)
+            gameModels.Add(GameNames.gta_sa,
+                new GameSettingsModel(GameNames.gta_sa, true)
                 {
                     ExtraMods = new List<BaseModExtraInstallButtonVM>
                     {

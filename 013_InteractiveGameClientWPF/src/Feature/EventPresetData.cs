@@ -43,7 +43,7 @@ namespace InteractiveGameClientWPF.Feature
             // The model is updated before the game info lookup. If that lookup fails, the
             // in-memory selection still changes even though false is returned.
             model.SelectPreset(selectedPresetID);
-            if (!GetGameInfo(out var gameInfo))
+            if (!GetGameInfo(out var gameInfo, nameof(ChangeStoredSelectedPreset)))
             {
                 return false;
             }
@@ -116,7 +116,7 @@ namespace InteractiveGameClientWPF.Feature
             {
                 return;
             }
-            if (GetGameInfo(out var gameInfo))
+            if (GetGameInfo(out var gameInfo, nameof(InitSelectedPreset)))
             {
                 ChangeSelectedPreset(gameInfo.GetCommonGameSettings().SelectedEventTypePreset, false);
             }

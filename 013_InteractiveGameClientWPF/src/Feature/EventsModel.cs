@@ -167,7 +167,7 @@ namespace InteractiveGameClientWPF.Feature
         private string ValidateUsername(GameNames game, string username)
         {
             // These two games get the English-only variant of validation.
-            if (game == GameNames.schedule_i || game == GameNames.outpost_infection)
+            if (game.ToString() == "schedule_i" || game.ToString() == "outpost_infection")
             {
                 return StringValidator.ValidateUsernameOnlyEnglish(username);
             }
@@ -250,12 +250,12 @@ namespace InteractiveGameClientWPF.Feature
         /// </summary>
         private Func<KeyValuePair<string, int>, bool> GenerateChannelPointsEventFilter(IGameInfo gameInfo, int upperThreshold)
         {
-            if (gameInfo.GameID == GameNames.schedule_i.ToString())
+            if (gameInfo.GameID == "schedule_i")
             {
                 return item =>
                 {
                     var isEnabled = true;
-                    var eventTypeModel = GetInstance().GetEventTypeModel(GameNames.schedule_i);
+                    var eventTypeModel = GetInstance().GetEventTypeModel(gameInfo.NameEnum);
                     if (eventTypeModel != null)
                     {
                         if (isFirstLoad)

@@ -106,7 +106,7 @@ namespace InteractiveGameClientWPF.Feature
 
 		private void ProcessCustomGameEvent(EventData data)
 		{
-			if (data.GameName == nameof(GameNames.Unknown))
+			if (data.GameName == nameof(GameNames.is_empty))
 			{
 				data.HideRepeatButton = true;
 			}

@@ -84,7 +84,7 @@ namespace InteractiveGameClientWPF.Feature
             presetVM.OnPresetChanged = preset =>
             {
                 var isStarted = ServiceProvider.GetInstance().GetGameSessionService().IsSessionStarted;
-                _ = UpdateSelectedPresetEvents(preset.ID, true, true, isStarted).RunTaskFireAndForgetSafe();
+                UpdateSelectedPresetEvents(preset.ID, true, true, isStarted).RunTaskFireAndForgetSafe();
             };
             presetVM.OnPresetChangedInEditMode = preset =>
             {
@@ -747,7 +747,7 @@ namespace InteractiveGameClientWPF.Feature
             var cost = data.IsEnabled ? data.Cost : DISABLED_EVENT_COST;
             var streamerConfigsService = ServiceProvider.GetInstance().GetStreamerConfigsService();
             var guid = AppSettingsProvider.GetInstance().CommonSettings.GUID;
-            _ = streamerConfigsService
+            streamerConfigsService
                 .SetEventCost(guid, gameId, data.CategoryID, data.ID, cost)
                 .RunTaskFireAndForgetSafe(HelperLog.LogWithConsole, $"{prefix}->SyncPresetEventData");
             if (DebugSettingsFactory.IsDebug)

@@ -43,7 +43,7 @@ namespace InteractiveGameClientWPF.Feature
     public virtual bool ShowOpenGuideOnInstallingPage { get; set; }
     public virtual Dictionary<string, List<ThirdPartyToolSetupInfo>> ThirdPartyTools { get; set; } = null;
 
-    public HelperIO.GameNames NameEnum { get; private set; } = GameNames.None;
+    public HelperIO.GameNames NameEnum { get; private set; } = GameNames.is_empty;
 
     public string GameID => this.Name;
     public virtual string ModFileName => this.Name + this.SettingsData.SelectedModVersion + ModNameEx;
@@ -189,7 +189,7 @@ namespace InteractiveGameClientWPF.Feature
       var thirtPartyToolVersion = info?.GetThirdPartyToolVersionData(tool.Id);
       if (thirtPartyToolVersion == null)
       {
-        return HelperUpdater.DownloadState.Failure;
+        return HelperUpdater.DownloadState.error;
       }
 
       HelperLog.LogWithConsole("try to download");
@@ -322,13 +322,13 @@ namespace InteractiveGameClientWPF.Feature
           if (!isToolValid)
           {
             HelperUpdater.DownloadState result = await DownloadThirdPartyModTool(tool);
-            if (result == HelperUpdater.DownloadState.NeedRetry)
+            if (result == HelperUpdater.DownloadState.error)
             {
               HelperLog.LogWithConsole("InstallThirdPartyTools error: can't download file for tool " + tool.Id + " " + tool.FullFileName);
               errorUI?.Invoke(Lang.Instance.GetFailExternalModInstallingText(tool.DisplayedName, tool.Site));
               continue;
             }
-            else if (result == HelperUpdater.DownloadState.Success)
+            else if (result == HelperUpdater.DownloadState.finished)
             {
               if (tool.IsZipFileExist())
               {
@@ -395,7 +395,7 @@ namespace InteractiveGameClientWPF.Feature
       {
         var modPath = HelperUpdater.GetAppPath(HelperUpdater.NameModFolder);
         var source = GetModZipPath();
-        var tmpDir = HelperUpdater.GetTempDirectory(log: HelperLog.Log);
+        var tmpDir = HelperUpdater.GetTempDirectory(err: HelperLog.Log);
         HelperUpdater.CreateDirectory(modPath, HelperLog.Log);
 
         try
@@ -440,7 +440,7 @@ namespace InteractiveGameClientWPF.Feature
           }
 
           var filesIter = HelperUpdater.GetFilesIterAll(tmpDir,
-            log: HelperLog.Log, logError: HelperLog.Log);
+            log: HelperLog.Log, err: HelperLog.Log);
           SettingsData.InstalledFilesPath = filesIter
             .Select(s => s.Replace(tmpDir, installPath))
             .ToList();

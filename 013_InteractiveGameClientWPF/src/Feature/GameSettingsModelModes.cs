@@ -166,7 +166,7 @@ namespace InteractiveGameClientWPF.Feature
         /// </summary>
         public static readonly Dictionary<GameNames, ModeInfo[]> ModesDict = new()
         {
-            { GameNames.GTA5, MODES_GTA5 },
+            { GameNames.gta5_modes, MODES_GTA5 },
         };
 
         public static ModeInfo[] MODES_GTA5

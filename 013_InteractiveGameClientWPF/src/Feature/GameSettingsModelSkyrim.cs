@@ -124,9 +124,9 @@ namespace InteractiveGameClientWPF.Feature
             var dirSkseFull = Path.Combine(toolDir, dirSkse);
             var dirNew = Path.Combine(toolDir, "prepared");
             HelperUpdater.CreateDirectory(dirNew);
-            HelperUpdater.CopyDirFiles(dirSkseFull, dirNew, logLineAction: HelperLog.Log);
+            HelperUpdater.CopyDirFiles(dirSkseFull, dirNew, log: HelperLog.Log);
             HelperUpdater.CopyDir(Path.Combine(dirSkseFull, "Data"), Path.Combine(dirNew, "Data"),
-                excludeNameFunc: name => name == "Source", logLineAction: HelperLog.Log);
+                isIgnoreDir: name => name == "Source", log: HelperLog.Log);
             return dirNew;
         }
 

@@ -85,7 +85,7 @@ namespace InteractiveGameClientWPF.Feature
             if (gameModel is null)
             {
                 HelperLog.LogWithConsole("GameSettingsViewModel got null model");
-                model = new GameSettingsModel(GameNames.None, true);
+                model = new GameSettingsModel(GameNames.is_empty, true);
             }
 
             // hidden to UI
@@ -252,12 +252,12 @@ namespace InteractiveGameClientWPF.Feature
                 bool isInstalled = await service.IsAppInstalled(this.model.SystemInstallingNames)
                     .FireAndForgetSafeAsync(
                         defaultValue: false,
-                        errorAction: HelperLog.LogWithConsole);
+                        onError: HelperLog.LogWithConsole);
                 string path = "";
                 if (isInstalled)
                 {
                     var systemPath = await service.GetAppInstalledPath(this.model.SystemInstallingNames)
-                        .FireAndForgetSafeAsync(defaultValue: "", errorAction: HelperLog.LogWithConsole);
+                        .FireAndForgetSafeAsync(defaultValue: "", onError: HelperLog.LogWithConsole);
                     if (Directory.Exists(systemPath))
                     {
                         path = systemPath;
@@ -986,7 +986,7 @@ namespace InteractiveGameClientWPF.Feature
                     return;
                 }
                 var testGame = testEvents.LastTestedGame();
-                if (testGame == GameNames.None
+                if (testGame == GameNames.is_empty
                     || testGame == this.NameEnum)
                 {
                     return;
@@ -1577,7 +1577,7 @@ namespace InteractiveGameClientWPF.Feature
             {
                 gameId = this.model.GameID,
                 status = status,
-                lastSessionExists = gs.LatestSessionGame != GameNames.None
+                lastSessionExists = gs.LatestSessionGame != GameNames.is_empty
             };
             eeService.SendExternalEvent("change_integration_status",
                 new ChangeIntegrationStatus(statusData));

@@ -49,7 +49,7 @@ namespace InteractiveGameClientWPF.Feature
                     HelperLog.LogWithConsole("error GameSettingsVersionListVM got null model");
                     // A placeholder model keeps getters from hitting null when the VM gets the
                     // wrong model type.
-                    versionListModel = new GameSettingsModelVersionList(GameNames.INVALID, "", "", null);
+                    versionListModel = new GameSettingsModelVersionList(GameNames.is_empty, "", "", null);
                 }
 
                 SelectedModVersion = versionListModel.SelectedModVersion.DisplayedText;

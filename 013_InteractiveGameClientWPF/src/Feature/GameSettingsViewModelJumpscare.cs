@@ -278,7 +278,7 @@ namespace InteractiveGameClientWPF.Feature
         private async Task UpdatePriorityManagerStatus()
         {
             // Turns the loop on only if the user enabled forcing the front window to non-topmost.
-            var model = GameInfoProvider.GetInstance().GetGameParameters<ParametersModelJumpscare>(GameNames.Jumpscares);
+            var model = GameInfoProvider.GetInstance().GetGameParameters<ParametersModelJumpscare>(GameNames.jumpscare);
             if (model != null)
             {
                 await SetPriorityManagerActivated(model.IsForceFrontWindowNonTopmost);

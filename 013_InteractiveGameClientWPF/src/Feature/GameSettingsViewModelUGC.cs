@@ -126,7 +126,7 @@ namespace InteractiveGameClientWPF.Feature
 
         private void UpdatePriorityManagerStatus(bool isWindowActive)
         {
-            ParametersModelUGC parameters = GameInfoProvider.GetInstance().GetGameParameters<ParametersModelUGC>(GameNames.UGC);
+            ParametersModelUGC parameters = GameInfoProvider.GetInstance().GetGameParameters<ParametersModelUGC>(GameNames.ugc);
             if(parameters != null)
             {
                 bool isForceActivated = parameters.IsForceFrontWindowNonTopmost;

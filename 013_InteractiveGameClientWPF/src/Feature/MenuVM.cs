@@ -69,7 +69,7 @@ namespace InteractiveGameClientWPF.Feature
 
             // LittleBigPlanet gets no TikTokConfigVM. The property stays null for that game, and
             // GameEventsVM must accept a null config.
-            if (gameName != GameNames.LittleBigPlanet)
+            if (gameName.ToString() != "LittleBigPlanet")
             {
                 TikTokConfigVM = new TikTokConfigVM(gameName);
                 HelperLog.LogWithConsole($"MenuVM->ctor: init TikTokConfigVM completed");

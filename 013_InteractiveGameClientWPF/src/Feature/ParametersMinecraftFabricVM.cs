@@ -17,7 +17,7 @@ namespace InteractiveGameClientWPF.Feature
         private readonly IGameInfo gameInfo;
         private bool isParametersLoading;
 
-        public ParametersMinecraftFabricVM(IGameInfo info) : base(GameNames.MinecraftFabricWWZ.ToString())
+        public ParametersMinecraftFabricVM(IGameInfo info) : base(GameNames.mc_fabric.ToString())
         {
             this.model = new GameParametersModel<ParametersModelMinecraftFabric>();
             this.gameInfo = info;

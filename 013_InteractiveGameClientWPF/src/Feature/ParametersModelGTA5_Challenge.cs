@@ -151,7 +151,7 @@ namespace InteractiveGameClientWPF.Feature
         public ObservableCollection<EventSpawnCountData> EventSpawnCountList { get; } = new ObservableCollection<EventSpawnCountData>();
 
 
-        public ParametersViewModelGTA5_Challenge(IGameInfo info) : base(GameNames.GTA5_Challenge.ToString())
+        public ParametersViewModelGTA5_Challenge(IGameInfo info) : base(GameNames.gta5_challenge.ToString())
         {
             gameInfo = info;
         }
@@ -595,7 +595,7 @@ namespace InteractiveGameClientWPF.Feature
             EventSpawnCountList.Clear();
             // The spawn rows follow the keys of the averaged costs preset for the selected mode,
             // not the keys of spawnDefaultCount.
-            Dictionary<string, object> spawnCostData = ServiceProvider.GetInstance().GetCostsPresetService().GetGameAveragePreset(GameName, gameInfo.GetSelectedModeId()).GetEvents("spawn_cars");
+            Dictionary<string, int> spawnCostData = ServiceProvider.GetInstance().GetCostsPresetService().GetGameAveragePreset(GameName, gameInfo.GetSelectedModeId()).GetEvents("spawn_cars");
             foreach (string key in spawnCostData.Keys)
             {
                 // The row id is prefixed with the game name, while the stored count key uses the

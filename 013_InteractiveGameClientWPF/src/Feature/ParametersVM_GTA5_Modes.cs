@@ -21,7 +21,7 @@ namespace InteractiveGameClientWPF.Feature
 
         bool isParametersLoading = false;
 
-        public ParametersVM_GTA5_Modes(IGameInfo info) : base(GameNames.GTA_V.ToString())
+        public ParametersVM_GTA5_Modes(IGameInfo info) : base(GameNames.gta5_modes.ToString())
         {
             model = new ParametersModel_GTA5_Modes();
             gameInfo = info;
@@ -291,7 +291,7 @@ namespace InteractiveGameClientWPF.Feature
             var text = Lang.Instance.SafeGetGameParameterText(GameName, locationId + "_location");
             if (text == Tools.Error)
             {
-                text = Lang.Instance.SafeGetGameParameterText(GameNames.GTA_V_Singleplayer.ToString(), locationId + "_location");
+                text = Lang.Instance.SafeGetGameParameterText(GameNames.gta5_modes.ToString(), locationId + "_location");
             }
             return text;
         }
@@ -319,7 +319,7 @@ namespace InteractiveGameClientWPF.Feature
             var text = Lang.Instance.SafeGetGameParameterText(GameName, textureId + "_texture");
             if (text == Tools.Error)
             {
-                text = Lang.Instance.SafeGetGameParameterText(GameNames.GTA_V_Singleplayer.ToString(), textureId + "_texture");
+                text = Lang.Instance.SafeGetGameParameterText(GameNames.gta5_modes.ToString(), textureId + "_texture");
             }
             return text;
         }
@@ -354,7 +354,7 @@ namespace InteractiveGameClientWPF.Feature
             var text = Lang.Instance.SafeGetGameParameterText(GameName, weatherId + "_weather");
             if (text == Tools.Error)
             {
-                text = Lang.Instance.SafeGetGameParameterText(GameNames.GTA_V_Singleplayer.ToString(), weatherId + "_weather");
+                text = Lang.Instance.SafeGetGameParameterText(GameNames.gta5_modes.ToString(), weatherId + "_weather");
             }
             return text;
         }

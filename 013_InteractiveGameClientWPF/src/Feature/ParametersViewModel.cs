@@ -15,12 +15,12 @@ namespace InteractiveGameClientWPF.Feature
     /// </summary>
     public class ParametersViewModelForest : GameParametersVM
     {
-        public ParametersViewModelForest() : base(GameNames.Forest.ToString()) { }
+        public ParametersViewModelForest() : base(GameNames.forest.ToString()) { }
     }
 	
     public class ParametersViewModelDota2 : GameParametersVM
     {
-        public ParametersViewModelDota2() : base(GameNames.Dota2.ToString()) { }
+        public ParametersViewModelDota2() : base(GameNames.dota2.ToString()) { }
     }
 
     /// <summary>
@@ -35,7 +35,7 @@ namespace InteractiveGameClientWPF.Feature
 		/// </summary>
 		private bool isParametersLoading = false;
 		private readonly GameParametersModel<ParametersModelSkyrim> model = new GameParametersModel<ParametersModelSkyrim>();
-		public ParametersViewModelSkyrim() : base(GameNames.Skyrim2011.ToString()) { }
+		public ParametersViewModelSkyrim() : base(GameNames.skyrim.ToString()) { }
 		/// <summary>
 		/// The factory reads model.Parameters when it is called, not when the property is read, so
 		/// callers get whatever the latest load or change produced.
@@ -191,7 +191,7 @@ namespace InteractiveGameClientWPF.Feature
         private bool isParametersLoading = false;
         private readonly IGameInfo gameInfo;
         private readonly GameParametersModel<ParametersModelDST> model = new GameParametersModel<ParametersModelDST>();
-        public ParametersViewModelDST(IGameInfo info) : base(GameNames.DST.ToString()) { gameInfo = info; }
+        public ParametersViewModelDST(IGameInfo info) : base(GameNames.dst.ToString()) { gameInfo = info; }
         public override Func<GameParametersBase> FactoryModParameters { get { return () => { return model.Parameters; }; } }
         
         public string ParameterIsEffectsAffectOnAllPlayersText { get { return Lang.Instance.IsEffectsAffectOnAllPlayersTextDST.Trans; } }

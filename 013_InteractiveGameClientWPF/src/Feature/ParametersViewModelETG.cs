@@ -31,7 +31,7 @@ namespace InteractiveGameClientWPF.Feature
         /// </summary>
         private bool isParametersLoading;
 
-        public ParametersViewModelETG(IGameInfo info) : base(GameNames.EtG.ToString())
+        public ParametersViewModelETG(IGameInfo info) : base(GameNames.etg.ToString())
         {
             gameInfo = info;
         }

@@ -9,7 +9,7 @@ namespace InteractiveGameClientWPF.Feature
     /// </summary>
     public class ParametersViewModelForest2 : GameParametersVM
     {
-        public ParametersViewModelForest2() : base(GameNames.Forest2.ToString())
+        public ParametersViewModelForest2() : base(GameNames.forest2.ToString())
         {
         }
     }

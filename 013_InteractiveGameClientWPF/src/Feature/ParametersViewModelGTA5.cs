@@ -36,7 +36,7 @@ namespace InteractiveGameClientWPF.Feature
         /// </summary>
         private bool isParametersLoading = false;
 
-        public ParametersViewModelGTA5(IGameInfo info) : base(GameNames.GTA5.ToString())
+        public ParametersViewModelGTA5(IGameInfo info) : base(GameNames.gta5.ToString())
         {
             gameInfo = info;
         }

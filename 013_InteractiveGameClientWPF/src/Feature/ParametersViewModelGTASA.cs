@@ -8,7 +8,7 @@ namespace InteractiveGameClientWPF.Feature
     /// </summary>
     public class ParametersViewModelGTASA : GameParametersVM
     {
-        public ParametersViewModelGTASA() : base(GameNames.GTASA.ToString())
+        public ParametersViewModelGTASA() : base(GameNames.gta_sa.ToString())
         {
         }
     }

@@ -7,7 +7,7 @@ namespace InteractiveGameClientWPF.Feature
     /// </summary>
     class ParametersViewModelGTA_SA_DE : GameParametersVM
     {
-        public ParametersViewModelGTA_SA_DE(IGameInfo info) : base(GameNames.GTA_SA_DE.ToString())
+        public ParametersViewModelGTA_SA_DE(IGameInfo info) : base(GameNames.gta_sa_de.ToString())
         {
         }
     }

@@ -16,7 +16,7 @@ namespace InteractiveGameClientWPF.Feature
 
         private readonly GameParametersModel<ParametersModelGhostExile> model = new GameParametersModel<ParametersModelGhostExile>();
 
-        public ParametersViewModelGhostExile(IGameInfo info) : base(GameNames.GhostExile.ToString())
+        public ParametersViewModelGhostExile(IGameInfo info) : base(GameNames.ghost_exile.ToString())
         {
             this.gameInfo = info;
         }

@@ -22,7 +22,7 @@ public class ParametersModelRaft : GameParametersBase
 /// <summary>
 /// Every change saves immediately and is sent to the game, whatever game is running.
 /// </summary>
-public class ParametersViewModelRaft(IGameInfo info) : GameParametersVM(GameNames.Raft.ToString())
+public class ParametersViewModelRaft(IGameInfo info) : GameParametersVM(GameNames.raft.ToString())
 {
     private readonly IGameInfo gameInfo = info;
     private bool isParametersLoading;

@@ -24,7 +24,7 @@ public class ParametersModelGreenHell : GameParametersBase
 /// Unlike the Jumpscare page, every change saves and sends at once, with no debounce and no session
 /// check.
 /// </summary>
-public class ParametersViewModelGreenHell(IGameInfo info) : GameParametersVM(GameNames.GreenHell.ToString())
+public class ParametersViewModelGreenHell(IGameInfo info) : GameParametersVM(GameNames.greenhell.ToString())
 {
     private readonly IGameInfo gameInfo = info;
     private bool isParametersLoading;

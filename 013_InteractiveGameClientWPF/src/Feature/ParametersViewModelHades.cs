@@ -17,7 +17,7 @@ public class ParametersModelHades : GameParametersBase
     public string EventsPower { get; set; } = ComboBoxDifficultyConverterNatural.DefaultDifficultyValue;
 }
 
-public class ParametersViewModelHades() : GameParametersVM(GameNames.Hades.ToString())
+public class ParametersViewModelHades() : GameParametersVM(GameNames.hades.ToString())
 {
     private bool isParametersLoading;
     private readonly GameParametersModel<ParametersModelHades> model = new();

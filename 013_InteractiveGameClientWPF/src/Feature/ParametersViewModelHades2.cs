@@ -42,7 +42,7 @@ namespace InteractiveGameClientWPF.Feature
         /// </summary>
         private bool isParametersLoading;
 
-        public ParametersViewModelHades2() : base(GameNames.Hades2.ToString())
+        public ParametersViewModelHades2() : base(GameNames.hades2.ToString())
         {
         }
 

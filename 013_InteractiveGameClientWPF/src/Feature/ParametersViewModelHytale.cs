@@ -17,7 +17,7 @@ namespace InteractiveGameClientWPF.Feature
 
         private readonly GameParametersModel<ParametersModelHytale> model = new GameParametersModel<ParametersModelHytale>();
 
-        public ParametersViewModelHytale(IGameInfo info) : base(GameNames.HytaleRPG.ToString())
+        public ParametersViewModelHytale(IGameInfo info) : base(GameNames.hytale.ToString())
         {
             this.gameInfo = info;
         }

@@ -34,7 +34,7 @@ public class ParametersViewModelJumpscare : GameParametersVM
     /// turned off. Auto-save is suspended for the first change, so only the second change saves,
     /// and that save holds both values.
     /// </summary>
-    public ParametersViewModelJumpscare(IGameInfo info) : base(GameNames.Among_Us.ToString())
+    public ParametersViewModelJumpscare(IGameInfo info) : base(GameNames.jumpscare.ToString())
     {
         gameInfo = info;
 
@@ -98,7 +98,7 @@ public class ParametersViewModelJumpscare : GameParametersVM
                 }
                 else if (e.Property == IsForceFrontWindowNonTopmostProperty)
                 {
-                    if (GameInfoProvider.GetInstance().GetGameVM(GameNames.Among_Us) is GameSettingsViewModelJumpscare gameSettings)
+                    if (GameInfoProvider.GetInstance().GetGameVM(GameNames.jumpscare) is GameSettingsViewModelJumpscare gameSettings)
                     {
                         // Runs without being awaited. Failures are logged and are not thrown to
                         // the caller.
@@ -261,7 +261,7 @@ public class ParametersViewModelJumpscare : GameParametersVM
         // session is the current one.
         model.SaveParameters(GetSettingPath());
 
-        if (ServiceProvider.GetInstance().GetGameSessionService().CurrentSessionGame == GameNames.Among_Us)
+        if (ServiceProvider.GetInstance().GetGameSessionService().CurrentSessionGame == GameNames.jumpscare)
         {
             model.SendCommandUpdateParametersInGame(gameInfo);
         }

@@ -33,7 +33,7 @@ namespace InteractiveGameClientWPF.Feature
             new GameParametersModel<ParametersModelMinecraft>();
         private bool isParametersLoading;
 
-        public ParametersViewModelMinecraft(IGameInfo info) : base(GameNames.MineCraft.ToString())
+        public ParametersViewModelMinecraft(IGameInfo info) : base(GameNames.minecraft.ToString())
         {
             gameInfo = info;
         }

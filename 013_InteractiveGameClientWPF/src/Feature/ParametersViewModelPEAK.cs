@@ -18,7 +18,7 @@ namespace InteractiveGameClientWPF.Feature
         private readonly IGameInfo gameInfo;
         private bool isParametersLoading;
 
-        public ParametersViewModelPEAK(IGameInfo info) : base(GameNames.PEAK.ToString())
+        public ParametersViewModelPEAK(IGameInfo info) : base(GameNames.peak.ToString())
         {
             gameInfo = info;
         }

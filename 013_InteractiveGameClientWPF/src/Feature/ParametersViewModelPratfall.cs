@@ -4,7 +4,7 @@ namespace InteractiveGameClientWPF.Feature
 {
     public class ParametersViewModelPratfall : GameParametersVM
     {
-        public ParametersViewModelPratfall(IGameInfo info) : base(GameNames.GarbageBikePratfall.ToString())
+        public ParametersViewModelPratfall(IGameInfo info) : base(GameNames.pratfall.ToString())
         {
         }
     }

@@ -13,7 +13,7 @@ namespace InteractiveGameClientWPF.Feature
 
         private readonly IGameInfo gameInfo;
 
-        public ParametersViewModelREPO(IGameInfo info) : base(GameNames.REPO.ToString()) 
+        public ParametersViewModelREPO(IGameInfo info) : base(GameNames.repo.ToString()) 
         { 
             gameInfo = info;
         }

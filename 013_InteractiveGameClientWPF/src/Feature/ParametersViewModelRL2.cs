@@ -5,7 +5,7 @@ namespace InteractiveGameClientWPF.Feature;
 /// <summary>
 /// This page has no game-specific parameters.
 /// </summary>
-public class ParametersViewModelRL2(): GameParametersVM(GameNames.RL2.ToString())
+public class ParametersViewModelRL2(): GameParametersVM(GameNames.rl2.ToString())
 {
 
 }

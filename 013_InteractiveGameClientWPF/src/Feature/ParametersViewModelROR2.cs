@@ -22,7 +22,7 @@ namespace InteractiveGameClientWPF.Feature
 
         private bool isParametersLoading;
 
-        public ParametersViewModelROR2(IGameInfo info) : base(GameNames.Ror2.ToString())
+        public ParametersViewModelROR2(IGameInfo info) : base(GameNames.ror2.ToString())
         {
             gameInfo = info;
         }

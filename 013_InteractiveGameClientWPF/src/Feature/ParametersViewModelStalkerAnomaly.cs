@@ -27,7 +27,7 @@ namespace InteractiveGameClientWPF.Feature
 		/// The base class is keyed by the game's name string, so this panel is tied to the
 		/// STALKERANOMALY entry of GameNames.
 		/// </summary>
-		public ParametersViewModelStalkerAnomaly(IGameInfo info) : base(GameNames.STALKERANOMALY.ToString())
+		public ParametersViewModelStalkerAnomaly(IGameInfo info) : base(GameNames.stalker_anom.ToString())
 		{
 			gameInfo = info;
 		}

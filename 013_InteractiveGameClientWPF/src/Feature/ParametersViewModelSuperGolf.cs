@@ -12,7 +12,7 @@ namespace InteractiveGameClientWPF.Feature
             DependencyProperty.Register("IsAllPlayers", typeof(bool), typeof(ParametersViewModelSuperGolf), new PropertyMetadata(true, OnPropertyChanged));
 
         private readonly IGameInfo gameInfo;
-        public ParametersViewModelSuperGolf(IGameInfo info) : base(GameNames.SuperGolf.ToString())
+        public ParametersViewModelSuperGolf(IGameInfo info) : base(GameNames.sbgolf.ToString())
         {
             gameInfo = info;
         }

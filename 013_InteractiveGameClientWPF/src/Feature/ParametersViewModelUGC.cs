@@ -40,7 +40,7 @@ namespace InteractiveGameClientWPF.Feature
         public static readonly DependencyProperty ShowWelcomeUIProperty = DependencyProperty.Register("ShowWelcomeUI", typeof(bool), typeof(ParametersViewModelUGC), new PropertyMetadata(new PropertyChangedCallback(OnPropertyChanged)));
         public static readonly DependencyProperty SelectedCaptureNotifyModeProperty = DependencyProperty.Register("SelectedCaptureNotifyMode", typeof(string), typeof(ParametersViewModelUGC), new PropertyMetadata(GetCaptureNotifyModeFromParameter(CaptureNotifyModeType.all.ToString()), new PropertyChangedCallback(OnPropertyChanged)));
 
-        public ParametersViewModelUGC(IGameInfo info) : base(GameNames.ChaosCraft.ToString())
+        public ParametersViewModelUGC(IGameInfo info) : base(GameNames.ugc.ToString())
         {
             gameInfo = info;
             AlertParametersModel alertModel = AlertParametersViewModel.Model;
@@ -94,7 +94,7 @@ namespace InteractiveGameClientWPF.Feature
                     }
                     else
                     {
-                        var gameInfo = AppSettingsProvider.GetInstance().CommonInfo?.GetGameInfo(GameNames.ChaosCraft);
+                        var gameInfo = AppSettingsProvider.GetInstance().CommonInfo?.GetGameInfo(GameNames.ugc);
                         if (gameInfo == null)
                         {
                             HelperLog.LogWithConsole("OnPropertyChanged can't get game info for ugc (Chaos Craft)");
@@ -116,7 +116,7 @@ namespace InteractiveGameClientWPF.Feature
                             sender.UpdateIsCaptureWindowDisabledParameter((bool)e.NewValue);
                             // Both flags feed the priority manager. This branch passes the new
                             // capture value and the current value of the other flag.
-                            if (GameInfoProvider.GetInstance().GetGameVM(GameNames.ChaosCraft) is GameSettingsViewModelUGC ugcVM)
+                            if (GameInfoProvider.GetInstance().GetGameVM(GameNames.ugc) is GameSettingsViewModelUGC ugcVM)
                             {
                                 ugcVM.SetPriorityManagerActivatedOnParameterChanged(vm.IsForceFrontWindowNonTopmost, (bool)e.NewValue);
                             }
@@ -132,7 +132,7 @@ namespace InteractiveGameClientWPF.Feature
                         }
                         else if (e.Property == IsForceFrontWindowNonTopmostProperty)
                         {
-                            if (GameInfoProvider.GetInstance().GetGameVM(GameNames.ChaosCraft) is GameSettingsViewModelUGC ugcVM)
+                            if (GameInfoProvider.GetInstance().GetGameVM(GameNames.ugc) is GameSettingsViewModelUGC ugcVM)
                             {
                                 // Mirrors the capture-window branch: the new value of this flag,
                                 // the current capture value.
@@ -270,7 +270,7 @@ namespace InteractiveGameClientWPF.Feature
             // The file is always saved. Below, the parameters go to the game only when it is the
             // current session game.
             model.SaveParameters(GetSettingPath());
-            if (ServiceProvider.GetInstance().GetGameSessionService().CurrentSessionGame == GameNames.ChaosCraft)
+            if (ServiceProvider.GetInstance().GetGameSessionService().CurrentSessionGame == GameNames.ugc)
             {
                 model.SendCommandUpdateParametersInGame(gameInfo);
 
@@ -390,7 +390,7 @@ namespace InteractiveGameClientWPF.Feature
             try
             {
                 IGlobalHotkeys service = ServiceProvider.GetInstance().GetGlobalHotkeys();
-                var gameInfo = AppSettingsProvider.GetInstance().CommonInfo.GetGameInfo(GameNames.ChaosCraft);
+                var gameInfo = AppSettingsProvider.GetInstance().CommonInfo.GetGameInfo(GameNames.ugc);
                 if (gameInfo == null)
                 {
                     HelperLog.LogWithConsole("RegisterGlobalHotkeys can't find game info for ugc (Chaos Craft)");
@@ -423,7 +423,7 @@ namespace InteractiveGameClientWPF.Feature
             try
             {
                 IGlobalHotkeys service = ServiceProvider.GetInstance().GetGlobalHotkeys();
-                var gameInfo = AppSettingsProvider.GetInstance().CommonInfo.GetGameInfo(GameNames.ChaosCraft);
+                var gameInfo = AppSettingsProvider.GetInstance().CommonInfo.GetGameInfo(GameNames.ugc);
                 if (gameInfo == null)
                 {
                     HelperLog.LogWithConsole("RegisterGlobalHotkeys can't find game info for ugc (Chaos Craft)");

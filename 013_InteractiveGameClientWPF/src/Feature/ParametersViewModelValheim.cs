@@ -66,7 +66,7 @@ namespace InteractiveGameClientWPF.Feature
 		/// </summary>
 		private bool isParametersLoading;
 
-		public ParametersViewModelValheim(IGameInfo info) : base(GameNames.Valheim.ToString())
+		public ParametersViewModelValheim(IGameInfo info) : base(GameNames.valheim.ToString())
 		{
 			gameInfo = info;
 		}

@@ -33,7 +33,7 @@ namespace InteractiveGameClientWPF.Feature
 
         private bool isParametersLoading = false;
 
-        public ParametersViewModelWitcher3() : base(GameNames.Witcher3.ToString())
+        public ParametersViewModelWitcher3() : base(GameNames.witcher3.ToString())
         {
         }
 

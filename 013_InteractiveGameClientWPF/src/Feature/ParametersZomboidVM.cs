@@ -18,7 +18,7 @@ namespace InteractiveGameClientWPF.Feature
         private readonly IGameInfo gameInfo;
         private bool isParametersLoading;
 
-        public ParametersZomboidVM(IGameInfo info) : base(GameNames.KillYourselfZomboid.ToString())
+        public ParametersZomboidVM(IGameInfo info) : base(GameNames.zomboid.ToString())
         {
             this.model = new ParametersZomboidModel();
             this.gameInfo = info;

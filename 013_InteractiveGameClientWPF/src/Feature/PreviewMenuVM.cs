@@ -61,7 +61,7 @@ namespace InteractiveGameClientWPF.Feature
 		{ 
 			get
 			{
-				if (gameName == GameNames.ChaosCraft)
+				if (gameName == GameNames.ugc)
 				{
 					return Lang.Instance.ChaosCraftPreviewChangeCostDescription.Trans;
 				}
@@ -211,7 +211,7 @@ namespace InteractiveGameClientWPF.Feature
 
 		private bool GameSupportsTikTok()
 		{
-			if (gameName == GameNames.Dota2)
+			if (gameName == GameNames.dota2)
 			{
 				return false;
 			}

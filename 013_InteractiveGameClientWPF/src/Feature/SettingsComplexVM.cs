@@ -261,10 +261,10 @@ namespace InteractiveGameClientWPF.Feature
             {
 
 
-                case GameNames.UGC:
+                case GameNames.ugc:
                     return GenerateGameSettingsViewModelUGC(model, errorUI);
 
-                case GameNames.GreenHell:
+                case GameNames.greenhell:
                     // The parameters view model is created first because the same instance must go
                     // to both ParametersViewModel and MenuVM.
                     var parametersGreenHell = new ParametersViewModelGreenHell(model);
@@ -274,7 +274,7 @@ namespace InteractiveGameClientWPF.Feature
                         MenuViewModel = new MenuVM(parametersGreenHell, model, false)
                     };
 
-                case GameNames.EldenRing:
+                case GameNames.eldenring:
                     var parametersEldenRing = new ParametersViewModelEldenRing(model);
                     // The as cast gives null when the model is not a GameSettingsModelEldenRing;
                     // that null is passed on to the page constructor.
@@ -285,7 +285,7 @@ namespace InteractiveGameClientWPF.Feature
                         ShowPreviewDescriptionBlock = false
                     };
 
-                case GameNames.Jumpscare:
+                case GameNames.jumpscare:
                     var parametersJumpscare = new ParametersViewModelJumpscare(model);
                     return new GameSettingsViewModelJumpscare(model, errorUI)
                     {
@@ -294,7 +294,7 @@ namespace InteractiveGameClientWPF.Feature
                         ForceHideInstallMenu = true,
                     };
 
-                case GameNames.GTAV_Pattyogs:
+                case GameNames.gta5:
                     var parametersGTA5 = new ParametersViewModelGTA5(model);
                     return new GameSettingsVM(model, errorUI)
                     {
@@ -302,7 +302,7 @@ namespace InteractiveGameClientWPF.Feature
                         MenuViewModel = new MenuVM(parametersGTA5, model, false)
                     };
 
-                case GameNames.GTAV_Pattyogs_Chaos:
+                case GameNames.gta5_challenge:
                     var parametersGTA5_Challenge = new ParametersViewModelGTA5_Challenge(model);
                     return new GameSettingsVM(model, errorUI)
                     {
@@ -314,7 +314,7 @@ namespace InteractiveGameClientWPF.Feature
                 // Witcher 3 takes its parameters factory from the view model: the model builds
                 // fresh parameters through the lambda each time it asks. If the model is of the
                 // wrong type the factory stays unset, but the page is still built.
-                case GameNames.Witcher3:
+                case GameNames.witcher3:
                     var parametersWitcher = new ParametersViewModelWitcher3();
                     var withcerModel = model as GameSettingsModelWitcher3;
                     if (withcerModel != null)
@@ -328,7 +328,7 @@ namespace InteractiveGameClientWPF.Feature
                         MenuViewModel = new MenuVM(parametersWitcher, model, false)
                     };
 
-                case GameNames.RakputApocalyopticrutRoR2:
+                case GameNames.ror2:
                     var parametersROR2 = new ParametersViewModelROR2(model);
                     return new GameSettingsVersionListVM(model, errorUI)
                     {
@@ -336,7 +336,7 @@ namespace InteractiveGameClientWPF.Feature
                         MenuViewModel = new MenuVM(parametersROR2, model, false)
                     };
 
-                case GameNames.MinecraftFabric17:
+                case GameNames.mc_fabric:
 
                     var parametersMinecraftFabric = new ParametersMinecraftFabricVM(model);
                     return new GameSettingsFabricVM(model, errorUI)
@@ -345,7 +345,7 @@ namespace InteractiveGameClientWPF.Feature
                         MenuViewModel = new MenuVM(parametersMinecraftFabric, model, false)
                     };
 
-                case GameNames.Minecraft:
+                case GameNames.minecraft:
                     var parametersMinecraft = new ParametersViewModelMinecraft(model);
                     return new GameSettingsVersionListVM(model, errorUI)
                     {
@@ -354,7 +354,7 @@ namespace InteractiveGameClientWPF.Feature
                     };
                 
 
-                case GameNames.ETG:
+                case GameNames.etg:
                     var parametersETG = new ParametersViewModelETG(model);
                     return new GameSettingsVM(model, errorUI)
                     {
@@ -362,7 +362,7 @@ namespace InteractiveGameClientWPF.Feature
                         MenuViewModel = new MenuVM(parametersETG, model, false)
                     };
 
-                case GameNames.Valheim:
+                case GameNames.valheim:
                     var parametersValheim = new ParametersViewModelValheim(model);
                     return new GameSettingsVersionListVM(model, errorUI)
                     {
@@ -370,7 +370,7 @@ namespace InteractiveGameClientWPF.Feature
                         MenuViewModel = new MenuVM(parametersValheim, model, false)
                     };
 
-                case GameNames.GTA_SA:
+                case GameNames.gta_sa:
                     var parametersGTASA = new ParametersViewModelGTASA();
                     return new GameSettingsVM(model, errorUI)
                     {
@@ -378,7 +378,7 @@ namespace InteractiveGameClientWPF.Feature
                         MenuViewModel = new MenuVM(parametersGTASA, model, false)
                     };
 
-                case GameNames.StalkerAnomaly:
+                case GameNames.stalker_anom:
                     var parametersStalkerAnomaly = new ParametersViewModelStalkerAnomaly(model);
 
                     return new GameSettingsVersionListVM(model, errorUI)
@@ -389,7 +389,7 @@ namespace InteractiveGameClientWPF.Feature
 
                 // Skyrim gets a version-list page only when the model has the expected type;
                 // otherwise an empty GameSettingsVM is returned with no parameters or menu.
-                case GameNames.Skyrim:
+                case GameNames.skyrim:
 
                     var parametersSkyrim = new ParametersViewModelSkyrim();
                     var skyrimModel = model as GameSettingsModelSkyrim;
@@ -411,7 +411,7 @@ namespace InteractiveGameClientWPF.Feature
                     };
 
 
-                case GameNames.Dota2:
+                case GameNames.dota2:
                     var parametersDota2 = new ParametersViewModelDota2();
                     // The menu is built before the page so the random Twitch points block can be
                     // hidden on it first.
@@ -425,7 +425,7 @@ namespace InteractiveGameClientWPF.Feature
                         SteamModURL = "https://steamcommunity.com/sharedfiles/filedetails/?id=2602215701",
                     };
 
-                case GameNames.DontStarveTogether:
+                case GameNames.dst:
                     var parametersDST = new ParametersViewModelDST(model);
 
                     return new GameSettingsVM_DST(model, errorUI)
@@ -436,7 +436,7 @@ namespace InteractiveGameClientWPF.Feature
                     };
                     
 
-                case GameNames.Forest:
+                case GameNames.forest:
                     var parametersForest = new ParametersViewModelForest();
 
                     return new GameSettingsVersionListVM(model, errorUI)
@@ -446,7 +446,7 @@ namespace InteractiveGameClientWPF.Feature
 
                     };
 
-                case GameNames.RL2:
+                case GameNames.rl2:
                     var parametersRL2 = new ParametersViewModelRL2();
 
                     return new GameSettingsVM(model, errorUI)
@@ -456,7 +456,7 @@ namespace InteractiveGameClientWPF.Feature
                     };
                 
 
-                case GameNames.Hades:
+                case GameNames.hades:
 
                     var parametersHades = new ParametersViewModelHades();
                     // Same pattern as Skyrim: the factory is wired only for the right model type,
@@ -477,7 +477,7 @@ namespace InteractiveGameClientWPF.Feature
                     return new GameSettingsVM(model, errorUI);
                     
 
-                case GameNames.Hades2:
+                case GameNames.hades2:
 
                     var parametersHades2 = new ParametersViewModelHades2();
                     var hades2Model = model as GameSettingsModelHades2;
@@ -495,7 +495,7 @@ namespace InteractiveGameClientWPF.Feature
                     return new GameSettingsVM(model, errorUI);
                     
 
-                case GameNames.Raft:
+                case GameNames.raft:
                     var parametersRaft = new ParametersViewModelRaft(model);
                     return new GameSettingsVersionListVM(model, errorUI)
                     {
@@ -504,7 +504,7 @@ namespace InteractiveGameClientWPF.Feature
                     };
 
 
-                case GameNames.Forest2:
+                case GameNames.forest2:
                     var parametersForest2 = new ParametersViewModelForest2();
 
                     return new GameSettingsVersionListVM(model, errorUI)
@@ -514,7 +514,7 @@ namespace InteractiveGameClientWPF.Feature
 
                     };
 
-                case GameNames.REPO:
+                case GameNames.repo:
                     var parametersREPO = new ParametersViewModelREPO(model);
                     return new GameSettingsVersionListVM(model, errorUI)
                     {
@@ -522,7 +522,7 @@ namespace InteractiveGameClientWPF.Feature
                         MenuViewModel = new MenuVM(parametersREPO, model, false),
                     };
 
-                case GameNames.PEAK:
+                case GameNames.peak:
                     var parametersPEAK = new ParametersViewModelPEAK(model);
                     return new GameSettingsVersionListVM(model, errorUI)
                     {
@@ -530,7 +530,7 @@ namespace InteractiveGameClientWPF.Feature
                         MenuViewModel = new MenuVM(parametersPEAK, model, false),
                     };
 
-                case GameNames.GhostExile:
+                case GameNames.ghost_exile:
                     var parametersGhostExile = new ParametersViewModelGhostExile(model);
                     return new GameSettingsVersionListVM(model, errorUI)
                     {
@@ -539,7 +539,7 @@ namespace InteractiveGameClientWPF.Feature
                     };
 
 
-                case GameNames.Hytale:
+                case GameNames.hytale:
                     var parametersHytale = new ParametersViewModelHytale(model);
                     return new GameSettingsHytaleVM(model, errorUI)
                     {
@@ -547,7 +547,7 @@ namespace InteractiveGameClientWPF.Feature
                         MenuViewModel = new MenuVM(parametersHytale, model, false),
                     };
 
-                case GameNames.Pratfall:
+                case GameNames.pratfall:
                     var parametersPratfall = new ParametersViewModelPratfall(model);
                     return new GameSettingsVersionListVM(model, errorUI)
                     {
@@ -555,7 +555,7 @@ namespace InteractiveGameClientWPF.Feature
                         MenuViewModel = new MenuVM(parametersPratfall, model, false),
                     };
 
-                case GameNames.SuperGolf:
+                case GameNames.sbgolf:
                     var parametersSuperGolf = new ParametersViewModelSuperGolf(model);
                     return new GameSettingsVersionListVM(model, errorUI)
                     {
@@ -563,7 +563,7 @@ namespace InteractiveGameClientWPF.Feature
                         MenuViewModel = new MenuVM(parametersSuperGolf, model, false),
                     };
 
-                case GameNames.Zomboid:
+                case GameNames.zomboid:
                     var parametersZomboid = new ParametersZomboidVM(model);
                     var menuVMZomboid = new MenuVM(parametersZomboid, model, false);
 
@@ -574,7 +574,7 @@ namespace InteractiveGameClientWPF.Feature
                         SteamModURL = "https://steamcommunity.com/sharedfiles/filedetails/?id=3782184255",
                     };
 
-                case GameNames.GTA5_Modes:
+                case GameNames.gta5_modes:
                     var parametersGTA5Modes = new ParametersVM_GTA5_Modes(model);
                     var menuVMGTA5_Modes = new MenuVM(parametersGTA5Modes, model, false);
                     // A model that is not GameSettingsModelModes reaches the constructor as null.
@@ -584,7 +584,7 @@ namespace InteractiveGameClientWPF.Feature
                         MenuViewModel = menuVMGTA5_Modes,
                     };
 
-                case GameNames.DoomEternal:
+                case GameNames.doom_eternal:
                     var parametersDoomEternal = new ParametersViewModelDoomEternal(model);
                     return new GameSettingsVersionListVM(model, errorUI)
                     {
@@ -592,7 +592,7 @@ namespace InteractiveGameClientWPF.Feature
                         MenuViewModel = new MenuVM(parametersDoomEternal, model, false),
                     };
 
-                case GameNames.GTA_SA_DE:
+                case GameNames.gta_sa_de:
                     var parametersGTA_SA_DE = new ParametersViewModelGTA_SA_DE(model);
                     return new GameSettingsVersionListVM(model, errorUI)
                     {

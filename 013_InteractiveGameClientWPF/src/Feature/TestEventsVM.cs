@@ -24,7 +24,7 @@ namespace InteractiveGameClientWPF.Feature
         private readonly ITriggerEvent trigger;
         private readonly Action<string> errorUI;
         private string selectedGameID;
-        private GameNames selectedGameIdEnum = GameNames.CHAOS_TRICKS;
+        private GameNames selectedGameIdEnum = GameNames.is_empty;
         /// <summary>
         /// Serialises test runs and freeing of the last used game so that two runs never switch
         /// games or start apps at the same time.
@@ -114,17 +114,15 @@ namespace InteractiveGameClientWPF.Feature
             // event rather than a real viewer action.
             var result = new EventData(
                 transactionId: EventData.GenerateTestTransactionId(),
-                userName: username,
-                giftId: 399,
+                username: username,
+                cost: 399,
                 eventId: data.ID,
-                gameId: gameID,
+                gameName: gameID,
                 eventName: data.Text,
-                platformName: "test platform",
-                visualPlatformName: "test points",
-                isGift: false,
-                checkEventSetting: true,
-                useGiftMultiplier: false,
-                groupSessionId: ""
+                platformEmitter: "test platform",
+                eventCurrency: "test points",
+                isTikTokEvent: false,
+                isTestEvent: true
             );
 
             return result;
@@ -189,17 +187,15 @@ namespace InteractiveGameClientWPF.Feature
 
             var eventData = new EventData(
                 transactionId: EventData.GenerateTestTransactionId(),
-                userName: TestUsername,
-                giftId: 499,
+                username: TestUsername,
+                cost: 499,
                 eventId: eventId,
-                gameId: gameEnum.ToString(),
+                gameName: gameEnum.ToString(),
                 eventName: data.DisplayedName,
-                platformName: "test platform",
-                visualPlatformName: "test points",
-                isGift: true,
-                checkEventSetting: true,
-                useGiftMultiplier: false,
-                groupSessionId: ""
+                platformEmitter: "test platform",
+                eventCurrency: "test points",
+                isTikTokEvent: true,
+                isTestEvent: true
             );
 
             RunActivateEventTask(eventData, gameEnum, 0, "CmdActivateTestEventFromTikTokPage");
@@ -284,7 +280,7 @@ namespace InteractiveGameClientWPF.Feature
                     {
                         // These two games ask the user before starting the helper app. All other
                         // games start it without asking.
-                        if (gameEnum != GameNames.X14 && gameEnum != GameNames.STALKER_ANOMALY)
+                        if (gameEnum.ToString() != "X14" && gameEnum != GameNames.stalker_anom)
                         {
                             HelperLog.LogWithConsole($"TestEventsVM stage running plugins");
                             bool pluginStarted = await plugin.RunApp();
@@ -327,7 +323,7 @@ namespace InteractiveGameClientWPF.Feature
 
                     // Callbacks are turned off so test events do not produce the reactions that
                     // real events do.
-                    await trigger.TriggerEvent(data, shotCallbacks: false);
+                    await trigger.TriggerEvent(data, needInitCustom: false);
 
                     HelperLog.LogWithConsole($"TestEventsVM ends");
                 }
@@ -342,7 +338,7 @@ namespace InteractiveGameClientWPF.Feature
 
         public GameNames LastTestedGame()
         {
-            return lastUsedVM?.NameEnum ?? GameNames.CHAOS_TRICKS;
+            return lastUsedVM?.NameEnum ?? GameNames.is_empty;
         }
 
         public async Task FreeLastUsedVM()
@@ -484,7 +480,7 @@ namespace InteractiveGameClientWPF.Feature
                 UseRedRightButton = true
             };
 
-            var popup = new GetResultWindow(resultModel, canClose: true);
+            var popup = new GetResultWindow(resultModel);
             popup.ShowDialog();
 
             // Closing the window without choosing an answer counts as "no".
@@ -525,7 +521,7 @@ namespace InteractiveGameClientWPF.Feature
                 UseRedRightButton = true
             };
 
-            var popup = new GetResultWindow(resultModel, canClose: true);
+            var popup = new GetResultWindow(resultModel);
             popup.ShowDialog();
 
             if (resultModel.Result.HasValue == false)
@@ -547,7 +543,7 @@ namespace InteractiveGameClientWPF.Feature
         /// </summary>
         public void ReloadSelectedGameEvents()
         {
-            if (selectedGameIdEnum == GameNames.CHAOS_TRICKS)
+            if (selectedGameIdEnum == GameNames.is_empty)
             {
                 return;
             }

@@ -167,13 +167,13 @@ namespace InteractiveGameClientWPF.Feature
             // Only ChaosCraft single-event triggers depend on the event-type preset. A missing
             // model or any exception falls back to enabled, so a preset failure never blocks
             // triggers.
-            if (gameInfo.NameEnum != GameNames.ChaosCraft || IsCategoryEvent)
+            if (gameInfo.NameEnum != GameNames.ugc || IsCategoryEvent)
             {
                 return true;
             }
             try
             {
-                var model = GameInfoProvider.GetInstance().GetEventTypeModel(GameNames.ChaosCraft);
+                var model = GameInfoProvider.GetInstance().GetEventTypeModel(GameNames.ugc);
                 if (model == null)
                 {
                     return true;
@@ -360,12 +360,12 @@ namespace InteractiveGameClientWPF.Feature
         /// </summary>
         private Func<KeyValuePair<string, int>, bool> GenerateEventsFilter(IGameInfo gameInfo)
         {
-            if (gameInfo.GameID == GameNames.ChaosCraft.ToString())
+            if (gameInfo.GameID == GameNames.ugc.ToString())
             {
                 return item =>
                 {
                     var isEventEnabled = true;
-                    var model = GameInfoProvider.GetInstance().GetEventTypeModel(GameNames.ChaosCraft);
+                    var model = GameInfoProvider.GetInstance().GetEventTypeModel(GameNames.ugc);
                     if (model != null)
                     {
                         if (isFirstLoad)

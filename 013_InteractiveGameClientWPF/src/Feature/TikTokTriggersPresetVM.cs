@@ -40,7 +40,7 @@ namespace InteractiveGameClientWPF.Feature
             {
                 // saveChanges is false because the value was just read from settings, so writing
                 // it back would be redundant.
-                ChangeSelectedPreset(gameInfo.GetCommonGameSettings().SelectedTikTokTriggersPreset, saveChanges: false);
+                ChangeSelectedPreset(gameInfo.GetCommonGameSettings().SelectedTikTokTriggersPreset, saveToStorage: false);
             }
         }
 

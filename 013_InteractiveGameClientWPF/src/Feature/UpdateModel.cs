@@ -125,7 +125,7 @@ namespace InteractiveGameClientWPF.Feature
             }, HelperLog.Log);
             resultDict = resultDict ?? new Dictionary<string, string>();
             HelperLog.LogDebugWithConsole("InitUpdateDict end");
-            return (state == HelperUpdater.DownloadState.Error, resultDict);
+            return (state == HelperUpdater.DownloadState.error, resultDict);
         }
 
         private Dictionary<string, string> GetUpdateExternalToolsDict(IUpdateSettings updateSettings)
@@ -362,7 +362,7 @@ namespace InteractiveGameClientWPF.Feature
                     await LogUI_Progress(percent);
                 }
             }, HelperLog.Log));
-            if (result == HelperUpdater.DownloadState.Error)
+            if (result == HelperUpdater.DownloadState.error)
             {
                 LogUI?.Invoke(Lang.Instance.UpdateFail.Trans);
             }
@@ -409,7 +409,7 @@ namespace InteractiveGameClientWPF.Feature
                     await LogUI_Progress(percent);
                 }
             }, HelperLog.Log));
-            if (result == HelperUpdater.DownloadState.Error || isFailed)
+            if (result == HelperUpdater.DownloadState.error || isFailed)
             {
                 LogUI?.Invoke(Lang.Instance.UpdateFail.Trans);
                 return (false, string.Empty);
@@ -493,7 +493,7 @@ namespace InteractiveGameClientWPF.Feature
                     await LogUI_Progress(percent);
                 }
             }, HelperLog.Log));
-            if (result == HelperUpdater.DownloadState.Error)
+            if (result == HelperUpdater.DownloadState.error)
             {
                 LogUI?.Invoke(Lang.Instance.UpdateFail.Trans);
                 return false;
@@ -506,7 +506,7 @@ namespace InteractiveGameClientWPF.Feature
         {
             if (name.StartsWith("pack_"))
             {
-                return GameNames.ModsPacksToLoad;
+                return GameNames.is_empty;
             }
 
             foreach (var gameName in Enum.GetNames(typeof(GameNames)))
@@ -517,7 +517,7 @@ namespace InteractiveGameClientWPF.Feature
                 }
             }
 
-            return GameNames.ModsPacksToLoad;
+            return GameNames.is_empty;
         }
 
         private async Task DownloadModUpdates()
@@ -554,7 +554,7 @@ namespace InteractiveGameClientWPF.Feature
                     {
                         // multi-mod pack support
                         gameName = GetNameFromComplexModKey(name);
-                        if (gameName == GameNames.ModsPacksToLoad)
+                        if (gameName == GameNames.is_empty)
                         {
                             var message = $"Can't find the game with name {name}";
                             LogUI?.Invoke(message);

@@ -64,7 +64,7 @@ namespace InteractiveGameClientWPF.Feature
 
     public Action<bool> onIsEventsPausedChanged;
 
-    public WebSocketUGC_Sender(int port, string room = "/chaostricks") : base(GameNames.UnityChaosGameChallenger, port, room) { }
+    public WebSocketUGC_Sender(int port, string room = "/chaostricks") : base(GameNames.ugc, port, room) { }
 
     public bool IsTargetWindowActive => CaptureWindowUtility.IsCapturedWindowActive();
 
@@ -154,8 +154,8 @@ namespace InteractiveGameClientWPF.Feature
         var costPresetsService = ServiceProvider.GetInstance().GetCostsPresetService();
 
         // Deep clones so later changes to the service's presets do not alter these shared copies.
-        averageJumpscarePreset = costPresetsService.GetGameAveragePreset(GameNames.LargeGame.ToString(), "").DeepClone();
-        averageUGC_Preset = costPresetsService.GetGameAveragePreset(GameNames.UnityChaosGameChallenger.ToString(), "").DeepClone();
+        averageJumpscarePreset = costPresetsService.GetGameAveragePreset(GameNames.jumpscare.ToString(), "").DeepClone();
+        averageUGC_Preset = costPresetsService.GetGameAveragePreset(GameNames.ugc.ToString(), "").DeepClone();
       }
       catch (Exception err)
       {
@@ -337,7 +337,7 @@ namespace InteractiveGameClientWPF.Feature
       // ResetPluginRequestedConfigsState.
       isPluginRequestedConfigs = true;
 
-      ParametersModelUGC parameters = GameInfoProvider.GetInstance().GetGameParameters<ParametersModelUGC>(GameNames.UnityChaosGameChallenger);
+      ParametersModelUGC parameters = GameInfoProvider.GetInstance().GetGameParameters<ParametersModelUGC>(GameNames.ugc);
       if (parameters != null)
       {
         SendAlertAnimationChangedEvent(parameters.IsEnabledAlertAnimation);
@@ -390,7 +390,7 @@ namespace InteractiveGameClientWPF.Feature
 
         waitingWindowTask = Task.Run(async () =>
         {
-          IGameInfo gameInfo = GameInfoProvider.GetInstance().GetGameInfo(GameNames.UnityChaosGameChallenger);
+          IGameInfo gameInfo = GameInfoProvider.GetInstance().GetGameInfo(GameNames.ugc);
           bool isWindowNotifyShown = false;
           bool isEventsPaused = false;
 

@@ -185,7 +185,7 @@ namespace InteractiveGameClientWPF.HelperUI
       return new Uri(string.IsNullOrEmpty(innerFolder) ? HelperUpdater.GetAppPath(path) : HelperUpdater.GetAppPath(innerFolder, path), UriKind.Absolute);
     }
 
-    public static void SafeCancelToken(CancellationTokenSource tokenSource)
+    public static void SafeCancelToken(this CancellationTokenSource tokenSource)
     {
       try {
         // Cancel runs registered callbacks synchronously. Their exceptions arrive bundled in an
@@ -212,7 +212,7 @@ namespace InteractiveGameClientWPF.HelperUI
                                  new EncoderReplacementFallback("_"),
                                  new DecoderReplacementFallback("_"));
 
-    public static string ConvertToValidUTF8(string s)
+    public static string ConvertToValidUTF8(this string s)
     {
       try {
         byte[] fixedBytes = utf8Encoder.GetBytes(s);

@@ -156,12 +156,12 @@ namespace InteractiveGameClientWPF.Service
             }
         }
 
-        private void OnTikTokConnected()
+        private async Task OnTikTokConnected()
         {
             ChangeConnectionStatus(ConnectionStatus.Connected, IntegrationPlatform.TikTok);
         }
 
-        private void OnTikTokDisconnected()
+        private async Task OnTikTokDisconnected()
         {
             ChangeConnectionStatus(ConnectionStatus.Disconnected, IntegrationPlatform.TikTok);
         }
@@ -647,10 +647,8 @@ namespace InteractiveGameClientWPF.Service
                                            Tools.UndefinedError,
                                            e.PlatformEmitter,
                                            e.EventCurrency,
-                                           isRedeemed: false,
-                                           isEventGame: false,
-                                           e.ExtraInfo,
-                                           needShowGameRunning: false)
+                                           e.IsTikTokEvent,
+                                           extraInfo: e.ExtraInfo)
                 {
                     UsernameNotFiltered = e.UsernameNotFiltered
                 })

@@ -20,7 +20,7 @@ namespace InteractiveGameClientWPF.Service
         {
             if (string.IsNullOrEmpty(gameId))
             {
-                return GameNames.AllGames.ToString();
+                return GameNames.is_empty.ToString();
             }
             if (gameId == "latest" || gameId == "last_session")
             {

@@ -36,8 +36,8 @@ namespace InteractiveGameClientWPF.Service
 
         SessionState IGameSession.CurrentSessionState => currentSessionState;
 
-        private GameNames currentGame = GameNames.AllGames;
-        private GameNames latestGame = GameNames.AllGames;
+        private GameNames currentGame = GameNames.is_empty;
+        private GameNames latestGame = GameNames.is_empty;
         private SessionState currentSessionState = SessionState.stopped;
 
         private async Task<SessionOperationState> SetSessionState(SessionState state)
@@ -65,7 +65,7 @@ namespace InteractiveGameClientWPF.Service
             {
                 // Any failed call, even a pause or stop, resets the session to stopped with no
                 // game. latestGame is kept, so the "latest" alias still resolves.
-                currentGame = GameNames.AllGames;
+                currentGame = GameNames.is_empty;
                 currentSessionState = SessionState.stopped;
             }
             

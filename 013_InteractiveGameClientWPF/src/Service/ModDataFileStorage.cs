@@ -26,8 +26,8 @@ namespace InteractiveGameClientWPF.Service
             fullModDataFolder = HelperUpdater.GetAppPath(HelperUpdater.NameDataFolder, HelperUpdater.NameModDataFolder);
             versions = new Dictionary<GameNames, IVersionProvider>
             {
-                { GameNames.MinecraftFabricJava, new MinecraftFabricVP() },
-                { GameNames.Hytale, new HytaleVP() },
+                { GameNames.mc_fabric, new MinecraftFabricVP() },
+                { GameNames.hytale, new HytaleVP() },
             };
         }
         public string GetEventsOrNull(GameNames game, string version, int apiVersion)

@@ -182,7 +182,7 @@ namespace InteractiveGameClientWPF.Service
             List<string> targetEvents = new List<string>();
             int limit = GetCustomEventsLimit(gameInfo.NameEnum, isSub);
             var triggers = await config.GetCustomEventsTriggersCopyAsync(
-                    limit: limit, 
+                    itemsLimit: limit, 
                     filter: s => s.CanBeTriggered(gameInfo));
 
             List<TikTokTriggerSource> finalTriggersToCallEvent = new List<TikTokTriggerSource>();
@@ -704,7 +704,7 @@ namespace InteractiveGameClientWPF.Service
 
             // For this game the stop command and the statistics flush are skipped. Only the
             // statistics timer is cancelled.
-            if (GameNames.necromancer == currentGame)
+            if (currentGame.ToString() == "necromancer")
             {
                 return;
             }

@@ -106,7 +106,7 @@ namespace InteractiveGameClientWPF.Service
                 HelperUpdater.DownloadState downloadState = await HelperUpdater.DownloadFile(await HerokuHelper.GetVersionsUrl(), UpdateSettingsFactory.VersionsDownloadFinished, HelperLog.LogWithConsole, null, true, 30);
 
                 // Unsuccessful, but not error. Init default settings over internal
-                if (downloadState == HelperUpdater.DownloadState.Failed)
+                if (downloadState == HelperUpdater.DownloadState.error)
                 {
                     HelperLog.LogWithConsole($"GetUpdateSettings result: {downloadState}");
                     await UpdateSettingsFactory.InitSettings("");

@@ -54,9 +54,9 @@ namespace InteractiveGameClientWPF.Utility
                     bitmap.Freeze();
                     bitmapRes = bitmap;
                 });
-            }, HelperLog.LogWithConsole, null, throwIfExcept: true, timeoutInSec: 30);
+            }, HelperLog.LogWithConsole, null, timeoutInSec: 30);
 
-            if (result != HelperUpdater.DownloadState.Done)
+            if (result != HelperUpdater.DownloadState.finished)
             {
                 HelperLog.LogWithConsole($"Failed downloading {url} with state {result}");
                 return null;
@@ -88,9 +88,9 @@ namespace InteractiveGameClientWPF.Utility
                     bitmap.Freeze();
                     bitmapRes = bitmap;
                 });
-            }, HelperLog.LogWithConsole, null, throwIfExcept: true, timeoutInSec: timeoutInSec);
+            }, HelperLog.LogWithConsole, null, timeoutInSec: timeoutInSec);
 
-            if (result != HelperUpdater.DownloadState.Done)
+            if (result != HelperUpdater.DownloadState.finished)
             {
                 HelperLog.LogWithConsole($"Failed downloading {url} with state {result}");
                 return null;

@@ -155,7 +155,7 @@ namespace InteractiveGameClientWPF.Service.ChannelPoints {
                     gameConfig = JsonConvert.DeserializeObject<PointsGameConfig>(await sr.ReadToEndAsync()) ?? new PointsGameConfig();
                     // Random point events are always forced off for this game, whatever the file
                     // says.
-                    if(gameID == GameNames.TnaOddBurial) { // special for fail burial
+                    if(gameID.ToString() == "TnaOddBurial") { // special for fail burial
                         gameConfig.IsRandomPointEventsEnabled = false;
                     }
                     // The config is cached before filtering and name filling. The same object

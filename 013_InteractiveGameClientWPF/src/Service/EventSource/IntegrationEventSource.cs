@@ -275,7 +275,7 @@ namespace InteractiveGameClientWPF.Service.EventSource
             {
                 gameId = game.ToString(),
                 status = status,
-                lastSessionExists = gameSessionService.LatestSessionGame != GameNames.None
+                lastSessionExists = gameSessionService.LatestSessionGame != GameNames.is_empty
             };
             externalEventsService.SendExternalEvent("change_integration_status", new ChangeIntegrationStatus(eventData));
         }
@@ -283,7 +283,7 @@ namespace InteractiveGameClientWPF.Service.EventSource
         private Task OnTwitchConnected()
         {
             var lastGame = ServiceProvider.GetInstance().GetGameSessionService().LatestSessionGame;
-            if (lastGame != GameNames.None)
+            if (lastGame != GameNames.is_empty)
             {
                 ServiceProvider.GetInstance().GetEventEmitterService().TriggerEvent_OnTwitchSourceConnected(this, lastGame);
             }
@@ -303,7 +303,7 @@ namespace InteractiveGameClientWPF.Service.EventSource
             try
             {
                 var lastGame = ServiceProvider.GetInstance().GetGameSessionService().LatestSessionGame;
-                if (lastGame != GameNames.None)
+                if (lastGame != GameNames.is_empty)
                 {
                     ServiceProvider.GetInstance().GetEventEmitterService().TriggerEvent_OnTwitchSourceDisconnected(this, lastGame);
                 }
@@ -321,7 +321,7 @@ namespace InteractiveGameClientWPF.Service.EventSource
         private Task OnTikTokConnected()
         {
             var lastGame = ServiceProvider.GetInstance().GetGameSessionService().LatestSessionGame;
-            if (lastGame != GameNames.None)
+            if (lastGame != GameNames.is_empty)
             {
                 ServiceProvider.GetInstance().GetEventEmitterService().TriggerEvent_OnTikTokSourceConnected(this, lastGame);
             }
@@ -335,7 +335,7 @@ namespace InteractiveGameClientWPF.Service.EventSource
         private Task OnTikTokDisconnected()
         {
             var lastGame = ServiceProvider.GetInstance().GetGameSessionService().LatestSessionGame;
-            if (lastGame != GameNames.None)
+            if (lastGame != GameNames.is_empty)
             {
                 ServiceProvider.GetInstance().GetEventEmitterService().TriggerEvent_OnTikTokSourceDisconnected(this, lastGame);
             }

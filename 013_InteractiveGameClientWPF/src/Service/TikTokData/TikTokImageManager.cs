@@ -42,7 +42,7 @@ namespace InteractiveGameClientWPF.Service.TikTokData
         {
             // The type goes straight into the resource name, e.g. "like" gives
             // tiktok_trigger_like.png.
-            var result = Tools.SafeLoadImage($"pack://application:,,,/Resources/ConfigImages/tiktok_trigger_{triggerType}.png");
+            var result = Tools.SafeLoadImage($"pack://application:,,,/Resources/ConfigImages/tiktok_trigger_{triggerType}.png", System.UriKind.Absolute);
             if (result == null)
             {
                 HelperLog.LogWithConsole($"TikTokImageManager error: not found image {triggerType}");

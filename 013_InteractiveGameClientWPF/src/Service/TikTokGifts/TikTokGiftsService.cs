@@ -227,7 +227,7 @@ namespace InteractiveGameClientWPF.Service.TikTokGifts
                 null,
                 true,
                 30);
-            if (state != HelperUpdater.DownloadState.COMPLETED)
+            if (state != HelperUpdater.DownloadState.finished)
             {
                 HelperLog.LogWithConsole($"TikTokGiftsService->DownloadActualGiftsInfo error: status {state}");
                 return [];

@@ -45,7 +45,7 @@ public class TikTokHerokuAPIService
         }
         else
         {
-            throw new Exception($"GetTikTokSignData got wrong request status {result.StatusCode}, content {resultJson}");
+            throw new System.Exception($"GetTikTokSignData got wrong request status {result.StatusCode}, content {resultJson}");
         }
     }
 

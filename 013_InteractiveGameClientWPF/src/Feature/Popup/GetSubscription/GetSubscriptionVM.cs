@@ -54,7 +54,7 @@ namespace InteractiveGameClientWPF.Feature.Popup.GetSubscription
                 // Unlike the manage flow, the status poll starts before the browser opens; neither
                 // waits for it to finish.
                 ss.StartCheckingSubStatusTask(); // No awaiting
-                Tools.SafeOpenUrl(url, openInIntegratedBrowser: true);
+                Tools.SafeOpenUrl(url, true);
                 // Shows a short corner notice for this message, prefixed with the
                 // copy-to-clipboard label.
                 NotifyWindow.CreateAndShow_CopyToClipboardPopup(Lang.Instance.OpenSubURLMessage.Trans);

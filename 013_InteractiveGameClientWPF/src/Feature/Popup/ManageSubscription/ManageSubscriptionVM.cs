@@ -56,7 +56,7 @@ namespace InteractiveGameClientWPF.Feature.Popup.ManageSubscription
                 }
                 // The status poll starts only after a non-empty URL has been opened, without
                 // waiting for it to finish.
-                Tools.SafeOpenUrl(url, openInIntegratedBrowser: true);
+                Tools.SafeOpenUrl(url, true);
                 ss.StartCheckingSubStatusTask(); // No awaiting
             }
             catch (Exception e)

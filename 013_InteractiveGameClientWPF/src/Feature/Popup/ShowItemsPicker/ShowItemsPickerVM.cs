@@ -265,7 +265,7 @@ namespace InteractiveGameClientWPF.Feature.Popup.ShowItemsPicker
             wnd.ShowDialog();
             // If the dialog closes without a choice, the answer counts as "no" and the picker
             // stays open.
-            if (resultVM.Result.IsHasValue == false)
+            if (resultVM.Result.HasValue == false)
             { 
                 HelperLog.LogWithConsole($"ShowItemsPickerVM->ShowClosingConfirmation: ended without choice");
                 return false;

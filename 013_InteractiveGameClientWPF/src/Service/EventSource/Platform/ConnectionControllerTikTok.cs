@@ -116,7 +116,7 @@ namespace InteractiveGameClientWPF.Service.EventSource.Platform
             else
             {
                 isBrowserTikTokRun = false;
-                await tiktokController.StartListenChat(nickname, getHistory: false);
+                await tiktokController.StartListenChat(nickname);
                 HelperLog.LogWithConsole($"{nameof(ConnectionControllerTikTok)}->{nameof(Connect)} waiting ws connection");
                 try
                 {
@@ -189,7 +189,7 @@ namespace InteractiveGameClientWPF.Service.EventSource.Platform
             if (UseBrowserMode())
             {
                 isBrowserTikTokRun = true;
-                tikTokBrowserController.StopListenChat("RestartTikTokController", force: true);
+                tikTokBrowserController.StopListenChat("RestartTikTokController", closeBrowser: true);
                 await tikTokBrowserController.StartListenChat(
                     nickname, OnConnectedSafe, OnDisconnectedSafe);
             }
@@ -201,7 +201,7 @@ namespace InteractiveGameClientWPF.Service.EventSource.Platform
                 await tiktokController.StopListenChat("RestartTikTokController task")
                     .FireAndForgetSafeAsync(HelperLog.LogWithConsole);
 
-                await tiktokController.StartListenChat(nickname, getHistory: false);
+                await tiktokController.StartListenChat(nickname);
                 bool connected = await tiktokController.WaitConnection();
                 if (!connected)
                 {
@@ -259,7 +259,7 @@ namespace InteractiveGameClientWPF.Service.EventSource.Platform
                     if (tikTokBrowserController.isConnected ||
                         tikTokBrowserController.isConnecting)
                     {
-                        tikTokBrowserController.StopListenChat($"{nameof(ConnectionControllerTikTok)}->{nameof(Disconnect)}", force: true);
+                        tikTokBrowserController.StopListenChat($"{nameof(ConnectionControllerTikTok)}->{nameof(Disconnect)}", closeBrowser: true);
                     }
                 }
             }

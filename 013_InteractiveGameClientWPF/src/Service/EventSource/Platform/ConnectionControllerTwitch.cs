@@ -91,7 +91,7 @@ namespace InteractiveGameClientWPF.Service.EventSource.Platform
 
                     try
                     {
-                        var eventsAnswer = await HerokuHelper.GetEvents(settings.GUID);
+                        var eventsAnswer = await HerokuHelper.GetEvents(settings.GUID, null);
                         if (eventsAnswer?.Events?.Length > 0)
                         {
                             events.Enqueue(eventsAnswer);

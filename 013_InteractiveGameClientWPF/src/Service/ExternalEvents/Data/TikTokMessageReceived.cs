@@ -19,7 +19,7 @@ namespace InteractiveGameClientWPF.Service.ExternalEvents.Data
         [JsonProperty] protected string username;
         [JsonProperty] protected string text;
 
-        public TikTokMessageReceived(string triggerType, int cost, int count, string username, string text)
+        public TikTokMessageReceived(string triggerType, int cost, int count, string username, string text = null)
         {
             this.triggerType = triggerType;
             this.cost = cost;

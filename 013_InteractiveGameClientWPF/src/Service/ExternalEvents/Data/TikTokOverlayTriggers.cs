@@ -49,7 +49,7 @@ namespace InteractiveGameClientWPF.Service.ExternalEvents.Data
             {
                 IGameSession gameSessionService = ServiceProvider.GetInstance().GetGameSessionService();
                 var session = gameSessionService.CurrentSessionGame;
-                if (session == GameNames.None || !gameSessionService.IsSessionStarted)
+                if (session == GameNames.is_empty || !gameSessionService.IsSessionStarted)
                 {
                     HelperLog.LogWithConsole("TikTokOverlayTriggers->Init, session not started, use empty triggers");
                     triggersList = new List<TriggerData>();

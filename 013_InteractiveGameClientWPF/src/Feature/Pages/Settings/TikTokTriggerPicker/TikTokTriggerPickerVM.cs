@@ -665,7 +665,7 @@ namespace InteractiveGameClientWPF.Feature.Pages.Settings.TikTokTriggerPicker
 
             var targets = GetFilteredAvailableItems()
                 .Select(item => new SearchMultiWordsItem<IGiftItem>(item.DisplayedName,
-                    item.DisplayedName?.Split(' '), item, userData: 0)).ToImmutableArray();
+                    item.DisplayedName?.Split(' '), item, customPriority: 0)).ToImmutableArray();
 
             var asyncTask = new Task(async () =>
             {
@@ -1186,7 +1186,7 @@ namespace InteractiveGameClientWPF.Feature.Pages.Settings.TikTokTriggerPicker
 
             var targets = availableComboBoxEvents
                 .Select(item => new SearchMultiWordsItem<IComboBoxItem>(item.DisplayedName,
-                    item.DisplayedName?.Split(' '), item, userData: 0)).ToImmutableArray();
+                    item.DisplayedName?.Split(' '), item, customPriority: 0)).ToImmutableArray();
 
             var asyncTask = new Task(async () =>
             {

@@ -33,7 +33,7 @@ namespace InteractiveGameClientWPF.Feature.Pages.Settings.Menu.InstallMenu.Butto
             // Read once for the popup. The call below reads Url again, so a dynamic source is
             // invoked twice.
             string clipboardCopyText = Url;
-            Tools.SafeOpenUrl(Url);
+            Tools.SafeOpenUrl(Url, true);
             NotifyWindow.CreateAndShow_CopyToClipboardPopup(clipboardCopyText);
             return Task.CompletedTask;
         }
