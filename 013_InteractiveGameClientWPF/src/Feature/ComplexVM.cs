@@ -350,7 +350,7 @@ namespace InteractiveGameClientWPF.Feature
                     RunUpdateServerAppVersionTask();
                 });
             })
-                .FireAndForgetSafeAsync(errorHandler: null);
+                .FireAndForgetSafeAsync(handler: null);
         }
 
         /// <summary>
@@ -446,7 +446,7 @@ namespace InteractiveGameClientWPF.Feature
                 return;
             }
             GameSettingsVM vm = GameInfoProvider.GetInstance().GetGameVM(gameNameState);
-            if (SessionStateEnum.STARTED == gameSession.CurrentSessionState)
+            if (SessionState.started == gameSession.CurrentSessionState)
             {
                 vm.SendStatusToExternalApps(status: "start");
             }

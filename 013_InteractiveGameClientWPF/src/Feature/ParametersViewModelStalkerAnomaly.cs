@@ -25,7 +25,7 @@ namespace InteractiveGameClientWPF.Feature
 
 		/// <summary>
 		/// The base class is keyed by the game's name string, so this panel is tied to the
-		/// STALKERANOMALY entry of GameNames.
+		/// stalker_anom entry of GameNames.
 		/// </summary>
 		public ParametersViewModelStalkerAnomaly(IGameInfo info) : base(GameNames.stalker_anom.ToString())
 		{

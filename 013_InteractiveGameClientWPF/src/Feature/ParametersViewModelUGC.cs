@@ -3,7 +3,7 @@ using InteractiveGameClientWPF.Extension;
 using InteractiveGameClientWPF.Feature.Pages.Settings.Game.UnityGameChallenger;
 using InteractiveGameClientWPF.HelperUI;
 using InteractiveGameClientWPF.Service;
-using MacrosUtility;
+using Keyboard = MacrosUtility.Keyboard;
 using System;
 using System.Collections.ObjectModel;
 using System.IO;

@@ -241,7 +241,7 @@ namespace InteractiveGameClientWPF.Feature
 				var sessionService = ServiceProvider.GetInstance().GetGameSessionService();
 				// Counts as started only when the session reached Target, the session belongs to
 				// this game, and Twitch is connected.
-				return sessionService.CurrentSessionState == GameSession.SessionState.Target
+				return sessionService.CurrentSessionState == SessionState.started
 					&& sessionService.CurrentSessionGame == gameName && ServiceProvider.GetInstance().GetIntegrationEventSource().IsTwitchConnected;
 			}
 		}
@@ -251,7 +251,7 @@ namespace InteractiveGameClientWPF.Feature
 			get
 			{
 				var sessionService = ServiceProvider.GetInstance().GetGameSessionService();
-				return sessionService.CurrentSessionState == GameSession.SessionState.Target
+				return sessionService.CurrentSessionState == SessionState.started
 				       && sessionService.CurrentSessionGame == gameName && ServiceProvider.GetInstance().GetIntegrationEventSource().IsTikTokConnected;
 			}
 		}

@@ -1244,6 +1244,8 @@ namespace InteractiveGameClientWPF.HelperUI
         [JsonProperty]
         public Text TikTokPickerWindowCostText { get; private set; }
         [JsonProperty]
+        public Text TikTokPickerSelectedItemsText { get; private set; }
+        [JsonProperty]
         public Text TikTokSelectTrigger { get; private set; }
         [JsonProperty]
         public Text TikTokGiftTriggerText { get; private set; }

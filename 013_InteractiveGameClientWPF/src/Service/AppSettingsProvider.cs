@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace InteractiveGameClientWPF.Service
 {
-    public class AppSettingsProvider
+    public class AppSettingsProvider : IAppSettingsProvider
     {
         /// <summary>
         /// Lazy defaults to thread-safe creation, so every caller gets the same instance.

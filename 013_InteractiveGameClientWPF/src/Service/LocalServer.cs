@@ -72,7 +72,7 @@ namespace InteractiveGameClientWPF.Service
         {
             // The token is cancelled before the listener stops, so the loop sees cancellation when
             // GetContext fails.
-            SafeCancelToken(tokenSource);
+            tokenSource.SafeCancelToken();
             tokenSource = null;
             if (listener != null)
             {

@@ -22,8 +22,8 @@ namespace InteractiveGameClientWPF.Service.ExternalEvents.Data
             data = new IntegrationStatusData()
             {
                 gameId = session.CurrentSessionGame.ToString(),
-                status = session.CurrentSessionState == GameSessionState.Stopped ? STATUS_START : STATUS_STOP,
-                lastSessionExists = session.LatestSessionGame != GameManager.BACKGROUND_GAME_ID
+                status = session.CurrentSessionState == SessionState.stopped ? STATUS_START : STATUS_STOP,
+                lastSessionExists = session.LatestSessionGame != GameNames.is_empty
             };
         }
 

@@ -33,7 +33,7 @@ namespace InteractiveGameClientWPF.Service.ExternalEvents.Data
         {
             try
             {
-                GameVM gameVM = GameInfoProvider.GetInstance().GetGameVM(id);
+                var gameVM = GameInfoProvider.GetInstance().GetGameVM(id);
                 return gameVM?.IsInstalled == true;
             }
             catch(Exception ex)
@@ -58,7 +58,7 @@ namespace InteractiveGameClientWPF.Service.ExternalEvents.Data
                             try
                             {
                                 gameDataArray = ((GameNames[])Enum.GetValues(typeof(GameNames)))
-                                    .Where(id => id != GameManager.BACKGROUND_GAME_ID)
+                                    .Where(id => id != GameNames.is_empty)
                                     .Select(id => new GameInstallData()
                                     {
                                         id = id.ToString(),

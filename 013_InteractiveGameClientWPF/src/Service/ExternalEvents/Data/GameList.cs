@@ -39,7 +39,7 @@ namespace InteractiveGameClientWPF.Service.ExternalEvents.Data
                             try
                             {
                                 gameDataArray = ((GameNames[])Enum.GetValues(typeof(GameNames)))
-                                    .Where(id => id != GameManager.BACKGROUND_GAME_ID)
+                                    .Where(id => id != GameNames.is_empty)
                                     .Select(id => new GameData()
                                     {
                                         id = id.ToString(),
