@@ -366,7 +366,7 @@ namespace StreamerConfigUtility
             SaveCustomPresetFile(newPresetFileName, resultConfig);
 
             // Сохранить пресет в сохранённых (создать сохранённый)
-            presetService.AddPreset(new GamePreset { GameID = gameId, PresetFileName = newPresetFileName, PresetName = presetName });
+            presetService.AddPreset(new GamePreset { GameID = gameId, GameModeID = modeId, PresetFileName = newPresetFileName, PresetName = presetName });
             // Here the index entry is saved before the disabled-cost file is copied, so a failed
             // copy still leaves a usable preset that uses the 125 fallback.
             presetService.SaveGamePresetData(customPresetFolder);

@@ -34,10 +34,8 @@ namespace HelperIO
                 "ChaosTricks.exe.WebView2",
                 "runtimes",
             };
-            // Matching is on the trimmed, lower-cased name, so every entry here must already be
-            // lower case; the mixed-case "ChaosTricks.exe.WebView2" can never match and that
-            // folder is still walked.
-            return ignoredNames.Contains(name.Trim().ToLower());
+            // Matching is on the trimmed name, ignoring case.
+            return ignoredNames.Contains(name.Trim(), StringComparer.OrdinalIgnoreCase);
         }
 
         private bool IsIgnoredFileMD5(string path)
