@@ -12,7 +12,16 @@ namespace Core.Tests
 {
     static class Files
     {
-        public static string NewDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "core_" + Guid.NewGuid().ToString("N"))).FullName;
+        /// <summary>Scratch folders of one run, under the test bin folder; the last run's are removed first.</summary>
+        static readonly string Root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "scratch");
+
+        static Files()
+        {
+            if (Directory.Exists(Root))
+                Directory.Delete(Root, true);
+        }
+
+        public static string NewDir() => Directory.CreateDirectory(Path.Combine(Root, Guid.NewGuid().ToString("N"))).FullName;
 
         public static string Put(string root, string rel, string text)
         {
