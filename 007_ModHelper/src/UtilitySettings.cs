@@ -13,7 +13,7 @@ namespace ModHelper
         /// <summary>
         /// Every relative path in the library is combined with this folder.
         /// </summary>
-        public static string BaseFolder { get { return "ChaosTricks_InteractiveModData"; } }
+        public static string BaseFolder { get { return SettingsUtils.BaseFolder; } set { SettingsUtils.BaseFolder = value; } }
 
         public static string SettingsFileName { get { return "settings.txt"; } }
 

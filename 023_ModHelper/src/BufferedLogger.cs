@@ -20,6 +20,11 @@ namespace ModHelper
             queue = new Queue<string>();
         }
 
+        public BufferedLogger(int bufferRecordsCount, string path = "interactive_mod_log.txt", bool isDebug = false)
+            : this(UtilitySettings.BaseFolder, path, isDebug, bufferRecordsCount)
+        {
+        }
+
         /// <summary>
         /// Without isNeedClearQueue the queue keeps its records, and a later flush writes them
         /// again.

@@ -24,6 +24,80 @@ namespace ModHelper
             this.logger = logger;
         }
 
+        public CommandArgsReader(ILogger logger)
+        {
+            this.logger = logger;
+        }
+
+        /// <summary>
+        /// Parse next console input argument. Skip if was used.
+        /// </summary>
+        /// <param name="args">Command arguments iterator</param>
+        /// <param name="defaultValue">Return if parse was failed</param>
+        public int ReadInt(IEnumerator<string> args, int defaultValue = default(int))
+        {
+            if (args == null || args.MoveNext() == false)
+            {
+                return defaultValue;
+            }
+
+            try
+            {
+                return int.Parse(args.Current);
+            }
+            catch (Exception e)
+            {
+                logger?.Log($"{nameof(CommandArgsReader)}: {e}");
+                return defaultValue;
+            }
+        }
+
+        public float ReadFloat(IEnumerator<string> args, float defaultValue = default(float))
+        {
+            if (args == null || args.MoveNext() == false)
+            {
+                return defaultValue;
+            }
+            
+            try
+            {
+                return float.Parse(args.Current, CultureInfo.InvariantCulture.NumberFormat);
+            }
+            catch (Exception e)
+            {
+                logger?.Log($"{nameof(CommandArgsReader)}: {e}");
+                return defaultValue;
+            }
+        }
+
+        public string ReadString(IEnumerator<string> args, string defaultValue = "")
+        {
+            if (args == null || args.MoveNext() == false)
+            {
+                return defaultValue;
+            }
+            
+            return args.Current;
+        }
+
+        public bool ReadBool(IEnumerator<string> args, bool defaultValue = default(bool))
+        {
+            if (args == null || args.MoveNext() == false)
+            {
+                return defaultValue;
+            }
+            
+            try
+            {
+                return bool.Parse(args.Current.ToLower());
+            }
+            catch (Exception e)
+            {
+                logger?.Log($"{nameof(CommandArgsReader)}: {e}");
+                return defaultValue;
+            }
+        }
+
         public int ReadInt(int defaultValue = 0)
         {
             // A missing argument returns the default and is not logged; only a parse failure is

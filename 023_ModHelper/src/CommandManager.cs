@@ -76,6 +76,12 @@ namespace ModHelper
             return cmd;
         }
         
+        public virtual void InitFromFile(string path) => InitFromFile(path, new JsonReader(logger));
+
+        public virtual void InitFromString(string data) => InitFromString(data, new JsonReader(logger));
+
+        public virtual string GetCommandData(string eventKey, bool isLogError) => GetCommandData(eventKey);
+
         public virtual string GetCommandData(string eventKey)
         {
             if (commandsDict == null)

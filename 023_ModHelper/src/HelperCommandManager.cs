@@ -11,7 +11,7 @@ namespace ModHelper
     /// </summary>
     public class HelperCommandManager : ICommandManager
     {
-        private readonly Dictionary<string, string> commandsDict;
+        private Dictionary<string, string> commandsDict;
         private readonly IDebugLogger logger;
 
         private readonly string errorString = string.Empty;
@@ -76,6 +76,13 @@ namespace ModHelper
                 }
                 return errorString;
             }
+        }
+
+        public void InitFromFile(string path) => InitFromString(File.ReadAllText(path));
+
+        public void InitFromString(string data)
+        {
+            commandsDict = new Dictionary<string, string>(new HelperDictManager(logger).ParseDict(data), StringComparer.OrdinalIgnoreCase);
         }
 
         public string[] GetCommands()

@@ -22,6 +22,11 @@ namespace ModHelper
             this.logger = logger;
         }
 
+        public HelperCommandManagerFormatted(IDebugLogger logger, string path) : this(logger)
+        {
+            InitFromFile(System.IO.Path.Combine(UtilitySettings.BaseFolder, path));
+        }
+
         public virtual void InitFromFile(string path)
         {
             try

@@ -14,6 +14,8 @@ namespace ModHelper
             this.isDebug = isDebug;
         }
 
+        public override void LogDebug(object obj) => LogDebugInfo(obj);
+
         public virtual void LogDebugInfo(object obj)
         {
             if (isDebug) {

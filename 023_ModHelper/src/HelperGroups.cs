@@ -11,6 +11,8 @@ namespace ModHelper
     /// </summary>
     public static class HelperGroups
     {
+        private const string RandomGroup = nameof(RandomGroup);
+
         public static Dictionary<string, List<string>> GenerateNewEmptyGroupsDict()
         {
             // Case-insensitive keys mean file names differing only in case map to the same group,
@@ -88,6 +90,12 @@ namespace ModHelper
             var groups = GenerateNewEmptyGroupsDict();
             InitGroupsFromFiles(dataDir, groups, groupsPrefix, groupItemValidator, logger);
             return groups;
+        }
+
+        public static Dictionary<string, List<string>> GenerateGroupsFromFiles(string groupsPrefix,
+            Func<string, bool> groupItemValidator = null, IDebugLogger logger = null)
+        {
+            return GenerateGroupsFromFiles(UtilitySettings.BaseFolder, groupsPrefix, groupItemValidator, logger);
         }
 
         public static List<string> GetItemsFromFile(string path, IDebugLogger logger = null)

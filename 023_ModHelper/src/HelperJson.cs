@@ -15,7 +15,7 @@ namespace ModHelper
     /// is lenient: it skips separators rather than enforcing them and falls back to default values
     /// instead of failing.
     /// </summary>
-    public class HelperJson : IJsonUtils
+    public class HelperJson : IJsonUtils, IJsonUtil
     {
         private ILogger logger;
         private const char startClass = '{';
@@ -37,7 +37,7 @@ namespace ModHelper
         private string logMsgBaseError = $"{nameof(HelperJson)} error:";
         private string logMsgBase = $"{nameof(HelperJson)}:";
 
-        public HelperJson(IDebugLogger logger = null, bool isVerboseDebugLog = false)
+        public HelperJson(ILogger logger = null, bool isVerboseDebugLog = false)
         {
             this.logger = logger;
             this.isVerboseDebugLog = isVerboseDebugLog;

@@ -80,6 +80,12 @@ namespace ModHelper
 			}
 		}
 
+		public string GetTrans(string key, string lang, string resultOnError)
+		{
+			string text = GetTrans(key, lang);
+			return text == errorString ? resultOnError : text;
+		}
+
 		public virtual void InitFromFile(string path)
 		{
 			throw new NotSupportedException();

@@ -15,9 +15,14 @@ namespace ModHelper
 		public bool isLogOnlyEnItems = false;
 		public bool isSuppressLogItems = true;
 
-		public HelperLanguagesFormatted(IDebugLogger logger)
+		public HelperLanguagesFormatted(IDebugLogger logger = null)
 		{
 			this.logger = logger;
+		}
+
+		public HelperLanguagesFormatted(IDebugLogger logger, string path) : this(logger)
+		{
+			InitFromFile(System.IO.Path.Combine(UtilitySettings.BaseFolder, path));
 		}
 
 		public virtual void InitFromFile(string path) {
@@ -97,7 +102,11 @@ namespace ModHelper
 				return errorString;
 			}
 		}
-		
+
+		public virtual string GetTrans(string key, string lang, string resultOnError) {
+			string text = GetTrans(key, lang);
+			return text == errorString ? resultOnError : text;
+		}
 
 	}
 }

@@ -79,6 +79,12 @@ namespace ModHelper
 
 		public virtual void LogError(object obj) => LogWithConsole(obj, "[ERROR]", errorColor);
 
+		public virtual void LogDebug(object obj) => LogWithConsole(obj, "[DEBUG]", infoColor);
+
+		public virtual void LogWarn(object obj) => LogWarning(obj);
+
+		public virtual void LogClear() => ClearLog(null);
+
 
 		// Console only
 

@@ -16,7 +16,7 @@ namespace ModHelper
         /// Returns random element from list
         /// </summary>
         /// <param name="list">source list</param>
-        public static T GetRandomItemFromList<T>(IList<T> list)
+        public static T GetRandomItemFromList<T>(this IList<T> list)
         {
             if (list == null || list.Count <= 0)
             {

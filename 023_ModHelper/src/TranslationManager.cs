@@ -72,6 +72,14 @@ namespace ModHelper
             }
         }
         
+        public virtual void InitFromFile(string path) => InitFromFile(path, new JsonReader(logger));
+
+        public virtual void InitFromString(string data) => InitFromString(data, new JsonReader(logger));
+
+        public virtual string GetTrans(string key, Languages lang) => GetTrans(key, lang.ToString());
+
+        public virtual string GetTrans(string key, string lang) => GetTrans(key, lang, "missed_text");
+
         public virtual string GetTrans(string key, string lang, string resultOnError = "missed_text")
         {
             try

@@ -1,6 +1,6 @@
 namespace ModHelper.Interfaces
 {
-    public interface IJsonUtil
+    public interface IJsonUtil : IJsonUtils
     {
         /// <summary>
         /// T is constrained to class so a failed parse can return null.

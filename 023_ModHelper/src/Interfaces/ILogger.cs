@@ -6,6 +6,12 @@ namespace ModHelper.Interfaces
 	{
 		void Log(object obj);
 
+		void LogDebug(object obj);
+
+		void LogWarn(object obj);
+
+		void LogClear();
+
 		void LogInfo(object obj);
 
 		void LogWarning(object obj);

@@ -6,6 +6,8 @@ namespace ModHelper.Interfaces
 
 		string GetTrans(string key, string lang);
 
+		string GetTrans(string key, string lang, string resultOnError);
+
 		/// <summary>
 		/// Replaces the loaded translations from JSON text.
 		/// </summary>

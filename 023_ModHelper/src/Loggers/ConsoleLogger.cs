@@ -103,6 +103,10 @@ namespace ModHelper.Loggers
         {
             LogWithPrefix(obj, "[ERROR]", errorColor);
         }
+
+        public virtual void LogWarning(object obj) => LogWarn(obj);
+
+        public virtual void LogClear() => ClearLog(null);
         
         public virtual void ClearLog(Action<string> onError)
         {

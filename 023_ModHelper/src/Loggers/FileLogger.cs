@@ -86,6 +86,10 @@ namespace ModHelper.Loggers
             LogWithPrefix(obj, "[ERROR]");
         }
 
+        public virtual void LogWarning(object obj) => LogWarn(obj);
+
+        public virtual void LogClear() => ClearLog(null);
+
         public virtual void ClearLog(Action<string> onError)
         {
             if (path == null)
@@ -196,6 +200,10 @@ namespace ModHelper.Loggers
         {
             logger.ClearLogBySize(fileSizeInBytes, onError);
         }
+
+        public virtual void LogWarning(object obj) => LogWarn(obj);
+
+        public virtual void LogClear() => ClearLog(null);
 
         public virtual void UpdateLimit(int limit)
         {

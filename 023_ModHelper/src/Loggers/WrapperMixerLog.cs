@@ -59,6 +59,10 @@ namespace ModHelper.Loggers
             }
         }
 
+        public virtual void LogWarning(object obj) => LogWarn(obj);
+
+        public virtual void LogClear() => ClearLog(null);
+
         public virtual void ClearLog(System.Action<string> onError)
         {
             foreach (var logger in loggers)

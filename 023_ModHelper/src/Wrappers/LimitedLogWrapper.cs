@@ -113,6 +113,17 @@ namespace ModHelper.Wrappers
 			}
 		}
 
+		public void LogDebug(object obj) {
+			if (messagesLimit > 0) {
+				messagesLimit--;
+				logger.LogDebug(obj);
+			}
+		}
+
+		public void LogWarn(object obj) => LogWarning(obj);
+
+		public void LogClear() => logger.LogClear();
+
 		/// <summary>
 		/// Resets the remaining budget, for example to resume logging after it ran out.
 		/// </summary>
