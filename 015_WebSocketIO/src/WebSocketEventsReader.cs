@@ -44,6 +44,15 @@ namespace WebSocketIO
 		}
 
 		/// <summary>
+		/// Reads the socket's messages and settings with ModHelper's JsonReader.
+		/// </summary>
+		public WebSocketEventsReader(Action<EventsIO.Interfaces.IEventsData> processEvent, EventsIO.Interfaces.IEventsDataParser parser,
+			Action<string> log = null, Action<string> errorLog = null, float checkPeriod = 2, float delay = 1, float initDelay = 0.5f,
+			bool logOnConnectionError = false) : this(new ModHelper.JsonReader(), processEvent, parser, log, errorLog, checkPeriod, delay, initDelay, logOnConnectionError)
+		{
+		}
+
+		/// <summary>
 		/// The first line of ChaosWebSocketConfig.txt must hold only the port number. A missing
 		/// file, an empty file or bad text all give DEFAULT_PORT.
 		/// </summary>
