@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ModHelperUnity.Data;
 using ModHelperUnity.Utilities;
 using UnityEngine;
 

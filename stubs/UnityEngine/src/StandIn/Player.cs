@@ -31,7 +31,7 @@ namespace UnityEngine.StandIn
         internal static readonly List<GuiDraw> drawn = new List<GuiDraw>();
         private static readonly List<Coroutine> coroutines = new List<Coroutine>();
         private static readonly List<KeyValuePair<Object, float>> pendingDestroy = new List<KeyValuePair<Object, float>>();
-        private static readonly Dictionary<string, MethodInfo> messages = new Dictionary<string, MethodInfo>();
+        private static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> messages = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
         private static readonly FrameContext context = new FrameContext();
         private static Stopwatch clock;
         private static double lastFrame;
@@ -409,7 +409,7 @@ namespace UnityEngine.StandIn
 
         private static MethodInfo FindMessage(Type type, string name, int argCount)
         {
-            string key = type.AssemblyQualifiedName + ":" + name + ":" + argCount;
+            var key = new KeyValuePair<Type, string>(type, name + ":" + argCount);
             if (messages.TryGetValue(key, out var found)) return found;
             for (var t = type; found == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
                 found = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
