@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
@@ -12,19 +13,17 @@ namespace UnityEngine
     {
         // Plain static fields, no initializers: this class has no static constructor of its own, so the one
         // 018's patcher adds is the only one, and it runs when the player first touches Application.
-        private static string dataPathValue;
         private static int targetFrameRateValue;
         private static bool runInBackgroundValue;
         internal static bool playerStarted;
 
-        /// <summary>&lt;folder of the running program&gt;/&lt;its name&gt;_Data, as beside a game's executable.</summary>
+        /// <summary>Player.DataPath, by default &lt;folder of the running program&gt;/&lt;its name&gt;_Data as beside a game's executable.</summary>
         public static string dataPath
         {
             get
             {
                 var entry = Assembly.GetEntryAssembly();
-                return dataPathValue ?? (dataPathValue = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-                    (entry == null ? "Player" : entry.GetName().Name) + "_Data"));
+                return Player.DataPath ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, (entry == null ? "Player" : entry.GetName().Name) + "_Data");
             }
         }
 

@@ -39,6 +39,9 @@ namespace UnityEngine.StandIn
         internal static Scene activeScene;
         internal static readonly Scene keptScene = new Scene(-1, "DontDestroyOnLoad");
 
+        /// <summary>Application.dataPath, the game's &lt;Game&gt;_Data folder (null: beside the running program).</summary>
+        public static string DataPath { get; set; }
+
         /// <summary>Resources.Load reads here; by default &lt;Application.dataPath&gt;/Resources.</summary>
         public static string ResourcesFolder { get; set; }
 
