@@ -35,7 +35,7 @@ namespace Client.Tests
             string output = ClientOutput();
             Directory.CreateDirectory(Path.Combine(app, "bin"));
             Directory.CreateDirectory(Path.Combine(app, "data"));
-            foreach (string file in new[] { "ChaosTricks.exe", "ChaosTricks.exe.config" })
+            foreach (string file in new[] { HelperIO.HelperUpdater.ClientFileName, HelperIO.HelperUpdater.ClientFileName + ".config" })
                 File.Copy(Path.Combine(output, file), Path.Combine(app, file));
             foreach (string file in Directory.GetFiles(Path.Combine(output, "bin")))
                 File.Copy(file, Path.Combine(app, "bin", Path.GetFileName(file)));

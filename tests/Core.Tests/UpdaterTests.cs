@@ -50,7 +50,7 @@ namespace Core.Tests
             Files.Put(app, "bin/N.dll", "N");
             Files.Put(app, "logs/xlog.dll", "x");
             Files.Put(app, "logs/deep/ylog.dll", "y");
-            Files.Put(app, "ChaosTricks.exe.WebView2/wv.dll", "w");
+            Files.Put(app, HelperUpdater.ClientFileName + ".WebView2/wv.dll", "w");
             Files.Put(app, "mods/m1/mod.zip", "M");
             Files.Put(app, "external_tools/7zip/7za.exe", "7");
 

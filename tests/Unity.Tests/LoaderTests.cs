@@ -47,7 +47,7 @@ public class InteractiveMod : MonoBehaviour {
         {
             var game = Path.Combine(Scratch(name), "game");
             Directory.CreateDirectory(Path.Combine(game, "Game_Data", "Managed"));
-            Directory.CreateDirectory(Path.Combine(game, "ChaosTricks_InteractiveModData"));
+            Directory.CreateDirectory(Path.Combine(game, ModLoader.Preloader.BaseFolder));
             Directory.CreateDirectory(Path.Combine(game, "mods"));
             File.WriteAllBytes(Path.Combine(game, "Game.exe"), new byte[0]);
             File.Copy(Engine, Path.Combine(game, "Game_Data", "Managed", "UnityEngine.CoreModule.dll"));
@@ -111,7 +111,7 @@ public class InteractiveMod : MonoBehaviour {
 
             // Attached after the loader's 5 s wait, replaced by HotReload, destroyed when the player quits.
             Assert.Equal(new[] { "mod awake", "mod destroyed", "mod awake", "mod destroyed" }, ModLines(output));
-            var log = File.ReadAllText(Path.Combine(game, "ChaosTricks_InteractiveModData", "loader_log.txt"));
+            var log = File.ReadAllText(Path.Combine(game, ModLoader.Preloader.BaseFolder, "loader_log.txt"));
             Assert.Contains("Found valid type in Loader class", log);
         }
 
@@ -124,7 +124,7 @@ public class InteractiveMod : MonoBehaviour {
             var output = RunHost(game, "mods/ModLoader.dll", "--frames", "20");
 
             Assert.Empty(ModLines(output));
-            Assert.Contains("wrong assembly mod name", File.ReadAllText(Path.Combine(game, "ChaosTricks_InteractiveModData", "loader_log.txt")));
+            Assert.Contains("wrong assembly mod name", File.ReadAllText(Path.Combine(game, ModLoader.Preloader.BaseFolder, "loader_log.txt")));
         }
 
         [Fact]
