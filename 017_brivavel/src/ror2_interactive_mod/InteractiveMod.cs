@@ -125,7 +125,7 @@ namespace ror2_interactive_mod
             if (eventsReader == null)
             {
                 eventsReader = new WebSocketEventsReader<SettingsData>(ProcessEvent, eventsParser, Tools.Log, Tools.Log, 1f, 1f, 0.5f);
-                eventsReader.InitDefaultSocket(BASE_FOLDER, "chaostricks_ror2", 13715, "127.0.0.1");
+                eventsReader.InitDefaultSocket(BASE_FOLDER, "garvivik_ror2", 13715, "127.0.0.1");
                 eventsReader.OpenSocket(true);
             }
 

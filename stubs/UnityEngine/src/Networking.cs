@@ -78,3 +78,12 @@ namespace UnityEngine.Networking
         public static UnityWebRequest GetAudioClip(string uri, AudioType audioType) => new UnityWebRequest(uri) { downloadHandler = new DownloadHandlerAudioClip() };
     }
 }
+
+namespace UnityEngine.Networking
+{
+    /// <summary>The multiplayer server: the stand-in has no clients, so a spawned object has no one to be sent to.</summary>
+    public static class NetworkServer
+    {
+        public static void Spawn(GameObject obj) { }
+    }
+}
