@@ -5,18 +5,13 @@ using System.Windows;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Newtonsoft.Json;
 using HelperIO;
-using HelperUI;
 using InteractiveGameClientWPF.Extension;
 using InteractiveGameClientWPF.Feature;
 using InteractiveGameClientWPF.HelperUI;
-using InteractiveGameClientWPF.Plugins;
 using InteractiveGameClientWPF.Service;
-using InteractiveGameClientWPF.Service.BufferData;
 using InteractiveGameClientWPF.Service.EventSource;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
-using SimpleTwitchBots.Channel;
-using SimpleTwitchBots.Common;
 using UnitySharedTools;
 
 namespace InteractiveGameClientWPF.Feature
@@ -283,7 +278,7 @@ namespace InteractiveGameClientWPF.Feature
         private async Task UpdatePriorityManagerStatus()
         {
             // Turns the loop on only if the user enabled forcing the front window to non-topmost.
-            var model = GameInfoProvider.GetInstance().GetGameParameters<ParametersModelJumpscare>(GameNames.Jumpscares);
+            var model = GameInfoProvider.GetInstance().GetGameParameters<ParametersModelJumpscare>(GameNames.jumpscare);
             if (model != null)
             {
                 await SetPriorityManagerActivated(model.IsForceFrontWindowNonTopmost);

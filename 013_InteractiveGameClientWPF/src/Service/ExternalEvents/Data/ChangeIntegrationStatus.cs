@@ -1,5 +1,4 @@
 using HelperIO;
-using UnityShared;
 
 namespace InteractiveGameClientWPF.Service.ExternalEvents.Data
 {
@@ -23,8 +22,8 @@ namespace InteractiveGameClientWPF.Service.ExternalEvents.Data
             data = new IntegrationStatusData()
             {
                 gameId = session.CurrentSessionGame.ToString(),
-                status = session.CurrentSessionState == GameSessionState.Stopped ? STATUS_START : STATUS_STOP,
-                lastSessionExists = session.LatestSessionGame != GameManager.BACKGROUND_GAME_ID
+                status = session.CurrentSessionState == SessionState.stopped ? STATUS_START : STATUS_STOP,
+                lastSessionExists = session.LatestSessionGame != GameNames.is_empty
             };
         }
 
