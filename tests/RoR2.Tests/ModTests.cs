@@ -22,6 +22,8 @@ namespace RoR2Mod.Tests
     public class ModTests
     {
         private const string Data = "MireZa_InteractiveModData";
+        /// <summary>The folder 018's loader logs to, read before the mod points ModHelper at its own.</summary>
+        private static readonly string LoaderFolder = ModHelper.UtilitySettings.BaseFolder;
         private static string Bin => AppDomain.CurrentDomain.BaseDirectory;
 
         /// <summary>The client's part: answers the mod's config request, then sends the events.</summary>
@@ -56,7 +58,7 @@ namespace RoR2Mod.Tests
             Directory.CreateDirectory(managed);
             Directory.CreateDirectory(Path.Combine(game, "mods"));
             Directory.CreateDirectory(Path.Combine(game, Data));
-            Directory.CreateDirectory(Path.Combine(game, "ChaosTricks_InteractiveModData"));
+            Directory.CreateDirectory(Path.Combine(game, LoaderFolder));
             File.WriteAllBytes(Path.Combine(game, "Game.exe"), new byte[0]);
             foreach (var name in new[] { "UnityEngine.CoreModule", "RoR2" })
                 File.Copy(Path.Combine(Bin, name + ".dll"), Path.Combine(managed, name + ".dll"));
