@@ -1,7 +1,7 @@
 using GTA;
 using GTA.Math;
 using GTA.Native;
-using HashExtention;
+using static InteractiveGTA5.HashExtention;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using static GTA.Native.Function;
 using static GTA.Native.Hash;
-using static InteractiveGTA5.Events.EventsSharedData;
+using static InteractiveGTA5.EventsSharedData;
 
 namespace InteractiveGTA5.Events
 {

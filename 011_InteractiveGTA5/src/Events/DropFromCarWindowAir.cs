@@ -5,7 +5,7 @@ using ModHelper;
 using System.Collections.Generic;
 using static GTA.Native.Function;
 using static GTA.Native.Hash;
-using static InteractiveGTA5.Events.EventsSharedData;
+using static InteractiveGTA5.EventsSharedData;
 
 namespace InteractiveGTA5.Events
 {

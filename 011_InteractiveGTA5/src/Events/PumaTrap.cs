@@ -2,7 +2,7 @@ using GTA;
 using GTA.Math;
 using System.Collections.Generic;
 using System.Linq;
-using static InteractiveGTA5.Events.EventsSharedData;
+using static InteractiveGTA5.EventsSharedData;
 
 namespace InteractiveGTA5.Events
 {
