@@ -26,7 +26,7 @@ namespace InteractiveGTA5
         /// Any failure, including an unknown event name or an unset map, is logged and reported as
         /// false rather than thrown.
         /// </summary>
-        public static bool ExecuteEventHook(string eventName, string[] args)
+        public static bool ExecuteEventHook(string eventName, string[] args = null)
         {
             try
             {

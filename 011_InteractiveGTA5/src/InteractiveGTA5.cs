@@ -67,7 +67,7 @@ namespace InteractiveGTA5
             // inactive.
             try
             {
-                console = new ModHelper.UtilityConsole(ModHelper.Tools.logger);
+                console = new ModHelper.UtilityConsole(Tools.logger);
 
                 InitServices();
                 InitEventReaders();
@@ -93,7 +93,7 @@ namespace InteractiveGTA5
             eventEmitter = new EventEmitter();
             helperServices.RegisterEventEmitter(eventEmitter);
 
-            scheduleManager = new ModHelper.ScheduleManager(ModHelper.Tools.logger);
+            scheduleManager = new ModHelper.ScheduleManager(Tools.logger);
             helperServices.RegisterScheduleManager(scheduleManager);
             // Flushes the log every 5 seconds and once more when the task finishes.
             scheduleManager.NewPeriodicTask(new ModHelper.PeriodicTaskData()
@@ -107,7 +107,7 @@ namespace InteractiveGTA5
             helperServices.RegisterHelperNotify(helperNotify);
             helperTimersUI = new HelperTimersUI(helperNotify);
 
-            commandArgsReader = new ModHelper.CommandArgsReader(ModHelper.Tools.logger);
+            commandArgsReader = new ModHelper.CommandArgsReader(Tools.logger);
             helperServices.RegisterCommandArgsReader(commandArgsReader);
         }
 
@@ -115,7 +115,7 @@ namespace InteractiveGTA5
         {
             eventsParser = new EventsDataParser(Tools.LogInfo);
             eventsReader = new WebSocketEventsReader<SettingsData>(ProcessEvent, eventsParser, Tools.LogInfo, Tools.LogInfo, 0.5f, 1f, 0.5f);
-            eventsReader.InitDefaultSocket(this.BaseDirectory, "chaostricks_gta5", 13719);
+            eventsReader.InitDefaultSocket(this.BaseDirectory, "garvivik_gta5", 13719);
             eventsReader.OnOpen = () => { };
             eventsReader.OnCloseOnlyAfterConnect = e => { };
 

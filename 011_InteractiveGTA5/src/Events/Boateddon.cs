@@ -114,7 +114,7 @@ namespace InteractiveGTA5.Events
 
         public void ForceEnd()
         {
-            var timer = HelperServices.inst.scheduleManager.FinishImmediatlyTimerTask(Id);
+            HelperServices.inst.scheduleManager.FinishImmediatlyTimerTask(Id);
         }
 
     }

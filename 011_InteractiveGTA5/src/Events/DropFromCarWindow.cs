@@ -104,7 +104,7 @@ namespace InteractiveGTA5.Events
             if (IsActive)
             {
                 IsActive = false;
-                var timer = HelperServices.inst.scheduleManager.RemoveTimerTask(Id);
+                HelperServices.inst.scheduleManager.RemoveTimerTask(Id);
                 Tools.Log($"drop from car window ends");
             }
         }

@@ -101,7 +101,7 @@ namespace InteractiveGTA5.Events
             if (IsActive)
             {
                 IsActive = false;
-                var timer = HelperServices.inst.scheduleManager.RemoveTimerTask(Id);
+                HelperServices.inst.scheduleManager.RemoveTimerTask(Id);
                 Tools.Log($"drop_from_car_window_air ends");
             }
         }

@@ -181,7 +181,7 @@ namespace InteractiveGTA5.Events
         {
             // Finishing the timer runs the finish action, so an early stop still restores the
             // stats and fades the filter.
-            var timer = HelperServices.inst.scheduleManager.FinishImmediatlyTimerTask(Id);
+            HelperServices.inst.scheduleManager.FinishImmediatlyTimerTask(Id);
         }
     }
 }

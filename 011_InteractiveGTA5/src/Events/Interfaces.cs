@@ -33,3 +33,28 @@ namespace InteractiveGTA5.Events
 
     }
 }
+
+namespace InteractiveGTA5.Events
+{
+    using ModHelper.Interfaces;
+
+    /// <summary>
+    /// A story-mode console command; InitCommands creates and registers every class that
+    /// implements it.
+    /// </summary>
+    public interface IStoryModeConsoleCommand : IConsoleCommand
+    {
+    }
+
+    /// <summary>
+    /// A story-mode command that also takes the event's data (the viewer's name).
+    /// </summary>
+    public interface IStoryModeConsoleCommandWithData : IStoryModeConsoleCommand, IConsoleCommandWithData
+    {
+    }
+}
+
+// Named by `using` in several event files; holds nothing.
+namespace InteractiveGTA5.Mod
+{
+}

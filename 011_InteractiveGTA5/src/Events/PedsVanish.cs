@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using GTA.Native;
+using ModHelper;
 
 namespace InteractiveGTA5.Events
 {

@@ -127,6 +127,7 @@ namespace GTA
     public enum WeaponHash : uint
     {
         Unarmed = 0,
+        SwitchBlade = 1000,
         APPistol = 1,
         AdvancedRifle = 2,
         AssaultRifle = 3,
