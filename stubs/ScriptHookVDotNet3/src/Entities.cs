@@ -199,6 +199,10 @@ namespace GTA
     {
         private static int lastHandle;
 
+        internal static readonly Camera Gameplay = new Camera();
+
+        private Camera() { }
+
         public Camera(Vector3 position, Vector3 rotation, float fieldOfView)
         {
             Handle = ++lastHandle;
@@ -219,6 +223,7 @@ namespace GTA
         {
             World.Cameras.Remove(this);
             if (World.RenderingCamera == this) World.RenderingCamera = null;
+            IsActive = false;
         }
     }
 }

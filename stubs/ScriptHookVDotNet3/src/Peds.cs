@@ -167,7 +167,8 @@ namespace GTA
 
         public bool HasWeapon(WeaponHash hash) => weapons.ContainsKey(hash);
 
-        public bool IsWeaponValid(WeaponHash hash) => Enum.IsDefined(typeof(WeaponHash), hash);
+        /// <summary>The game knows every weapon hash, listed here or not.</summary>
+        public bool IsWeaponValid(WeaponHash hash) => true;
 
         public Weapon Give(WeaponHash hash, int ammo, bool equipNow, bool isAmmoLoaded)
         {

@@ -36,7 +36,19 @@ namespace GTA
         public static Weather Weather { get; set; } = Weather.ExtraSunny;
         public static TimeSpan CurrentTimeOfDay { get; set; } = TimeSpan.FromHours(12);
         public static bool Blackout { get; set; }
-        public static Camera RenderingCamera { get; set; }
+        private static Camera renderingCamera;
+
+        /// <summary>The scripted camera rendering; with none, the gameplay camera (handle 0).</summary>
+        public static Camera RenderingCamera
+        {
+            get => renderingCamera ?? Camera.Gameplay;
+            set
+            {
+                if (renderingCamera != null) renderingCamera.IsActive = false;
+                renderingCamera = value;
+                if (value != null) value.IsActive = true;
+            }
+        }
 
         public static int VehicleCapacity { get; set; } = 300;
         public static int PedCapacity { get; set; } = 256;
