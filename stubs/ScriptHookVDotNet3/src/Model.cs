@@ -13,15 +13,12 @@ namespace GTA
         public Model(string name) : this(Game.GenerateHash(name)) { }
         public Model(VehicleHash hash) : this((uint)hash) { }
         public Model(PedHash hash) : this((uint)hash) { }
-        public Model(WeaponHash hash) : this((uint)hash) { }
 
         public int Hash { get; }
 
         private uint Range => unchecked((uint)Hash) >> 16;
 
         public bool IsValid => Hash != 0;
-        public bool IsInCdImage => IsValid;
-        public bool IsLoaded => IsValid;
         public bool IsVehicle => Range >= VehicleClassRange.Car && Range <= VehicleClassRange.Plane;
         public bool IsCar => Range == VehicleClassRange.Car;
         public bool IsBike => Range == VehicleClassRange.Bike;
@@ -33,8 +30,6 @@ namespace GTA
 
         /// <summary>The game streams a valid model within the timeout.</summary>
         public bool Request(int timeout) => IsValid;
-
-        public void Request() { }
 
         public void MarkAsNoLongerNeeded() { }
 
@@ -53,7 +48,6 @@ namespace GTA
             (minimum, maximum) = Dimensions;
         }
 
-        public static implicit operator Model(int hash) => new Model(hash);
         public static implicit operator Model(string name) => new Model(name);
         public static implicit operator Model(VehicleHash hash) => new Model(hash);
         public static implicit operator Model(PedHash hash) => new Model(hash);

@@ -35,8 +35,6 @@ namespace GTA.Native
     {
         public OutputArgument() : base(null) { }
 
-        public void SetResult(object value) { Value = value; }
-
         public T GetResult<T>() => Value == null ? default : (T)Convert.ChangeType(Value, typeof(T));
     }
 

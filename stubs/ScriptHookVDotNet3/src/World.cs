@@ -101,7 +101,7 @@ namespace GTA
         public static Ped[] GetNearbyPeds(Vector3 position, float radius, params Model[] models) => Nearby<Ped>(position, radius, models);
         public static Ped[] GetNearbyPeds(Ped ped, float radius, params Model[] models) => Nearby<Ped>(ped.Position, radius, models).Where(p => p != ped).ToArray();
         public static Vehicle[] GetNearbyVehicles(Vector3 position, float radius, params Model[] models) => Nearby<Vehicle>(position, radius, models);
-        public static Vehicle[] GetNearbyVehicles(Ped ped, float radius, params Model[] models) => Nearby<Vehicle>(ped.Position, radius, models).Where(v => v != ped.CurrentVehicle).ToArray();
+        public static Vehicle[] GetNearbyVehicles(Ped ped, float radius, params Model[] models) => Nearby<Vehicle>(ped.Position, radius, models);
 
         /// <summary>The nearest point of the flat ground below or above the position.</summary>
         public static Vector3 GetNextPositionOnSidewalk(Vector3 position) => new Vector3(position.X, position.Y, GroundHeight);
