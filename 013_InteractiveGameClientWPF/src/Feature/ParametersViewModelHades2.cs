@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using HelperIO;
-using HelperUI;
 using InteractiveGameClientWPF.HelperUI;
-using SimpleTwitchBots.Channel;
 using Newtonsoft.Json;
 
 namespace InteractiveGameClientWPF.Feature
@@ -44,7 +42,7 @@ namespace InteractiveGameClientWPF.Feature
         /// </summary>
         private bool isParametersLoading;
 
-        public ParametersViewModelHades2() : base(GameNames.Hades2.ToString())
+        public ParametersViewModelHades2() : base(GameNames.hades2.ToString())
         {
         }
 

@@ -1,10 +1,7 @@
 using HelperIO;
 using InteractiveGameClientWPF.Feature;
-using InteractiveGameClientWPF.GamesEffects;
 using InteractiveGameClientWPF.HelperUI;
 using Newtonsoft.Json;
-using StreamerConfigUtility.Model;
-using StreamerConfigUtility.Model.ConfigParts;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -21,7 +18,7 @@ namespace InteractiveGameClientWPF.Feature
         private readonly IGameInfo gameInfo;
         private bool isParametersLoading;
 
-        public ParametersViewModelPEAK(IGameInfo info) : base(GameNames.PEAK.ToString())
+        public ParametersViewModelPEAK(IGameInfo info) : base(GameNames.peak.ToString())
         {
             gameInfo = info;
         }
