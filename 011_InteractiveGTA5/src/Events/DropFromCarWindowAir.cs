@@ -5,7 +5,7 @@ using ModHelper;
 using System.Collections.Generic;
 using static GTA.Native.Function;
 using static GTA.Native.Hash;
-using static InteractiveGTA5.Events.EventsSharedData;
+using static InteractiveGTA5.EventsSharedData;
 
 namespace InteractiveGTA5.Events
 {
@@ -101,7 +101,7 @@ namespace InteractiveGTA5.Events
             if (IsActive)
             {
                 IsActive = false;
-                var timer = HelperServices.inst.scheduleManager.RemoveTimerTask(Id);
+                HelperServices.inst.scheduleManager.RemoveTimerTask(Id);
                 Tools.Log($"drop_from_car_window_air ends");
             }
         }
