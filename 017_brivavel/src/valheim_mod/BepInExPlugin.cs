@@ -39,8 +39,8 @@ public class BepInExPlugin : BaseUnityPlugin
 
         // Awake runs once per plugin, so the mod object is built here; Start, Update and OnDestroy
         // skip the call while it is null.
-        InteractiveMod.instance = new InteractiveMod();
-        InteractiveMod.instance.Awake();
+        InteractiveMod.instance = gameObject.AddComponent<InteractiveMod>();
+        InteractiveMod.instance.enabled = false; // the plugin calls its Start and Update
 
         Logger.LogInfo("plugin init finished");
     }

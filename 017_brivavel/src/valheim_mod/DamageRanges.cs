@@ -63,7 +63,7 @@ namespace valheim_mod
             return IsValidPair(argsEnumerator, isSkippable);
         }
 
-        public static bool IsValidDamage(IEnumerator<string> argsEnumerator, bool isSkippable)
+        public static bool IsValidDamage(IEnumerator<string> argsEnumerator, bool isSkippable = false)
         {
             // Uses the same token order as ReadFromArgs. Validate on a separate enumerator,
             // because this one is consumed.

@@ -9,6 +9,7 @@ using ModHelper;
 using ModHelper.Interfaces;
 using UnityEngine;
 using UnityEngine.UI;
+using Text = UnityEngine.UI.Text;
 using Object = UnityEngine.Object;
 
 namespace valheim_mod
@@ -429,6 +430,8 @@ namespace valheim_mod
             }
             return tiersArmor.Length;
         }
+
+        public static string GetCurrentTier() => GetTierIndex(CurrentPlayer).ToString();
 
         public const char TIER_SEPARATOR = '|';
 

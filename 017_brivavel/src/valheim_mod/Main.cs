@@ -42,6 +42,19 @@ namespace valheim_mod
 
         }
 
+        public void Start()
+        {
+            eventsParser = new EventsIO.EventsDataParser(LoggerFactory.Logger.Log);
+            eventsReader = new WebSocketEventsReader<SettingsData>(ProcessEvent, eventsParser, LoggerFactory.Logger.Log, LoggerFactory.Logger.LogError);
+            eventsReader.InitDefaultSocket(UtilitySettings.BaseFolder, "garvivik_valheim", eventsReader.GetPortFromSettingsOrDefault(UtilitySettings.BaseFolder));
+            eventsReader.OnOpen = OnWebSocketOpen;
+            eventsReader.OnCloseOnlyAfterConnect = OnWebSocketClose;
+            eventsReader.OpenSocket();
+
+            keyEventsPath = Path.Combine(UtilitySettings.BaseFolder, "events_key.txt");
+            eventsReaderByKey = new EventsIO.EventsReaderOnKey(ProcessEvent, eventsParser, LoggerFactory.Logger.Log);
+        }
+
         public void OnDestroy()
         {
             // Clearing the static lets Settings fall back to fresh defaults instead of reading a
@@ -105,7 +118,7 @@ namespace valheim_mod
             GameProxy.ScheduleManager.NewPeriodicTask(new PeriodicTaskData
             {
                 periodicAction = () => ((LoggerFactory.Logger as BufferedLogger))?.Flush(true),
-                period = 5,
+                periodInSec = 5,
             }, false);
         }
 
@@ -304,6 +317,8 @@ namespace valheim_mod
                 {
                     if (this.isNeedTriggerOnFirstConnect)
                     {
+                        InitCommands(true);
+                        InitOthersManagers();
                         GameProxy.RunGameConsoleCommand("s Waiting until an integration will be started in the PC application Chaos Tricks");
                         this.isNeedTriggerOnFirstConnect = false;
                     }

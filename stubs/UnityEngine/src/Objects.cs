@@ -83,6 +83,8 @@ namespace UnityEngine
         public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
 
         public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
+
+        public int GetInstanceID() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
     }
 
     public sealed class GameObject : Object

@@ -12,7 +12,7 @@ namespace valheim_mod.Commands {
 
         public bool Execute(IEnumerable<string> args) {
             if (InteractiveMod.Settings.isAllPlayers) {
-                ZRoutedRpc.instance.InvokeRoutedRPC(0, "telvidex_BurningStatusEffect");
+                ZRoutedRpc.instance.InvokeRoutedRPC(0, "bft_BurningStatusEffect");
             } else {
                 AddBurningEffect(GameProxy.CurrentPlayer);
             }

@@ -26,7 +26,7 @@ namespace valheim_mod.Commands
             else
             {
                 // This call carries no arguments; each receiving peer toggles its own player.
-                ZRoutedRpc.instance.InvokeRoutedRPC(0L, "telvidex_ChangeModel", Array.Empty<object>());
+                ZRoutedRpc.instance.InvokeRoutedRPC(0L, "bft_ChangeModel", Array.Empty<object>());
             }
             return true;
         }

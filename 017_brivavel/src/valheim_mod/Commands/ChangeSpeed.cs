@@ -36,7 +36,7 @@ namespace valheim_mod.Commands
                     ZPackage package = new ZPackage();
                     package.Write((double)speedCoeff);
                     package.Write(timer);
-                    ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "telvidex_ChangeSpeed", package);
+                    ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "bft_ChangeSpeed", package);
                 }
                 else
                 {
@@ -79,7 +79,7 @@ namespace valheim_mod.Commands
             GameProxy.ScheduleManager.AppendTimerTask(new TimerTaskData()
             {
                 id = Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = () =>
                 {
                     ChangePlayerSpeed(GameProxy.CurrentPlayer, basePlayerSpeed);

@@ -21,7 +21,7 @@ namespace valheim_mod.Commands
         {
             if (InteractiveMod.Settings.isAllPlayers)
             {
-                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "telvidex_ClearStatus");
+                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "bft_ClearStatus");
             }
             else
             {

@@ -40,7 +40,7 @@ namespace valheim_mod.Commands
 			{
 				ZRoutedRpc.instance.InvokeRoutedRPC(
 					0L,
-					"telvidex_CustomSpawnerAnimal",
+					"bft_CustomSpawnerAnimal",
 					new object[] { CustomSpawner.GenerateSpawnPackage(name, count, level, hitsPercent, enableDrop, damageRanges, data) });
 			}
 			else

@@ -19,7 +19,7 @@ namespace valheim_mod.Commands
             }
             else
             {
-                ZRoutedRpc.instance.InvokeRoutedRPC(0, "telvidex_EnemiesRemover", Array.Empty<object>());
+                ZRoutedRpc.instance.InvokeRoutedRPC(0, "bft_EnemiesRemover", Array.Empty<object>());
             }
             return true;
         }

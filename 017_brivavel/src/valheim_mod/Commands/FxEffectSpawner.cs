@@ -13,7 +13,7 @@ namespace valheim_mod.Commands {
             if (InteractiveMod.Settings.isAllPlayers) {
                 ZPackage package = new ZPackage();
                 package.Write(name);
-                ZRoutedRpc.instance.InvokeRoutedRPC(0, "telvidex_FxEffectSpawner", package);
+                ZRoutedRpc.instance.InvokeRoutedRPC(0, "bft_FxEffectSpawner", package);
             } else {
                 SpawnFX(GameProxy.CurrentPlayer, name);
             }

@@ -27,7 +27,7 @@ namespace valheim_mod.Commands
 				data.Write(count);
 				data.Write(inv);
 
-				ZRoutedRpc.instance.InvokeRoutedRPC(0L, "telvidex_GiveItemInInv", new object[] { data });
+				ZRoutedRpc.instance.InvokeRoutedRPC(0L, "bft_GiveItemInInv", new object[] { data });
 			}
 			else
 			{

@@ -48,7 +48,7 @@ namespace valheim_mod.Commands
                 package.Write(groupNames);
                 package.Write(count);
                 package.Write(username);
-                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "telvidex_GiveRandomItem", package);
+                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "bft_GiveRandomItem", package);
             }
             else
             {
@@ -130,7 +130,7 @@ namespace valheim_mod.Commands
                 package.Write(count);
                 package.Write(level);
                 package.Write(username);
-                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "telvidex_GiveItem", package);
+                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "bft_GiveItem", package);
             }
             else
             {
@@ -272,7 +272,7 @@ namespace valheim_mod.Commands
         {
             if (InteractiveMod.Settings.isAllPlayers)
             {
-                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "telvidex_DropInventory");
+                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "bft_DropInventory");
             }
             else
             {

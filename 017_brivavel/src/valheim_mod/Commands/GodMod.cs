@@ -47,7 +47,7 @@ namespace valheim_mod.Commands
                 // from it.
                 ZPackage z = new ZPackage();
                 z.Write(@int);
-                ZRoutedRpc.instance.InvokeRoutedRPC(0L, "telvidex_GodMod", new object[]
+                ZRoutedRpc.instance.InvokeRoutedRPC(0L, "bft_GodMod", new object[]
                 {
                     z
                 });
@@ -120,7 +120,7 @@ namespace valheim_mod.Commands
             PeriodicTaskData ptd = new PeriodicTaskData
             {
                 id = "god_mod",
-                period = 0f,
+                periodInSec = 0f,
                 periodicAction = delegate ()
                 {
                     if (this.effectBody != null)
@@ -153,7 +153,7 @@ namespace valheim_mod.Commands
             TimerTaskData ttd = new TimerTaskData
             {
                 id = "god_mod",
-                duration = (float)timer / 1000f,
+                durationInSec = (float)timer / 1000f,
                 finishAction = delegate ()
                 {
                     // Uses the player captured at start, not whoever is current when the timer
@@ -168,7 +168,7 @@ namespace valheim_mod.Commands
             PeriodicTaskData ptd = new PeriodicTaskData
             {
                 id = "god_mod_hp",
-                period = 0.5f,
+                periodInSec = 0.5f,
                 periodicAction = delegate ()
                 {
                     player.Heal((float)player.GetMaxHealth(), true);

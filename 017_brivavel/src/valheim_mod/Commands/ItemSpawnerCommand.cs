@@ -36,7 +36,7 @@ namespace valheim_mod.Commands
             if (InteractiveMod.Settings.isAllPlayers)
             {
                 var package = GenerateSpawnPackage(str, argCount, argLevel, argHitsPercent, isSpawnsHaveDrop, damageRanges, data);
-                ZRoutedRpc.instance.InvokeRoutedRPC(0, "telvidex_CustomSpawner", new object[] { package });
+                ZRoutedRpc.instance.InvokeRoutedRPC(0, "bft_CustomSpawner", new object[] { package });
             }
             else
             {
@@ -180,7 +180,7 @@ namespace valheim_mod.Commands
                         package.Write(zdo.m_uid.ID);
                         package.Write(zdo.m_uid.UserID);
                         package.Write(name);
-                        ZRoutedRpc.instance.InvokeRoutedRPC(0, "telvidex_ChangeSpawnedMobNames", new object[] { package });
+                        ZRoutedRpc.instance.InvokeRoutedRPC(0, "bft_ChangeSpawnedMobNames", new object[] { package });
                     }
                     if(p != null)
                     {

@@ -82,7 +82,7 @@ namespace valheim_mod.Commands
 				var rangeTask = new PeriodicTaskData()
 				{
 					id = id,
-					period = period,
+					periodInSec = period,
 					periodicAction = () => { SpawnRandomItem(max, height); }
 				};
 
@@ -98,7 +98,7 @@ namespace valheim_mod.Commands
 			var finishTask = new TimerTaskData()
 			{
 				id = Id,
-				duration = duration,
+				durationInSec = duration,
 				finishAction = () =>
 				{
 					// Both tasks share Id, so finishing stops whichever rain is active.

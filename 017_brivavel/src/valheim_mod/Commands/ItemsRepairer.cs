@@ -11,7 +11,7 @@ namespace valheim_mod.Commands {
 
         public bool Execute(IEnumerable<string> args) {
             if (InteractiveMod.Settings.isAllPlayers) {
-                ZRoutedRpc.instance.InvokeRoutedRPC(0, "telvidex_ItemsRepairer");
+                ZRoutedRpc.instance.InvokeRoutedRPC(0, "bft_ItemsRepairer");
             } else {
                 RepairAll();
             }

@@ -12,7 +12,7 @@ namespace valheim_mod.Commands {
 
         public bool Execute(IEnumerable<string> args) {
             if (InteractiveMod.Settings.isAllPlayers) {
-                ZRoutedRpc.instance.InvokeRoutedRPC(0, "telvidex_PoisonStatusEffect");
+                ZRoutedRpc.instance.InvokeRoutedRPC(0, "bft_PoisonStatusEffect");
             } else {
                 AddPoisonEffect(GameProxy.CurrentPlayer);
             }

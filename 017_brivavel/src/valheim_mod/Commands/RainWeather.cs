@@ -20,11 +20,11 @@ namespace valheim_mod.Commands {
         public bool isActive;
         public virtual string Id { get; }
 
-        public RainWeather(string cmdID, string prefabNameProj, string prefabNameOnHit, string weather, MeteorSpawner.MeteorProjectileParameters meteorParameters, float spawnFrequency = 1f) {
+        public RainWeather(string cmdID, string prefabNameProj, string prefabNameOnHit, string weather, MeteorSpawner.MeteorProjectileParameters projParams = null, float spawnFrequency = 1f, float minDuration = 0f) {
             this.prefabNameProj = prefabNameProj;
             this.prefabNameOnHit = prefabNameOnHit;
             this.weather = weather;
-            this.meteorParameters = meteorParameters;
+            this.meteorParameters = projParams;
             // Zero would divide the periods by zero, so it keeps the default of 1.
             if (spawnFrequency != 0f) {
                 this.spawnFrequency = spawnFrequency;
@@ -122,17 +122,17 @@ namespace valheim_mod.Commands {
         protected virtual void InitMakingRain() {
             GameProxy.ScheduleManager.NewPeriodicTask(new PeriodicTaskData {
                 id = periodicRareID,
-                period = 14f / spawnFrequency,
+                periodInSec = 14f / spawnFrequency,
                 periodicAction = SpawnRareMeteorsAction,
             });
             GameProxy.ScheduleManager.NewPeriodicTask(new PeriodicTaskData {
                 id = periodicCommonID,
-                period = 9f / spawnFrequency,
+                periodInSec = 9f / spawnFrequency,
                 periodicAction = SpawnCommonMeteorsAction,
             });
             GameProxy.ScheduleManager.NewPeriodicTask(new PeriodicTaskData {
                 id = periodicCommonRangeID,
-                period = 7f / spawnFrequency,
+                periodInSec = 7f / spawnFrequency,
                 periodicAction = SpawnCommonRangeMeteorsAction,
             });
         }
@@ -144,13 +144,13 @@ namespace valheim_mod.Commands {
 
             ZPackage package = new ZPackage();
             package.Write(weather);
-            ZRoutedRpc.instance.InvokeRoutedRPC(0, "telvidex_ChangePlayerDebugEnv", package);
+            ZRoutedRpc.instance.InvokeRoutedRPC(0, "bft_ChangePlayerDebugEnv", package);
 
             // Rain starts 4 s after the first trigger only; a repeat trigger while running just
             // extends the timer.
             if (!GameProxy.ScheduleManager.IsTaskExists(Id)) {
                 GameProxy.ScheduleManager.NewTimerTask(new TimerTaskData {
-                    duration = 4f,
+                    durationInSec = 4f,
                     finishAction = () => {
                         InitMakingRain();
                     }
@@ -160,7 +160,7 @@ namespace valheim_mod.Commands {
             isActive = true;
             GameProxy.ScheduleManager.AppendTimerTask(new TimerTaskData {
                 id = Id,
-                duration = timer / 1000f,
+                durationInSec = timer / 1000f,
                 finishAction = () => {
                     // Cleared before the periodic tasks stop and the environment resets.
                     isActive = false;
@@ -169,7 +169,7 @@ namespace valheim_mod.Commands {
                     GameProxy.ScheduleManager.FinishImmediatlyPeriodicTask(periodicCommonRangeID);
                     ZPackage package2 = new ZPackage();
                     package2.Write(string.Empty);
-                    ZRoutedRpc.instance.InvokeRoutedRPC(0, "telvidex_ChangePlayerDebugEnv", package2);
+                    ZRoutedRpc.instance.InvokeRoutedRPC(0, "bft_ChangePlayerDebugEnv", package2);
                 }
             }, true);
         }

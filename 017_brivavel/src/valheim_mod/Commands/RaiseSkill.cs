@@ -66,7 +66,7 @@ namespace valheim_mod.Commands
                 ZPackage package = new ZPackage();
                 package.Write(skillParam);
                 package.Write(lvl);
-                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "telvidex_RaiseSkill", package);
+                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "bft_RaiseSkill", package);
             }
             else
             {

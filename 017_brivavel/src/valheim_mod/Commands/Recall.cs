@@ -24,7 +24,7 @@ namespace valheim_mod.Commands
             if (!ZNet.instance.IsServer())
             {
                 ZPackage package = new ZPackage();
-                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "telvidex_Recall", package);
+                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "bft_Recall", package);
             }
             else
             {

@@ -22,7 +22,7 @@ namespace valheim_mod.Commands
             if (InteractiveMod.Settings.isAllPlayers)
             {
                 ZPackage package = new ZPackage();
-                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "telvidex_RemoveDrops", package);
+                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "bft_RemoveDrops", package);
             }
             else
             {

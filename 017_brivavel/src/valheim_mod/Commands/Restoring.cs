@@ -14,7 +14,7 @@ namespace valheim_mod.Commands
         {
             if (InteractiveMod.Settings.isAllPlayers)
             {
-                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "telvidex_Restoring");
+                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "bft_Restoring");
             }
             else
             {

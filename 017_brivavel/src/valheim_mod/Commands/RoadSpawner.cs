@@ -18,7 +18,7 @@ namespace valheim_mod.Commands {
                 package.Write(secToSpawn);
                 // Target 0 broadcasts to every peer; each handler then spawns the road for its own
                 // player.
-                ZRoutedRpc.instance.InvokeRoutedRPC(0, "telvidex_RoadSpawner", package);
+                ZRoutedRpc.instance.InvokeRoutedRPC(0, "bft_RoadSpawner", package);
             } else {
                 SpawnRoad(GameProxy.CurrentPlayer, secToSpawn);
             }
@@ -46,7 +46,7 @@ namespace valheim_mod.Commands {
             GameProxy.ScheduleManager.AppendPeriodicTask(new PeriodicTaskData {
                 id = constID,
                 triggerTimes = (int)(timer / 400f),
-                period = 0.4f,
+                periodInSec = 0.4f,
                 periodicAction = () => {
                     SpawnRoadOnce(p, roadPrefab);
                 },

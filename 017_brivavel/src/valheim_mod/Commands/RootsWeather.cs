@@ -54,7 +54,7 @@ namespace valheim_mod.Commands {
         public virtual void InitRoots() {
             GameProxy.ScheduleManager.NewPeriodicTask(new PeriodicTaskData {
                 id = periodicTaskID,
-                period = 4.9f,
+                periodInSec = 4.9f,
                 periodicAction = SpawnRootsAction,
             });
         }
@@ -67,7 +67,7 @@ namespace valheim_mod.Commands {
             const string envname = "GDKing";
             ZPackage package = new ZPackage();
             package.Write(envname);
-            ZRoutedRpc.instance.InvokeRoutedRPC(0, "telvidex_ChangePlayerDebugEnv", package);
+            ZRoutedRpc.instance.InvokeRoutedRPC(0, "bft_ChangePlayerDebugEnv", package);
 
             // Stored for the spawn callbacks, so a later trigger replaces the data of an earlier
             // one.
@@ -77,7 +77,7 @@ namespace valheim_mod.Commands {
             // extends the timer.
             if (!GameProxy.ScheduleManager.IsTaskExists(Id)) {
                 GameProxy.ScheduleManager.NewTimerTask(new TimerTaskData {
-                    duration = 4f,
+                    durationInSec = 4f,
                     finishAction = () => {
                         InitRoots();
                     }
@@ -87,12 +87,12 @@ namespace valheim_mod.Commands {
             // a second one.
             GameProxy.ScheduleManager.AppendTimerTask(new TimerTaskData {
                 id = Id,
-                duration = timer / 1000f,
+                durationInSec = timer / 1000f,
                 finishAction = () => {
                     ZPackage package2 = new ZPackage();
                     package2.Write(string.Empty);
                     // An empty env name restores normal weather for everyone.
-                    ZRoutedRpc.instance.InvokeRoutedRPC(0, "telvidex_ChangePlayerDebugEnv", package2);
+                    ZRoutedRpc.instance.InvokeRoutedRPC(0, "bft_ChangePlayerDebugEnv", package2);
                     GameProxy.ScheduleManager.FinishImmediatlyPeriodicTask(periodicTaskID);
                 }
             }, true);

@@ -50,7 +50,7 @@ namespace valheim_mod.Commands
             {
                 ZPackage package = new ZPackage();
                 package.Write(name);
-                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "telvidex_SingleFxEffectSpawner", package);
+                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "bft_SingleFxEffectSpawner", package);
             }
             else
             {
@@ -99,7 +99,7 @@ namespace valheim_mod.Commands
 
             if (InteractiveMod.Settings.isAllPlayers)
             {
-                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "telvidex_CustomSpawnerWater", CustomSpawner.GenerateSpawnPackage(name, count, level, hitsPercent, enableDrop, damage, data));
+                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "bft_CustomSpawnerWater", CustomSpawner.GenerateSpawnPackage(name, count, level, hitsPercent, enableDrop, damage, data));
             }
             else
             {

@@ -42,7 +42,7 @@ namespace valheim_mod.Commands {
             ZPackage package = new ZPackage();
             package.Write(weather);
             package.Write(timer);
-            ZRoutedRpc.instance.InvokeRoutedRPC(0, "telvidex_StandardWeather", package);
+            ZRoutedRpc.instance.InvokeRoutedRPC(0, "bft_StandardWeather", package);
             return true;
         }
 
@@ -65,7 +65,7 @@ namespace valheim_mod.Commands {
             EnvMan.instance.m_debugEnv = weather;
             GameProxy.ScheduleManager.AppendTimerTask(new TimerTaskData {
                 id = constID,
-                duration = timer / 1000f,
+                durationInSec = timer / 1000f,
                 finishAction = () => {
                     // The environment is left alone while either meteor or acid rain runs, so the
                     // rain keeps its own weather.

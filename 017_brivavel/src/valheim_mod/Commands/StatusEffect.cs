@@ -16,7 +16,7 @@ namespace valheim_mod.Commands {
             if (InteractiveMod.Settings.isAllPlayers) {
                 ZPackage package = new ZPackage();
                 package.Write(names);
-                ZRoutedRpc.instance.InvokeRoutedRPC(0, "telvidex_StatusEffect", package);
+                ZRoutedRpc.instance.InvokeRoutedRPC(0, "bft_StatusEffect", package);
             } else {
                 AddStatusEffect(GameProxy.CurrentPlayer, names);
             }
