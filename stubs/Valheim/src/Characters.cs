@@ -120,7 +120,7 @@ public class Humanoid : Character
     protected override void Awake()
     {
         base.Awake();
-        m_inventory = new Inventory(name);
+        m_inventory = new Inventory(this);
     }
 
     public Inventory GetInventory() => m_inventory;

@@ -68,13 +68,15 @@ public class ItemDrop : MonoBehaviour
 public class Inventory
 {
     private const int slots = 32;
-    private readonly string owner;
+    private readonly Humanoid owner;
     private readonly List<ItemDrop.ItemData> items = new List<ItemDrop.ItemData>();
 
-    internal Inventory(string owner)
+    internal Inventory(Humanoid owner)
     {
         this.owner = owner;
     }
+
+    private string Owner => owner is Player player ? player.GetPlayerName() : owner.name;
 
     public List<ItemDrop.ItemData> GetAllItems() => items;
 
@@ -113,7 +115,7 @@ public class Inventory
             last.m_stack += put;
             left -= put;
         }
-        World.Log($"{owner} inventory: +{amount} {prefab.name}");
+        World.Log($"{Owner} inventory: +{amount} {prefab.name}");
         return last;
     }
 
@@ -122,7 +124,7 @@ public class Inventory
         if (!items.Contains(item) || amount > item.m_stack) return false;
         item.m_stack -= amount;
         if (item.m_stack == 0) items.Remove(item);
-        World.Log($"{owner} inventory: -{amount} {item.m_dropPrefab?.name}");
+        World.Log($"{Owner} inventory: -{amount} {item.m_dropPrefab?.name}");
         return true;
     }
 }
