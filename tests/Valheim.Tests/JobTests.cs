@@ -41,5 +41,56 @@ namespace Valheim.Tests
             Assert.Contains("Game OnDestroy prefix", log);
             Assert.Contains("[game] Console: s Waiting until an integration will be started in the PC application Chaos Tricks", game.Output);
         }
+    
+
+        [Fact]
+        public void EventsRunTheirCommandsInTheWorldAndShowTheirNotices()
+        {
+            int port = Game.FreePort();
+            var game = new Game("events", port);
+            var events = new[] { "give_item", "custom_spawn", "kill_all", "spawn_meteor", "status_effect", "weather", "full_heal_and_stamina",
+                "items_rain", "player_skiptime", "night", "god_mod" };
+            using (new Client(port, "Bob", events))
+            {
+                var host = game.Start("Alice", 26);
+                Assert.True(host.WaitForExit(90000));
+            }
+
+            Assert.Single(game.Lines("[game] Wood(Clone) x5 at (0.00, 33.00, 3.00), quality 1, crafter \"Bob\""));
+            Assert.Equal(2, game.Lines("[game] Skeleton(Clone) \"Bob\" at").Count(l => l.EndsWith("level 2, health 40/40")));
+            Assert.Equal(2, game.Lines("[game] Skeleton(Clone) \"Bob\" died").Length);
+            // The meteor's hit is the mod's: 8 to 12 physical and as much elemental damage, whatever the projectile's own.
+            Assert.Single(game.Lines("[game] projectile_meteor(Clone) hit at"));
+            var damage = float.Parse(game.Lines("[game] Player(Clone) \"Human\" took ").Single().Split(' ')[4], System.Globalization.CultureInfo.InvariantCulture);
+            Assert.InRange(damage, 16f, 24f);
+            Assert.Contains("[game] Alice: status effects Burning", game.Output);
+            Assert.Equal(new[] { "[game] EnvMan: environment Clear", "[game] EnvMan: environment Rain", "[game] EnvMan: environment Clear" }, game.Lines("[game] EnvMan"));
+            Assert.Contains("[game] Alice: stamina 100/100", game.Output);
+            Assert.NotEmpty(game.Lines("[game] ").Where(l => (l.StartsWith("[game] Wood(Clone) x1") || l.StartsWith("[game] Stone(Clone) x1")) && l.Contains(", 45.00, ")));
+            Assert.Single(game.Lines("[game] ZNet: time set to 10"));
+            Assert.Equal(new[] { "[game] Console: devcommands (cheats on)", "[game] Console: s Waiting until an integration will be started in the PC application Chaos Tricks",
+                "[game] Console: s Chaos Tricks connected!", "[game] Console: tod 0.9" }, game.Lines("[game] Console"));
+            Assert.Equal(new[] { "[game] Alice: god mode on", "[game] Alice: god mode off" }, game.Lines("[game] Alice: god mode"));
+            Assert.Equal(events.Length, game.Lines("[game] MessageHud Center: Bob ").Length);
+        }
+
+        [Fact]
+        public void CommandForAllPlayersRunsOnTheOtherPlayerThroughTheRoutedRpc()
+        {
+            int port = Game.FreePort(), gamePort = Game.FreePort();
+            var server = new Game("server", port);
+            var client = new Game("client", Game.FreePort());
+            using (new Client(port, "Bob", "god_mod"))
+            {
+                var joined = client.Start("Carol", 9, "--connect", gamePort.ToString());
+                var host = server.Start("Alice", 8, "--listen", gamePort.ToString());
+                Assert.True(host.WaitForExit(60000));
+                Assert.True(joined.WaitForExit(60000));
+            }
+
+            Assert.Contains("[game] ZNet: peer connected", client.Output);
+            Assert.Equal(new[] { "[game] Carol: god mode on", "[game] Carol: god mode off" }, client.Lines("[game] Carol: god mode"));
+            Assert.Equal(new[] { "[game] Alice: god mode on", "[game] Alice: god mode off" }, server.Lines("[game] Alice: god mode"));
+        }
     }
 }
