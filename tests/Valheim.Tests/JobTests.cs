@@ -35,6 +35,8 @@ namespace Valheim.Tests
             Assert.Contains("[Info   :Chaos Tricks] plugin init finished", game.Output);
             var log = game.Log;
             Assert.Contains("ChaosTricks connected", log);
+            Assert.DoesNotContain("onUpdate error", log);
+            Assert.DoesNotContain(game.Output, l => l != null && l.StartsWith("Exception"));
             Assert.Equal(CommandIds.Length, log.Split('\n').Count(l => l.Contains("IsValidCommandLine: check command")));
             Assert.DoesNotContain("can't find custom command", log);
             // The patches run: the world's end reaches the mod through Game.OnDestroy.
@@ -72,6 +74,7 @@ namespace Valheim.Tests
                 "[game] Console: s Chaos Tricks connected!", "[game] Console: tod 0.9" }, game.Lines("[game] Console"));
             Assert.Equal(new[] { "[game] Alice: god mode on", "[game] Alice: god mode off" }, game.Lines("[game] Alice: god mode"));
             Assert.Equal(events.Length, game.Lines("[game] MessageHud Center: Bob ").Length);
+            Assert.Empty(game.Lines("[game] ZRoutedRpc: no function"));
         }
 
         [Fact]
