@@ -54,7 +54,7 @@ namespace Valheim.Tests
                 "items_rain", "player_skiptime", "night", "god_mod" };
             using (new Client(port, "Bob", events))
             {
-                var host = game.Start("Alice", 26);
+                var host = game.Start("Alice", 30);
                 Assert.True(host.WaitForExit(90000));
             }
 
