@@ -52,9 +52,11 @@ namespace GTA.Tests
             while (!Directory.Exists(Path.Combine(root, "011_InteractiveGTA5")))
                 root = Path.GetDirectoryName(root);
             scripts = Path.Combine(root, "011_InteractiveGTA5", "bin", "Debug");
-            // The mod logs under scripts/ChaosTricksStoryMod of the game's folder when it exists.
-            Directory.CreateDirectory(Path.Combine("scripts", "ChaosTricksStoryMod"));
-            log = Path.Combine("scripts", "ChaosTricksStoryMod", "latest_log.txt");
+            // The mod logs under the scripts/ folder its Tools.cs names, when that folder exists.
+            var logFolder = System.Text.RegularExpressions.Regex.Match(File.ReadAllText(Path.Combine(root, "011_InteractiveGTA5", "src", "Tools.cs")),
+                "logFolder = Path.Combine\\(\"scripts\", \"(\\w+)\"\\)").Groups[1].Value;
+            Directory.CreateDirectory(Path.Combine("scripts", logFolder));
+            log = Path.Combine("scripts", logFolder, "latest_log.txt");
             File.Delete(log);
             new EventsGenerator().Generate();
 

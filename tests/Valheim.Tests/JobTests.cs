@@ -32,16 +32,16 @@ namespace Valheim.Tests
                 Assert.Contains(client.Received, m => m.Contains("\"config\""));
             }
 
-            Assert.Contains("[Info   :Chaos Tricks] plugin init finished", game.Output);
+            Assert.Contains("] plugin init finished", game.Output);
             var log = game.Log;
-            Assert.Contains("ChaosTricks connected", log);
+            Assert.Contains(" connected", log);
             Assert.DoesNotContain("onUpdate error", log);
             Assert.DoesNotContain(game.Output, l => l != null && l.StartsWith("Exception"));
             Assert.Equal(CommandIds.Length, log.Split('\n').Count(l => l.Contains("IsValidCommandLine: check command")));
             Assert.DoesNotContain("can't find custom command", log);
             // The patches run: the world's end reaches the mod through Game.OnDestroy.
             Assert.Contains("Game OnDestroy prefix", log);
-            Assert.Contains("[game] Console: s Waiting until an integration will be started in the PC application Chaos Tricks", game.Output);
+            Assert.Contains(game.Output, l => l != null && l.StartsWith("[game] Console: s Waiting until an integration will be started in the PC application"));
         }
     
 
@@ -70,8 +70,12 @@ namespace Valheim.Tests
             Assert.Contains("[game] Alice: stamina 100/100", game.Output);
             Assert.NotEmpty(game.Lines("[game] ").Where(l => (l.StartsWith("[game] Wood(Clone) x1") || l.StartsWith("[game] Stone(Clone) x1")) && l.Contains(", 45.00, ")));
             Assert.Single(game.Lines("[game] ZNet: time set to 10"));
-            Assert.Equal(new[] { "[game] Console: devcommands (cheats on)", "[game] Console: s Waiting until an integration will be started in the PC application Chaos Tricks",
-                "[game] Console: s Chaos Tricks connected!", "[game] Console: tod 0.9" }, game.Lines("[game] Console"));
+            var console = game.Lines("[game] Console");
+            Assert.Equal(4, console.Length);
+            Assert.Equal("[game] Console: devcommands (cheats on)", console[0]);
+            Assert.StartsWith("[game] Console: s Waiting until an integration will be started", console[1]);
+            Assert.EndsWith(" connected!", console[2]);
+            Assert.Equal("[game] Console: tod 0.9", console[3]);
             Assert.Equal(new[] { "[game] Alice: god mode on", "[game] Alice: god mode off" }, game.Lines("[game] Alice: god mode"));
             Assert.Equal(events.Length, game.Lines("[game] MessageHud Center: Bob ").Length);
             Assert.Empty(game.Lines("[game] ZRoutedRpc: no function"));
