@@ -242,6 +242,8 @@ namespace REPO_standalone
         }
 
 
+        public static void TeleportPlayer(PlayerAvatar player, Vector3 pos) => TeleportPlayer(player, pos, player.transform.rotation);
+
         public static void TeleportPlayer(PlayerAvatar player, Vector3 pos, Quaternion rot)
         {
             // A held object is released first so it is not dragged along or left attached across

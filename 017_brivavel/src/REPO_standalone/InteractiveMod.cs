@@ -3,6 +3,7 @@ using EventsIO.Interfaces;
 using HarmonyLib;
 using ModHelper;
 using ModHelper.Interfaces;
+using ModHelper.Wrappers;
 using Newtonsoft.Json;
 using REPO_standalone.Commands.Interfaces;
 using REPO_standalone.Patchers;
@@ -38,7 +39,7 @@ namespace REPO_standalone
         private IEventsDataParser eventsParser;
         private ICommandManager commandManager;
 
-        private UtilityConsole console;
+        private UtilityConsole console = new UtilityConsole(Utils.logger);
 
         private readonly BufferedLogger logger = Utils.logger;
         private CommandListArgManager commandListArgManager = new CommandListArgManager();

@@ -17,6 +17,7 @@ namespace REPO_standalone.Commands;
 internal class DisableCrouch : IRepoStandaloneCommand, IForceEnd
 {
 	public string Id => "disable_input";
+	public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 	/// <summary>
 	/// True while any key's flag is still set.
 	/// </summary>

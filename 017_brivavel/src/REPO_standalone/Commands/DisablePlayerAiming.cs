@@ -12,6 +12,7 @@ namespace REPO_standalone.Commands;
 internal class DisablePlayerAiming : IRepoStandaloneCommand, IForceEnd
 {
 	public string Id => "disable_player_aiming";
+	public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 	public bool IsActive { get; private set; } = false;
 
 	public bool Execute(IEnumerable<string> args)

@@ -11,6 +11,7 @@ namespace REPO_standalone.Commands;
 internal class EnableAntiGravity : IRepoStandaloneCommand, IForceEnd
 {
 	public string Id => "enable_anti_gravity";
+	public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 	public bool IsActive { get; private set; } = false;
 
 	public bool Execute(IEnumerable<string> args)

@@ -18,6 +18,7 @@ namespace REPO_standalone.Commands;
 internal class HoldPlayerInput : IRepoStandaloneCommand, IForceEnd
 {
 	public string Id => "hold_input";
+	public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 	/// <summary>
 	/// True while any key's flag is still set.
 	/// </summary>

@@ -12,6 +12,7 @@ namespace REPO_standalone.Commands
     class HurtPlayer : IRepoStandaloneCommand, IConsoleCommand
     {
         public string Id => "hurt_player_amount";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
         /// <summary>
         /// Arguments in order: all players flag, damage and noko. When noko is set, a hit that
@@ -52,6 +53,7 @@ namespace REPO_standalone.Commands
     class HealPlayer : IRepoStandaloneCommand, IConsoleCommand
     {
         public string Id => "heal_player_amount";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
         public bool Execute(IEnumerable<string> args)
         {
@@ -68,6 +70,7 @@ namespace REPO_standalone.Commands
     class AveragePlayersHealth : IRepoStandaloneCommand, IConsoleCommand, INetworkCommand
     {
         public string Id => "avg_players_hp";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
         /// <summary>
         /// Sets every living player to the integer mean of their health, rounded down. Example: 100
@@ -81,7 +84,7 @@ namespace REPO_standalone.Commands
             int avg = players.Select(p => GameUtils.GetPlayerHealth(p.playerHealth)).Sum() / players.Count;
 
             foreach (var p in players)
-                GameUtils.SetHealthAmount(p, avg);
+                GameUtils.SetHealthAmount(p, avg, true);
 
             return true;
         }
@@ -100,6 +103,7 @@ namespace REPO_standalone.Commands
     {
         float power = 0f;
         public string Id => "drain_player_stamina";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
         public bool IsActive { get; private set; }
 
@@ -145,6 +149,7 @@ namespace REPO_standalone.Commands
     class ShufflePlayersHealth : IRepoStandaloneCommand, IConsoleCommand
     {
         public string Id => "shuffle_players_hp";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
         public bool Execute(IEnumerable<string> args)
         {
@@ -162,6 +167,7 @@ namespace REPO_standalone.Commands
     class SetRandomHealth : IRepoStandaloneCommand, IConsoleCommand
     {
         public string Id => "player_set_random_hp";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
         public bool Execute(IEnumerable<string> args)
         {
@@ -187,6 +193,7 @@ namespace REPO_standalone.Commands
     class SetHealth : IRepoStandaloneCommand, IConsoleCommand
     {
         public string Id => "player_set_health_pc";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
         public bool Execute(IEnumerable<string> args)
         {

@@ -15,6 +15,7 @@ namespace REPO_standalone.Commands
     class Invincible : IRepoStandaloneCommand, IConsoleCommand, IForceEnd
     {
         public string Id => "invincible_player";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
         public bool IsActive { get; private set; }
 
@@ -77,6 +78,7 @@ namespace REPO_standalone.Commands
     class InfiniteStamina : IRepoStandaloneCommand, IConsoleCommand, IForceEnd
     {
         public string Id => "infinite_player_stamina";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
         public bool IsActive { get; private set; }
 

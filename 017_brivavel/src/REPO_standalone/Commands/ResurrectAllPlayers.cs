@@ -8,6 +8,7 @@ namespace REPO_standalone.Commands;
 internal class ResurrectAllPlayers : IRepoStandaloneCommand
 {
 	public string Id => "resurrect_all_players";
+	public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
 	public bool Execute(IEnumerable<string> args)
 	{

@@ -8,6 +8,7 @@ namespace REPO_standalone.Commands;
 internal class ResurrectRandomPlayer : IRepoStandaloneCommand
 {
 	public string Id => "resurrect_random_player";
+	public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
 	public bool Execute(IEnumerable<string> args)
 	{

@@ -13,6 +13,7 @@ namespace REPO_standalone.Commands;
 internal class SetCustomPlayerGravity : IRepoStandaloneCommand, IForceEnd
 {
 	public string Id => "set_player_gravity";
+	public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 	public bool IsActive { get; private set; } = false;
 
 	/// <summary>

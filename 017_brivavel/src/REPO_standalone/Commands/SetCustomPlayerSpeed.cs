@@ -13,6 +13,7 @@ namespace REPO_standalone.Commands;
 internal class SetCustomPlayerSpeed : IRepoStandaloneCommand, IForceEnd
 {
 	public string Id => "set_player_speed_mult";
+	public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 	public bool IsActive { get; private set; } = false;
 	float oldPower;
 

@@ -11,6 +11,7 @@ namespace REPO_standalone.Commands;
 internal class SetJumpPower : IRepoStandaloneCommand, IForceEnd
 {
 	public string Id => "set_player_jump_power";
+	public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 	public bool IsActive { get; private set; } = false;
 
 	/// <summary>

@@ -20,6 +20,7 @@ internal class ShufflePlayerMovement :
     IRepoStandaloneCommand, IForceEnd
 {
     public string Id => "shuffle_player_movement";
+    public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
     public bool IsActive { get; private set; } = false;
     private readonly string[] ways = { "up", "down", "left", "right" };
 

@@ -10,6 +10,7 @@ namespace REPO_standalone.Commands
     class SpawnEnemy : IRepoStandaloneCommand, IConsoleCommand, INetworkCommand
     {
         public string Id => "spawn_enemy";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
         public bool Execute(IEnumerable<string> args)
         {
@@ -35,7 +36,7 @@ namespace REPO_standalone.Commands
 
             // Set runs one frame after the spawn, not in the same call. The coroutine is started
             // on the new enemy.
-            CoroutineUtils.StartCoroutineInFrames(newEnemy, frames: 1, behaviour: () =>
+            CoroutineUtils.StartCoroutineInFrames(newEnemy, 1, () =>
             {
                 invetigate.Set(pos, false);
             });

@@ -10,6 +10,7 @@ namespace REPO_standalone.Commands
     class SpawnItem : IRepoStandaloneCommand, IConsoleCommand, INetworkCommand
     {
         public string Id => "spawn_item";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
         public bool Execute(IEnumerable<string> args)
         {
@@ -33,7 +34,7 @@ namespace REPO_standalone.Commands
             // and angle. The item spawns with no rotation.
             Vector3 pos = GameUtils.GetPlayerForward(pTransform) + GameUtils.GetForwardOffset(pTransform, length, latAngle);
             var go = GameUtils.SpawnItem(item, pos, Quaternion.identity);
-            GameUtils.ChargeItem(go);
+            GameUtils.ChargeItem(go, 0f);
             GameUtils.RegisterItemInGame(item);
 
             return true;

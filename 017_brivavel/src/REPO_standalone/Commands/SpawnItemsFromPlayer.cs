@@ -14,6 +14,7 @@ namespace REPO_standalone.Commands;
 internal class SpawnItemsFromPlayer : IRepoStandaloneCommand, INetworkCommand
 {
 	public string Id => "spawn_items_from_player";
+	public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
 	public bool Execute(IEnumerable<string> args)
 	{

@@ -13,6 +13,7 @@ namespace REPO_standalone.Commands
     class TeleportPlayerToRandomRoom : IRepoStandaloneCommand, IConsoleCommand, INetworkCommand
     {
         public string Id => "teleport_player_rnd_point_rnd_room";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
         public bool Execute(IEnumerable<string> args)
         {
@@ -63,6 +64,7 @@ namespace REPO_standalone.Commands
     class TeleportShufflePlayers : IRepoStandaloneCommand, IConsoleCommand, INetworkCommand
     {
         public string Id => "teleport_shuffle_players";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
         /// <summary>
         /// Only one shuffle may be pending at a time. Further calls within that window are logged
@@ -114,6 +116,7 @@ namespace REPO_standalone.Commands
     class TeleportPlayerToStartRoom : IRepoStandaloneCommand, IConsoleCommand, INetworkCommand
     {
         public string Id => "teleport_player_rnd_point_start_room";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
         public bool Execute(IEnumerable<string> args)
         {

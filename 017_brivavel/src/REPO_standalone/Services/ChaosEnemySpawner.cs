@@ -1,6 +1,7 @@
 using HarmonyLib;
 using ModHelper;
 using Photon.Pun;
+using REPO_standalone.Patchers;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

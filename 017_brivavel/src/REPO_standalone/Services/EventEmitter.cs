@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ModHelper.Interfaces;
+using ModHelper.Wrappers;
 using REPO_standalone.Wrappers;
 
 namespace REPO_standalone.Services
