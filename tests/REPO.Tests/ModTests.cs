@@ -137,7 +137,7 @@ namespace REPO.Tests
             var (output, log) = Run("start", 120, new string[0]);
 
             Assert.Contains("init mod services", log);
-            Assert.Contains("try to open socket connection", log);
+            Assert.Contains("ChaosTricks connected", log);
             var ids = typeof(REPO_standalone.InteractiveMod).Assembly.GetTypes()
                 .Where(t => typeof(REPO_standalone.Commands.Interfaces.IRepoStandaloneCommand).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract)
                 .Select(t => ((ModHelper.Interfaces.IConsoleCommand)Activator.CreateInstance(t)).Id).OrderBy(s => s).ToArray();
@@ -147,6 +147,30 @@ namespace REPO.Tests
             Assert.Contains("mod initiation ends", log);
             Assert.DoesNotContain("MainPatcher error", log);
             Assert.DoesNotContain("[ERROR]", log);
+        }
+    
+        [Fact]
+        public void HostRunsEventsAgainstTheLevelAndNotifiesTruckChatAndUI()
+        {
+            var (output, log) = Run("host", 1200, new[] { "teleport_player_rnd_point_rnd_room", "hurt_player_amount", "heal_player_amount",
+                "spawn_item", "spawn_enemy", "set_player_speed_mult", "change_mouse_speed_x", "add_extract_goal", "explode_player" });
+
+            Assert.Contains("[game] Player 1 spawned at", output);
+            Index(output, "[game] Player 1 hurt 30, health 70");
+            Index(output, "[game] Player 1 healed 20, health 90");
+            Index(output, "[game] Item Grenade Explosive(Clone) battery 100%");
+            Assert.Equal(1, Regex.Matches(log, "register item").Count);
+            Index(output, "[game] Chaos Tricks custom mob [Duck] [0]");
+            Index(log, "semi spawn 'Chaos Tricks custom mob [Duck] [0]' patcher");
+            int speed = Index(output, "[game] speed multiplier 1.5 for 2 s");
+            Assert.True(Index(output, "[game] speed multiplier back to 1") > speed);
+            int mouse = Index(output, "[game] mouse x 2.5");
+            Assert.True(output.IndexOf("[game] mouse x 1", mouse, StringComparison.Ordinal) > mouse);
+            Index(output, "[game] haul goal 1200");
+            Index(output, "[game] Player 1 died");
+            Index(output, "[game] truck chat: {arrowright}viewer_spawn_item activated 'Spawn item'{arrowleft}");
+            Index(output, "[game] mission text: viewer_explode_player activated 'Explode player'");
+            Assert.DoesNotContain("Exception", output + log);
         }
     }
 }

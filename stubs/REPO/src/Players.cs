@@ -66,9 +66,7 @@ public class PlayerHealth : MonoBehaviour
     internal int health = 100;
     internal int maxHealth = 100;
     internal float invincibleTimer;
-    private PlayerAvatar avatar;
-
-    private void Awake() => avatar = GetComponent<PlayerAvatar>();
+    private PlayerAvatar avatar => GetComponent<PlayerAvatar>();
 
     private void Update()
     {
