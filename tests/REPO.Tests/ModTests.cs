@@ -172,5 +172,44 @@ namespace REPO.Tests
             Index(output, "[game] mission text: viewer_explode_player activated 'Explode player'");
             Assert.DoesNotContain("Exception", output + log);
         }
+    
+        [Fact]
+        public void ClientSendsANetworkEventToTheMasterWhichRunsItForTheClientsAvatar()
+        {
+            int port = FreePort();
+            ClientRoom.events = new[] { "spawn_item", "heal_player_amount" };
+            var server = new WebSocketServer($"ws://127.0.0.1:{port}") { ReuseAddress = true };
+            server.AddWebSocketService<ClientRoom>("/garvivik_repo");
+            server.Start();
+            try
+            {
+                // Two players in one Photon room: the host (actor 1) has no events, the client (actor 2) gets them.
+                var hostGame = MakeGame("session_host", FreePort());
+                var clientGame = MakeGame("session_client", port);
+                var room = Path.Combine(hostGame, "..", Path.GetFileName(hostGame) + "_room");
+                var hostRun = Start(hostGame, 900, room, 1);
+                var clientRun = Start(clientGame, 900, room, 2);
+                var (clientOutput, clientLog) = Finish(clientRun, clientGame);
+                var (hostOutput, hostLog) = Finish(hostRun, hostGame);
+
+                Index(clientLog, "Try to execute network event: 'spawn_item'");
+                Index(clientOutput, "[game] truck chat: {arrowright}viewer_spawn_item activated 'Spawn item'{arrowleft}");
+                Assert.DoesNotContain("[game] Item Grenade Explosive", clientOutput);
+                Index(hostLog, "ChaosModNetwork->ClientEventRPC spawn_item for 2001");
+                Index(hostLog, "ChaosModNetwork->ProcessNetworkEvents 'spawn_item Item_Grenade_Explosive 1 0' for Player 2");
+                Index(hostLog, "master network spawn item 'Item Grenade Explosive'");
+                Index(hostOutput, "[game] Item Grenade Explosive(Clone) battery 100%");
+                Index(hostOutput, "[game] mission text: viewer_spawn_item activated 'Spawn item'");
+                Assert.DoesNotContain("[game] truck chat", hostOutput);
+
+                Index(clientOutput, "[game] Player 2 healed 20");
+                Index(hostOutput, "[game] mission text: viewer_heal_player_amount activated 'Heal player amount'");
+                Assert.DoesNotContain("Exception", clientOutput + clientLog + hostOutput + hostLog);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
     }
 }
