@@ -58,7 +58,7 @@ namespace REPO.Tests
         }
 
         /// <summary>REPO.exe, REPO_Data/Managed (engine, game, Photon, input system), mods/ (018, the mod and its data) reading events on port.</summary>
-        internal static string MakeGame(string name, int port, string commands = null)
+        internal static string MakeGame(string name, int port, string commands = null, string langs = null)
         {
             var game = Path.Combine(Bin, "scratch", name + "_" + Guid.NewGuid().ToString("N"));
             var managed = Path.Combine(game, "REPO_Data", "Managed");
@@ -70,6 +70,7 @@ namespace REPO.Tests
             foreach (var f in ModFiles) File.Copy(Path.Combine(Bin, f + ".dll"), Path.Combine(mods, f + ".dll"));
             foreach (var f in Directory.GetFiles(Bin, "*.data")) File.Copy(f, Path.Combine(mods, Path.GetFileName(f)));
             if (commands != null) File.WriteAllText(Path.Combine(mods, "commands.data"), commands);
+            if (langs != null) File.WriteAllText(Path.Combine(mods, "langs.data"), langs);
             File.WriteAllText(Path.Combine(mods, "ChaosWebSocketConfig.txt"), port.ToString());
             return game;
         }
@@ -106,7 +107,7 @@ namespace REPO.Tests
         }
 
         /// <summary>One run with the client's server sending these events.</summary>
-        private static (string output, string log) Run(string name, int frames, string[] events, string commands = null)
+        private static (string output, string log) Run(string name, int frames, string[] events, string commands = null, string langs = null)
         {
             int port = FreePort();
             ClientRoom.events = events;
@@ -115,7 +116,7 @@ namespace REPO.Tests
             server.Start();
             try
             {
-                var game = MakeGame(name, port, commands);
+                var game = MakeGame(name, port, commands, langs);
                 return Finish(Start(game, frames), game);
             }
             finally
@@ -210,6 +211,29 @@ namespace REPO.Tests
             {
                 server.Stop();
             }
+        }
+    
+        [Fact]
+        public void EveryOtherCommandRunsOnceWithoutAnException()
+        {
+            var shipped = File.ReadAllText(Path.Combine(Bin, "commands.data"));
+            var lines = Regex.Matches(shipped, "\"([a-z_]+)\": \"([^\"]*)\"").Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
+            var tried = new[] { "teleport_player_rnd_point_rnd_room", "hurt_player_amount", "heal_player_amount", "spawn_item", "spawn_enemy",
+                "set_player_speed_mult", "change_mouse_speed_x", "add_extract_goal", "explode_player" };
+            // Deaths come last but one, so that the revivals find a dead player.
+            var others = lines.Keys.Except(tried).OrderBy(id => id.StartsWith("resurrect") ? 2 : id.StartsWith("explode") ? 1 : 0).ToArray();
+            Assert.Equal(38, others.Length);
+            var commands = "{\"others\": \"" + string.Join(";", others.Select(id => lines[id])) + "\"}";
+
+            var langs = "{\"%template_msg%\": {\"en\": \"activated\"}, \"others\": {\"en\": \"Others\"}}";
+
+            var (output, log) = Run("others", 600, new[] { "others" }, commands, langs);
+
+            foreach (var id in others)
+                Index(log, "UtilityConsole.RunCommand: process '" + lines[id] + "'");
+            Assert.DoesNotContain("execute command error", log);
+            Assert.DoesNotContain("Exception", output + log);
+            Index(log, "Event 'others' executing is completed");
         }
     }
 }
