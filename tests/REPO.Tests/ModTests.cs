@@ -154,7 +154,7 @@ namespace REPO.Tests
         public void HostRunsEventsAgainstTheLevelAndNotifiesTruckChatAndUI()
         {
             var (output, log) = Run("host", 1200, new[] { "teleport_player_rnd_point_rnd_room", "hurt_player_amount", "heal_player_amount",
-                "spawn_item", "spawn_enemy", "set_player_speed_mult", "change_mouse_speed_x", "add_extract_goal", "explode_player" });
+                "spawn_item", "spawn_enemy", "set_player_speed_mult", "change_mouse_speed_x", "add_extract_goal", "explode_player", "restore_stamina" });
 
             Assert.Contains("[game] Player 1 spawned at", output);
             Index(output, "[game] Player 1 hurt 30, health 70");
@@ -171,6 +171,8 @@ namespace REPO.Tests
             Index(output, "[game] Player 1 died");
             Index(output, "[game] truck chat: {arrowright}viewer_spawn_item activated 'Spawn item'{arrowleft}");
             Index(output, "[game] mission text: viewer_explode_player activated 'Explode player'");
+            // With no player alive, the next event waits with the reader.
+            Assert.DoesNotContain("restore_stamina", log.Substring(log.IndexOf("found 47 events")));
             Assert.DoesNotContain("Exception", output + log);
         }
     
