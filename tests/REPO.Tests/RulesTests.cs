@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using REPO_standalone;
 using REPO_standalone.Patchers;
@@ -46,9 +47,10 @@ namespace REPO.Tests
         }
 
         [Fact]
-        public void InputPatchesBlockBeforeHoldAndScaleOnlyTheirOwnMouseAxis()
+        public void AllSevenPatchesApplyAndInputOnesBlockBeforeHoldAndScaleEachMouseAxis()
         {
             MainPatcher.InitPatch();
+            Assert.Equal(7, HarmonyLib.Harmony.GetAllPatchedMethods().Count());
             var input = new GameObject("Input").AddComponent<InputManager>();
             try
             {
