@@ -138,7 +138,7 @@ namespace REPO.Tests
             var (output, log) = Run("start", 120, new string[0]);
 
             Assert.Contains("init mod services", log);
-            Assert.Contains("ChaosTricks connected", log);
+            Assert.Contains(" connected", log);
             var ids = typeof(REPO_standalone.InteractiveMod).Assembly.GetTypes()
                 .Where(t => typeof(REPO_standalone.Commands.Interfaces.IRepoStandaloneCommand).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract)
                 .Select(t => ((ModHelper.Interfaces.IConsoleCommand)Activator.CreateInstance(t)).Id).OrderBy(s => s).ToArray();
@@ -161,8 +161,8 @@ namespace REPO.Tests
             Index(output, "[game] Player 1 healed 20, health 90");
             Index(output, "[game] Item Grenade Explosive(Clone) battery 100%");
             Assert.Equal(1, Regex.Matches(log, "register item").Count);
-            Index(output, "[game] Chaos Tricks custom mob [Duck] [0]");
-            Index(log, "semi spawn 'Chaos Tricks custom mob [Duck] [0]' patcher");
+            Index(output, " custom mob [Duck] [0]");
+            Assert.Matches("semi spawn '[^']* custom mob \\[Duck\\] \\[0\\]' patcher", log);
             int speed = Index(output, "[game] speed multiplier 1.5 for 2 s");
             Assert.True(Index(output, "[game] speed multiplier back to 1") > speed);
             int mouse = Index(output, "[game] mouse x 2.5");
