@@ -1,5 +1,8 @@
 using EventsIO.Interfaces;
 
+// The mods (assembly InteractiveMod) make the events that their network messages carry.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("InteractiveMod")]
+
 namespace EventsIO
 {
     /// <summary>

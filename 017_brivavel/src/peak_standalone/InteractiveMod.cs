@@ -44,11 +44,11 @@ public sealed partial class InteractiveMod : MonoBehaviour
 
     private IEventsDataParser eventsParser;
 
-    private ICommandManager  commandManager;
+    private CommandManager  commandManager;
 
     private TypedNotifyOnGUI notifyManager;
 
-    private CommandConsole console;
+    private CommandConsole console = new(Utils.logger);
 
     private Dictionary<string, IInternalStandaloneCommand> commands;
 
@@ -299,7 +299,7 @@ public sealed partial class InteractiveMod : MonoBehaviour
                 logger.LogInfo($"Event '{data.EventID}' executing is completed");
                 if (notifyManager != null)
                 {
-                    notifyManager.AddNotifyToQueue(data, translationManager, isOnGui: true);
+                    notifyManager.AddNotifyToQueue(data, translationManager);
                 }
             }
             else

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ModHelper.Interfaces;
 
 namespace ModHelper.Loggers
 {
@@ -7,7 +8,7 @@ namespace ModHelper.Loggers
     /// Holds formatted lines in memory and writes them to the file as one block once
     /// bufferRecordsCount lines are queued.
     /// </summary>
-    public class BufferedFileLogger : FileLogger, IDisposable
+    public class BufferedFileLogger : FileLogger, IDisposable, IDebugLogger
     {
         protected readonly Queue<string> queue;
         protected readonly int bufferRecordsCount;
@@ -51,6 +52,18 @@ namespace ModHelper.Loggers
             if (queue.Count > 0)
                 Flush(clearQueue: false);
         }
+
+        // A file logger has no console: console-only lines are dropped, debug lines are written
+        // only with enableDebugLog set.
+        public virtual void LogInfoConsoleOnly(object obj) { }
+        public virtual void LogWarningConsoleOnly(object obj) { }
+        public virtual void LogErrorConsoleOnly(object obj) { }
+        public virtual void LogInfoFileOnly(object obj) => LogInfo(obj);
+        public virtual void LogWarningFileOnly(object obj) => LogWarn(obj);
+        public virtual void LogErrorFileOnly(object obj) => LogError(obj);
+        public virtual void LogDebugInfo(object obj) => LogDebug(obj);
+        public virtual void LogDebugWarning(object obj) { if (enableDebugLog) LogWarn($"[DEBUG] {obj}"); }
+        public virtual void LogDebugError(object obj) { if (enableDebugLog) LogError($"[DEBUG] {obj}"); }
 
         public void Dispose()
         {

@@ -1,6 +1,8 @@
 // Stand-in for Unity's input system package (UnityEngine.InputSystem), not the package: an action holds its
 // bindings, and an override sets a binding's overridePath; nothing reads a device.
+using System.Collections;
 using System.Collections.Generic;
+using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
 {
@@ -23,7 +25,7 @@ namespace UnityEngine.InputSystem
         }
 
         public string name { get; }
-        public IReadOnlyList<InputBinding> bindings => list;
+        public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(list);
 
         /// <summary>Sets overridePath on the binding of the same name (or path).</summary>
         public void ApplyBindingOverride(InputBinding binding)
@@ -34,5 +36,29 @@ namespace UnityEngine.InputSystem
             b2.overridePath = binding.overridePath;
             list[i] = b2;
         }
+
+        /// <summary>Sets overridePath on the binding at that index.</summary>
+        public void ApplyBindingOverride(int bindingIndex, InputBinding binding)
+        {
+            var b = list[bindingIndex];
+            b.overridePath = binding.overridePath;
+            list[bindingIndex] = b;
+        }
+    }
+}
+
+namespace UnityEngine.InputSystem.Utilities
+{
+    /// <summary>A read-only view of an action's list.</summary>
+    public struct ReadOnlyArray<T> : IReadOnlyList<T>
+    {
+        private readonly IList<T> items;
+
+        public ReadOnlyArray(IList<T> items) => this.items = items;
+
+        public int Count => items.Count;
+        public T this[int index] => items[index];
+        public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }

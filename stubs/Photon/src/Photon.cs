@@ -3,7 +3,8 @@
 // it, the lowest actor number is the master client, and an RPC for another player is one line appended to
 // that player's inbox file there (<actor>.rpc). Each process's handler object reads its own inbox every frame
 // and calls the [PunRPC] method by name on the components of the PhotonView with that ViewID. Outside a room
-// (offline) an RPC runs only locally, and room objects are plain local copies.
+// (offline) an RPC runs only locally. Room and networked objects (InstantiateRoomObject, Instantiate) are made in
+// the calling process only; RPC arguments travel as text (numbers, text, bytes, vectors, rotations).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -56,6 +57,8 @@ namespace Photon.Pun
         public bool IsMine => !PhotonNetwork.InRoom || (OwnerActorNr == 0 ? PhotonNetwork.IsMasterClient : OwnerActorNr == PhotonNetwork.LocalPlayer.ActorNumber);
         public Player Owner => PhotonNetwork.PlayerList.FirstOrDefault(p => p.ActorNumber == OwnerActorNr);
 
+        public static PhotonView Find(int viewID) => views.TryGetValue(viewID, out var view) ? view : null;
+
         public void RPC(string methodName, RpcTarget target, params object[] parameters) =>
             PhotonNetwork.SendRpc(this, methodName, target, parameters ?? new object[0]);
 
@@ -101,6 +104,7 @@ namespace Photon.Pun
         public static Player[] PlayerList { get; private set; } = { LocalPlayer };
         public static Player MasterClient => PlayerList.OrderBy(p => p.ActorNumber).First();
         public static bool IsMasterClient => MasterClient == LocalPlayer;
+        public static bool IsConnected => InRoom || OfflineMode;
 
         /// <summary>Enters the room kept in folder as this actor, with players 1..playerCount in it.</summary>
         public static void JoinRoom(string folder, int actorNumber, int playerCount)
@@ -133,6 +137,16 @@ namespace Photon.Pun
             }
             return go;
         }
+
+        /// <summary>A networked object: a copy of the Resources prefab with new ViewIDs owned by this player (made here only).</summary>
+        public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group = 0, object[] data = null)
+        {
+            var go = InstantiateRoomObject(prefabName, position, rotation, group, data);
+            foreach (var view in go.GetComponentsInChildren<PhotonView>(true)) view.OwnerActorNr = LocalPlayer.ActorNumber;
+            return go;
+        }
+
+        public static void Destroy(GameObject targetGo) => UnityEngine.Object.Destroy(targetGo);
 
         internal static void SendRpc(PhotonView view, string method, RpcTarget target, object[] args)
         {
@@ -191,6 +205,10 @@ namespace Photon.Pun
                 case int i: return "i:" + i.ToString(CultureInfo.InvariantCulture);
                 case float f: return "f:" + f.ToString("R", CultureInfo.InvariantCulture);
                 case bool b: return "b:" + b;
+                case byte y: return "y:" + y;
+                case byte[] bytes: return "x:" + Convert.ToBase64String(bytes);
+                case Vector3 v: return "v:" + string.Join(",", new[] { v.x, v.y, v.z }.Select(c => c.ToString("R", CultureInfo.InvariantCulture)));
+                case Quaternion q: return "q:" + string.Join(",", new[] { q.x, q.y, q.z, q.w }.Select(c => c.ToString("R", CultureInfo.InvariantCulture)));
                 default: return "s:" + Uri.EscapeDataString(a.ToString());
             }
         }
@@ -204,6 +222,10 @@ namespace Photon.Pun
                 case 'f': return float.Parse(v, CultureInfo.InvariantCulture);
                 case 'b': return bool.Parse(v);
                 case 's': return Uri.UnescapeDataString(v);
+                case 'y': return byte.Parse(v);
+                case 'x': return Convert.FromBase64String(v);
+                case 'v': { var c = v.Split(',').Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray(); return new Vector3(c[0], c[1], c[2]); }
+                case 'q': { var c = v.Split(',').Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray(); return new Quaternion(c[0], c[1], c[2], c[3]); }
                 default: return null;
             }
         }

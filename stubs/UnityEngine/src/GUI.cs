@@ -29,6 +29,7 @@ namespace UnityEngine
     public sealed class GUIStyleState
     {
         public Color textColor { get; set; } = Color.black;
+        public Texture2D background { get; set; }
     }
 
     public class GUIContent
@@ -72,5 +73,7 @@ namespace UnityEngine
             int size = fontSize > 0 ? fontSize : 13;
             return new Vector2((content.text ?? "").Length * size * 0.5f + padding.left + padding.right, size * 1.2f + padding.top + padding.bottom);
         }
+
+        public bool wordWrap { get; set; }
     }
 }

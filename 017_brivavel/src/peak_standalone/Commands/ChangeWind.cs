@@ -16,6 +16,7 @@ namespace peak_standalone.Commands
     internal class ChangeWind : IInternalStandaloneCommand
     {
         public string Id => "change_wind";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
         public bool Execute(IEnumerable<string> args)
         {

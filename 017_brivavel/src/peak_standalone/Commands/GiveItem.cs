@@ -10,6 +10,7 @@ namespace peak_standalone.Commands
     internal class GiveItem : IInternalStandaloneCommand, IHostNetworkCommand, INetworkSyncCommand
     {
         public string Id => "give_item";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
         public bool Execute(IEnumerable<string> args)
         {

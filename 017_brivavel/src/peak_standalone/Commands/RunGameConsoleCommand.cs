@@ -8,6 +8,7 @@ namespace peak_standalone.Commands
     internal class RunGameConsoleCommand : IInternalStandaloneCommand
     {
         public string Id => "console_cmd";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
         public bool Execute(IEnumerable<string> args)
         {

@@ -13,6 +13,7 @@ namespace peak_standalone.Commands
     internal class ShufflePlayersInventory : IInternalStandaloneCommand, IHostNetworkCommand
     {
         public string Id => "shuffle_players_inv";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
         public bool Execute(IEnumerable<string> args)
         {
@@ -46,7 +47,7 @@ namespace peak_standalone.Commands
                 return;
             }
 
-            var inventories = players.Select(p => new InventorySyncData(p.player.itemSlots, p.player.backpackSlot, p.player.tempFullSlot)).GuaranteedShuffle();
+            var inventories = RandomUtils.ShuffleForceRandom(players.Select(p => new InventorySyncData(p.player.itemSlots, p.player.backpackSlot, p.player.tempFullSlot)));
             Utils.logger.LogInfo($"{Id} found {players.Count} players and {inventories.Count} inventories");
 
             if (inventories.Count != players.Count)

@@ -13,6 +13,7 @@ namespace peak_standalone.Commands
     internal class TeleportAllPlayersToShrine : IInternalStandaloneCommand, IHostNetworkCommand
     {
         public string Id => "teleport_all_to_shrine";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
         public bool Execute(IEnumerable<string> args)
         {

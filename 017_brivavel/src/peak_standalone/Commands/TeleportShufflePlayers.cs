@@ -12,6 +12,7 @@ namespace peak_standalone.Commands
     internal class TeleportShufflePlayers : IInternalStandaloneCommand, IHostNetworkCommand
     {
         public string Id => "teleport_shuffle_players";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
         public bool Execute(IEnumerable<string> args)
         {
@@ -50,7 +51,7 @@ namespace peak_standalone.Commands
 
                     // Positions are captured at fire time and permuted. The name suggests the
                     // order changes; either way each player gets exactly one original position.
-                    var poses = players.Select(p => p.Center).GuaranteedShuffle().ToList();
+                    var poses = RandomUtils.ShuffleForceRandom(players.Select(p => p.Center));
                     Utils.logger.LogInfo($"{this.Id} found {players.Count} players and {poses.Count} positions");
                     // A guard in case the shuffle ever changes the number of elements.
                     if (poses.Count != players.Count)

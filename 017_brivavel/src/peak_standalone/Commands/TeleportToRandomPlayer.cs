@@ -24,6 +24,7 @@ namespace peak_standalone.Commands
         /// </summary>
         private bool teleportEnds = true;
         public string Id => "teleport_to_random_player";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => throw new System.NotImplementedException();
 
         public bool Execute(IEnumerable<string> args)
         {

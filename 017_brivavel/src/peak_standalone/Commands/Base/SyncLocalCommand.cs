@@ -13,5 +13,7 @@ namespace peak_standalone.Commands.Base
         {
             return SettingsManager.Data.applyEffectsToAll;
         }
+
+        public bool IsValidCommandArgs(System.Collections.Generic.IEnumerable<string> args) => throw new System.NotImplementedException();
     }
 }

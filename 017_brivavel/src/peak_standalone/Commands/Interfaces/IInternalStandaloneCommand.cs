@@ -1,0 +1,12 @@
+using ModHelper.Interfaces;
+
+namespace peak_standalone.Commands.Interfaces
+{
+    /// <summary>
+    /// A command of this mod: InteractiveMod.InitCommands creates and registers every class that
+    /// implements it.
+    /// </summary>
+    public interface IInternalStandaloneCommand : IConsoleCommand
+    {
+    }
+}
