@@ -187,6 +187,38 @@ namespace PEAK.Tests
             Assert.DoesNotContain("Exception", output);
         }
 
+        [Fact]
+        public void MasterRunsEventsAgainstTheGameAndHostPartsForTheOtherPlayer()
+        {
+            var (host, client) = Session("master", new[] { "items_rain", "teleport_to_random_player", "infinite_stamina", "drop_backpack", "knockdown",
+                "spawn_enemy", "add_status", "add_status", "revive_player", "give_item", "jump_power" }, new string[0], true);
+
+            Index(host.output, "[screen] VIEWER_ITEMS_RAIN ITEMS RAIN");
+            Assert.True(Regex.Matches(host.output, @"\[game\] (Apple|Flare)\(Clone\) at \(.*, 14\.00, ").Count >= 2);
+            Index(host.output, "[game] Player 1 warped to (3.00, 4.20, 0.00)");
+            Index(host.output, "[game] Player 1 infinite stamina False", Index(host.output, "[game] Player 1 infinite stamina True"));
+            Index(host.output, "[game] Player 1 dropped Backpack from slot 3");
+            Index(host.output, "[game] Player 1 falls for 8 s");
+            Index(host.output, "[game] tornado follows Player 1 for 5-5 s");
+            Index(host.output, "[game] Player 1 statuses cleared", Index(host.output, "[game] Player 1 Injury 1"));
+            Index(host.output, "[game] Player 1 jump gravity 15", Index(host.output, "[game] Player 1 jump gravity 40"));
+            // The master gives the item to the other player too, which both see picked up.
+            Index(host.output, "[game] Player 2 picked up ");
+            Index(client.output, "[game] Player 2 picked up ");
+
+            // Effects for everyone run on the client as well; the master's teleport does not.
+            Index(client.log, "ProcessNetworkEvents_OnClientSide event id infinite_stamina for -42");
+            Index(client.output, "[game] Player 2 infinite stamina True");
+            Index(client.output, "[game] Player 2 dropped Backpack from slot 3");
+            Index(client.output, "[game] Player 2 falls for 8 s");
+            Index(client.output, "[game] Player 2 statuses cleared");
+            Index(client.output, "[game] Player 2 jump gravity 40");
+            Assert.DoesNotContain("event id teleport_to_random_player", client.log);
+            Assert.DoesNotContain("[ERROR]", host.log + client.log);
+            Assert.DoesNotContain("Error", host.output + client.output);
+            Assert.DoesNotContain("Exception", host.output + client.output);
+        }
+
         private static int Index(string text, string line, int from = 0)
         {
             int i = text.IndexOf(line, from, StringComparison.Ordinal);

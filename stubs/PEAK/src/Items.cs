@@ -52,10 +52,13 @@ public sealed class Item : MonoBehaviour
         if (!held) Debug.Log($"[game] {name} at {transform.position}");
     }
 
-    /// <summary>The item goes into the first free slot of the character with that view (the temporary slot when full).</summary>
-    public void RequestPickup(PhotonView view)
+    /// <summary>The item goes into the first free slot of the character with that view (the temporary slot when full), for everyone.</summary>
+    public void RequestPickup(PhotonView view) => GetComponent<PhotonView>().RPC(nameof(PickupRPC), RpcTarget.All, view.ViewID);
+
+    [PunRPC]
+    public void PickupRPC(int characterViewID)
     {
-        var ch = view.GetComponent<Character>();
+        var ch = PhotonView.Find(characterViewID).GetComponent<Character>();
         var slot = ch.player.itemSlots.FirstOrDefault(s => s.IsEmpty()) ?? ch.player.tempFullSlot;
         ItemDatabase.TryGetItem(itemID, out var prefab);
         slot.SetItem(prefab, null);

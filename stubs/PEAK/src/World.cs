@@ -85,7 +85,10 @@ public sealed class Bugfix : MonoBehaviour
 
     private void Awake() => photonView = GetComponent<PhotonView>();
 
-    public void AttachBug(int targetViewID)
+    public void AttachBug(int targetViewID) => photonView.RPC(nameof(AttachBugRPC), RpcTarget.All, targetViewID);
+
+    [PunRPC]
+    public void AttachBugRPC(int targetViewID)
     {
         targetCharacter = PhotonView.Find(targetViewID).GetComponent<Character>();
         targetCharacter.Print("has a tick");

@@ -3,8 +3,9 @@
 // it, the lowest actor number is the master client, and an RPC for another player is one line appended to
 // that player's inbox file there (<actor>.rpc). Each process's handler object reads its own inbox every frame
 // and calls the [PunRPC] method by name on the components of the PhotonView with that ViewID. Outside a room
-// (offline) an RPC runs only locally. Room and networked objects (InstantiateRoomObject, Instantiate) are made in
-// the calling process only; RPC arguments travel as text (numbers, text, bytes, vectors, rotations).
+// (offline) an RPC runs only locally, and room objects are plain local copies; a networked object
+// (Instantiate, Destroy) is made and destroyed in the others' processes too, by a line with ViewID 0. RPC
+// arguments travel as text (numbers, text, bytes, vectors, rotations).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -138,15 +139,44 @@ namespace Photon.Pun
             return go;
         }
 
-        /// <summary>A networked object: a copy of the Resources prefab with new ViewIDs owned by this player (made here only).</summary>
+        /// <summary>A networked object: a copy of the Resources prefab with new ViewIDs owned by this player, made by the others too.</summary>
         public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group = 0, object[] data = null)
         {
+            int firstViewId = LocalPlayer.ActorNumber * 100000 + nextViewId;
             var go = InstantiateRoomObject(prefabName, position, rotation, group, data);
+            if (go == null) return null;
             foreach (var view in go.GetComponentsInChildren<PhotonView>(true)) view.OwnerActorNr = LocalPlayer.ActorNumber;
+            foreach (var p in PlayerList.Where(p => p != LocalPlayer))
+                Send(p.ActorNumber, 0, "Instantiate", new object[] { prefabName, position, rotation, LocalPlayer.ActorNumber, firstViewId });
             return go;
         }
 
-        public static void Destroy(GameObject targetGo) => UnityEngine.Object.Destroy(targetGo);
+        /// <summary>Destroys a networked object here and for the others.</summary>
+        public static void Destroy(GameObject targetGo)
+        {
+            var view = targetGo.GetComponent<PhotonView>();
+            if (view != null)
+                foreach (var p in PlayerList.Where(p => p != LocalPlayer)) Send(p.ActorNumber, 0, "Destroy", new object[] { view.ViewID });
+            UnityEngine.Object.Destroy(targetGo);
+        }
+
+        /// <summary>The network's own messages (ViewID 0): another player's Instantiate or Destroy.</summary>
+        private static void Receive(string method, object[] args)
+        {
+            if (method == "Destroy")
+            {
+                var view = PhotonView.Find((int)args[0]);
+                if (view) UnityEngine.Object.Destroy(view.gameObject);
+                return;
+            }
+            var go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>((string)args[0]), (Vector3)args[1], (Quaternion)args[2]);
+            int viewId = (int)args[4];
+            foreach (var view in go.GetComponentsInChildren<PhotonView>(true))
+            {
+                view.OwnerActorNr = (int)args[3];
+                view.ViewID = viewId++;
+            }
+        }
 
         internal static void SendRpc(PhotonView view, string method, RpcTarget target, object[] args)
         {
@@ -188,7 +218,9 @@ namespace Photon.Pun
             foreach (var line in text.Substring(0, end).Split('\n'))
             {
                 var parts = line.Split('\t');
-                if (PhotonView.views.TryGetValue(int.Parse(parts[0]), out var view) && view)
+                if (parts[0] == "0")
+                    Receive(parts[1], parts.Skip(2).Select(Decode).ToArray());
+                else if (PhotonView.views.TryGetValue(int.Parse(parts[0]), out var view) && view)
                     view.Receive(parts[1], parts.Skip(2).Select(Decode).ToArray());
                 else
                     Debug.LogError($"Received RPC \"{parts[1]}\" for viewID {parts[0]} but this PhotonView does not exist!");
