@@ -219,6 +219,27 @@ namespace PEAK.Tests
             Assert.DoesNotContain("Exception", host.output + client.output);
         }
 
+        [Fact]
+        public void ClientSendsItsEventToTheMasterWhichRunsIt()
+        {
+            var (host, client) = Session("client", new string[0], new[] { "teleport_to_random_player", "knockdown" }, false);
+
+            Index(client.log, "ChaosModNetwork->RequestEventRPC triggered for 2001 teleport_to_random_player");
+            Index(host.log, "ChaosModNetwork->ActivateClientEventRPC triggered for 2001 teleport_to_random_player");
+            Index(host.log, "ProcessNetworkEvents_OnHostSide event id teleport_to_random_player for 2001");
+            // The master moves the client's character above the master's; the client shows the notice.
+            Index(host.output, "[game] Player 2 warped to (0.00, 4.20, 0.00)");
+            Index(client.output, "[game] Player 2 warped to (0.00, 4.20, 0.00)");
+            Index(client.output, "[screen] VIEWER_TELEPORT_TO_RANDOM_PLAYER TELEPORT TO RANDOM PLAYER");
+            Assert.DoesNotContain("[screen] VIEWER_TELEPORT", host.output);
+            // An effect for everyone runs on the master and comes back to the client.
+            Index(host.log, "ProcessNetworkEvents_OnHostSide event id knockdown for 2001");
+            Index(host.output, "[game] Player 1 falls for 8 s");
+            Index(client.output, "[game] Player 2 falls for 8 s");
+            Assert.DoesNotContain("[ERROR]", host.log + client.log);
+            Assert.DoesNotContain("Exception", host.output + client.output);
+        }
+
         private static int Index(string text, string line, int from = 0)
         {
             int i = text.IndexOf(line, from, StringComparison.Ordinal);
