@@ -69,7 +69,7 @@ namespace PEAK.Tests
         }
 
         /// <summary>PEAK.exe, PEAK_Data/Managed (engine, game, Photon, input system), mods/ (016, the mod, its data) reading events on port.</summary>
-        private static string MakeGame(string name, int port, string commands = null)
+        private static string MakeGame(string name, int port, string commands = null, string langs = null)
         {
             var game = Path.Combine(Bin, "scratch", name + "_" + Guid.NewGuid().ToString("N"));
             var managed = Path.Combine(game, "PEAK_Data", "Managed");
@@ -81,6 +81,7 @@ namespace PEAK.Tests
             foreach (var f in ModFiles) File.Copy(Path.Combine(Bin, f + ".dll"), Path.Combine(mods, f + ".dll"));
             foreach (var f in Directory.GetFiles(Bin, "*.data")) File.Copy(f, Path.Combine(mods, Path.GetFileName(f)));
             if (commands != null) File.WriteAllText(Path.Combine(mods, "commands.data"), commands);
+            if (langs != null) File.WriteAllText(Path.Combine(mods, "langs.data"), langs);
             File.WriteAllText(Path.Combine(mods, "ChaosWebSocketConfig.txt"), port.ToString());
             return game;
         }
@@ -238,6 +239,37 @@ namespace PEAK.Tests
             Index(client.output, "[game] Player 2 falls for 8 s");
             Assert.DoesNotContain("[ERROR]", host.log + client.log);
             Assert.DoesNotContain("Exception", host.output + client.output);
+        }
+
+        [Fact]
+        public void EveryOtherCommandRunsOnceWithoutAnException()
+        {
+            var shipped = File.ReadAllText(Path.Combine(Bin, "commands.data"));
+            var lines = Regex.Matches(shipped, "\"([a-z_]+)\": \"([^\"]*)\"").Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
+            var others = lines.Keys.Except(new[] { "items_rain", "teleport_to_random_player", "infinite_stamina", "drop_backpack", "knockdown",
+                "spawn_enemy", "revive_player", "add_status", "give_item", "jump_power" }).ToArray();
+            Assert.Equal(38, others.Length);
+            var commands = "{\"others\": \"" + string.Join(";", others.Select(id => lines[id])) + "\"}";
+            var langs = "{\"airplane_warning\": {\"en\": \"Wait\"}, \"others\": {\"en\": \"Others\"}}";
+
+            // The master of a room of two, whose other player is away: the commands for all players find someone to act on.
+            var server = Serve(new[] { "others" }, out int port);
+            try
+            {
+                var game = MakeGame("others", port, commands, langs);
+                var (output, log) = Finish(Start(game, 600, game + "_room", 1), game);
+
+                foreach (var id in others)
+                    Index(log, "UtilityConsole.RunCommand: process command " + lines[id].Substring(0, Math.Min(40, lines[id].Length)));
+                Index(log, "Event 'others' executing is completed");
+                Assert.DoesNotContain("execute command error", log);
+                Assert.DoesNotContain("Exception", output + log);
+                Assert.DoesNotContain("Error", output);
+            }
+            finally
+            {
+                server.Stop();
+            }
         }
 
         private static int Index(string text, string line, int from = 0)
