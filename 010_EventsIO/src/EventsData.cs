@@ -1,5 +1,8 @@
 using EventsIO.Interfaces;
 
+// The Unity mods (assembly InteractiveMod) build EventsData with an object initializer.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("InteractiveMod")]
+
 namespace EventsIO
 {
     /// <summary>

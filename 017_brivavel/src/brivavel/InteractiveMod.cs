@@ -13,7 +13,7 @@ using WebSocketIO;
 using EventsIO;
 using ModHelper.Interfaces;
 using ModHelperUnity.Interfaces;
-using ModHelperUnity.TypedNotify;
+using ModHelperUnity.UtilityGUI;
 using brivavel.Commands;
 using System.Reflection;
 
@@ -34,7 +34,7 @@ namespace brivavel {
     IEventsDataParser eventsParser;
     ICommandManager commandManager;
     IComponentTypedNotify notifyManager;
-    CommandConsole console;
+    CommandConsole console = new CommandConsole(Utils.logger);
     Dictionary<string, IInternalStandaloneCommand> commands;
     TranslationService translationService;
 
@@ -244,7 +244,7 @@ namespace brivavel {
           logger.LogInfo($"Event '{data.EventID}' executing is completed");
           if (notifyManager != null) {
             // The notification is shown only after the command reports success.
-            notifyManager.AddNotifyToQueue(data, translationService.translation, null, true);
+            notifyManager.AddNotifyToQueue(data, translationService.translation, null);
           }
         } else {
           logger.LogDebugError($"Event '{data.EventID}' executing is failed");

@@ -12,3 +12,6 @@ namespace brivavel {
     public static string GetRelativeModFilePath(string fname) => Path.Combine(modFolder, fname);
   }
 }
+
+// Named in the commands' usings; what they take from it (GetRandomItemFromList) is ModHelper's own.
+namespace ModHelper.Utilities { }

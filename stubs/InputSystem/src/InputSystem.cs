@@ -34,5 +34,13 @@ namespace UnityEngine.InputSystem
             b2.overridePath = binding.overridePath;
             list[i] = b2;
         }
+
+        /// <summary>Sets overridePath on the binding at that index.</summary>
+        public void ApplyBindingOverride(int bindingIndex, InputBinding binding)
+        {
+            var b = list[bindingIndex];
+            b.overridePath = binding.overridePath;
+            list[bindingIndex] = b;
+        }
     }
 }

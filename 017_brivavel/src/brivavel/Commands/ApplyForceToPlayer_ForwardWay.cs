@@ -12,6 +12,7 @@ namespace brivavel.Commands
     class ApplyForceToPlayer_ForwardWay : IInternalStandaloneCommand
     {
         public string Id => "apply_force_to_player_forward";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => true;
 
         public bool Execute(IEnumerable<string> args)
         {

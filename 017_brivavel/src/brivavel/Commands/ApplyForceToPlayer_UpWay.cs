@@ -13,6 +13,7 @@ namespace brivavel.Commands
     class ApplyForceToPlayer_UpWay : IInternalStandaloneCommand
     {
         public string Id => "apply_force_to_player_up";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => true;
 
         public bool Execute(IEnumerable<string> args)
         {

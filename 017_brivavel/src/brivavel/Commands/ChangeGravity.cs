@@ -13,6 +13,7 @@ namespace brivavel.Commands
     internal class ChangeGravity : IInternalStandaloneCommand
     {
         public string Id => "change_gravity";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => true;
         public bool IsActive { get; private set; } = false;
 
         private Vector3 originalGravity;

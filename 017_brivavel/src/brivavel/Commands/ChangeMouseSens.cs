@@ -19,6 +19,7 @@ namespace brivavel.Commands
         private float lastMouseCommandSens = 0f;
 
         public string Id => "change_mouse_move_sens";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => true;
         public bool IsActive { get; private set; } = false;
 
         public bool Execute(IEnumerable<string> args)

@@ -11,6 +11,7 @@ namespace brivavel.Commands
     internal class DropSelectedItem : IInternalStandaloneCommand
     {
         public string Id => "drop_item";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => true;
 
         public bool Execute(IEnumerable<string> args)
         {

@@ -16,6 +16,7 @@ namespace brivavel.Commands
     internal class GiveItem : IInternalStandaloneCommand, IHostNetworkCommand
     {
         public string Id => "give_item";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => true;
 
         public bool Execute(IEnumerable<string> args)
         {

@@ -12,6 +12,7 @@ namespace brivavel.Commands
     internal class JumpPower : IInternalStandaloneCommand, IForceEnd
     {
         public string Id => "jump_power";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => true;
         public bool IsActive { get; private set; } = false;
 
         private bool isInitiated = false;

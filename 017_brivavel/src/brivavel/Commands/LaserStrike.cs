@@ -15,6 +15,7 @@ namespace brivavel.Commands
     internal class LaserStrike : IInternalStandaloneCommand, IHostNetworkCommand
     {
         public string Id => "laser_strike";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => true;
 
         /// <summary>
         /// The shared counter for item use ids. It starts high and only ever goes up through

@@ -12,6 +12,7 @@ namespace brivavel.Commands
     internal class LaserStrikeAutoAim : IInternalStandaloneCommand, IHostNetworkCommand
     {
         public string Id => "laser_strike_auto_aim";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => true;
 
         public bool Execute(IEnumerable<string> args)
         {

@@ -12,6 +12,7 @@ namespace brivavel.Commands
     internal class LockCamera : IInternalStandaloneCommand, IForceEnd
     {
         public string Id => "lock_camera";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => true;
         public bool IsActive { get; private set; } = false;
         /// <summary>
         /// This is the id of the task that keeps re-disabling. It is separate from the timer id so

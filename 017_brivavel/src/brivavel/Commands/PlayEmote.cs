@@ -15,6 +15,7 @@ namespace brivavel.Commands
     internal class PlayEmote : IInternalStandaloneCommand, IForceEnd
     {
         public string Id => "play_emote";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => true;
 
         public bool IsActive { get; private set; } = false;
 

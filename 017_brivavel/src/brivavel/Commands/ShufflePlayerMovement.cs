@@ -12,6 +12,7 @@ namespace brivavel.Commands
     internal class ShufflePlayerMovement : IInternalStandaloneCommand, IForceEnd
     {
         public string Id => "shuffle_player_movement";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => true;
         public bool IsActive { get; private set; } = false;
 
         public bool Execute(IEnumerable<string> args)

@@ -14,6 +14,7 @@ namespace brivavel.Commands
     internal class SpeedBoost : IInternalStandaloneCommand
     {
         public string Id => "speed_boost";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => true;
 
         public bool Execute(IEnumerable<string> args)
         {

@@ -16,6 +16,7 @@ namespace brivavel.Commands
     internal class TeleportToRandomPlayer : IInternalStandaloneCommand, IHostNetworkCommand, INetworkApplyOnce
     {
         public string Id => "teleport_to_random_player";
+        public bool IsValidCommandArgs(IEnumerable<string> args) => true;
         private const float DELAY = 0.5f;
         private DateTime lastTriggerTime = DateTime.MinValue;
         private bool teleportEnds = true;
