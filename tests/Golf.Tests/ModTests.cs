@@ -158,5 +158,37 @@ namespace Golf.Tests
             Index(log, "scene loaded: course");
             Assert.DoesNotContain("Exception", output + log);
         }
+
+        [Fact]
+        public void HostRunsEventsOnTheCourseAndTheHostSidePartsForTheOtherPlayer()
+        {
+            var (output, log) = Run("host", 1200, new[] { "lock_camera", "speed_boost", "jump_power", "give_item", "laser_strike",
+                "mines_surround", "teleport_shuffle_players", "knock_out", "head_scale_up" });
+
+            int locked = Index(output, "[game] camera input disabled");
+            Index(output, "[game] camera input enabled", locked);
+            Index(output, "[game] Player 1 speed boost for 10 s");
+            int jump = Index(output, "[game] jump speed 16");
+            Index(output, "[game] spring boots jump speed 40");
+            Index(output, "[game] jump speed 8", jump);
+            Index(output, "[game] Player 1 got ");
+            Index(output, "[game] Player 2 got ");
+            Assert.Equal(3, Regex.Matches(output, @"\[game\] orbital laser at .* by Player 1").Count);
+            Assert.Equal(3, Regex.Matches(output, @"\[game\] orbital laser at .* by Player 2").Count);
+            Assert.Equal(5, Regex.Matches(output, @"\[game\] landmine \(StandardLandmineRearm\) at \(.*, 0\.00, .*\) by Player 1").Count);
+            Assert.Equal(5, Regex.Matches(output, @"\[game\] landmine .* by Player 2").Count);
+            int cart = Index(output, "[game] Player 1 left the golf cart");
+            Index(output, "[game] Player 1 teleported to (4.00, 0.00, 0.00)", cart);
+            Index(output, "[game] Player 2 teleported to (0.00, 0.00, 0.00)", cart);
+            int knocked = Index(output, "[game] Player 1 knockout state Knockout");
+            Index(output, "[game] Player 1 knockout state None", knocked);
+            int head = Index(output, "[game] Player 1 head scale (1.50, 1.50, 1.50)");
+            Index(output, "[game] Player 1 head scale (1.00, 1.00, 1.00)", head);
+            // The mod's own chat messages to the other players never reach the game's chat.
+            Assert.DoesNotContain("[game] chat", output);
+            Index(log, "Event 'head_scale_up' executing is completed");
+            Assert.DoesNotContain("Exception", output + log);
+            Assert.DoesNotContain("[ERROR]", log);
+        }
     }
 }
