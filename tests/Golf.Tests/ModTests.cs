@@ -190,5 +190,39 @@ namespace Golf.Tests
             Assert.DoesNotContain("Exception", output + log);
             Assert.DoesNotContain("[ERROR]", log);
         }
+
+        [Fact]
+        public void ClientSendsItsEventAsAChatMessageWhichTheHostSwallowsQueuesAndRuns()
+        {
+            int port = FreePort();
+            var server = Room(port, "give_item");
+            try
+            {
+                // Two players in one Mirror session: the host (player 1) has no events, the client (player 2) gets them.
+                var hostGame = MakeGame("session_host", FreePort());
+                var clientGame = MakeGame("session_client", port);
+                var session = Path.Combine(hostGame, "..", Path.GetFileName(hostGame) + "_session");
+                var hostRun = Start(hostGame, 600, session, 1);
+                var clientRun = Start(clientGame, 600, session, 2);
+                var (clientOutput, clientLog) = Finish(clientRun, clientGame);
+                var (hostOutput, hostLog) = Finish(hostRun, hostGame);
+
+                Index(clientLog, $"ChaosModNetwork->ActivateEventOnHostSide triggered for {Player2} give_item");
+                Index(hostLog, "ChaosModNetwork->ActivateHostEvent_ChatCallback triggered");
+                Index(hostLog, $"ChaosModNetwork->ProcessNetworkEvents_OnHostSide event id give_item for {Player2}");
+                Index(hostOutput, "[game] Player 1 got ");
+                Index(hostOutput, "[game] Player 2 got ");
+                Index(clientLog, "ChaosModNetwork->ProcessNetworkEvents_OnClientSide event id give_item for 18446744073709551615");
+                Index(clientLog, "Event 'give_item' executing is completed");
+                // Items are the host's to give.
+                Assert.DoesNotContain(" got ", clientOutput);
+                Assert.DoesNotContain("[game] chat", hostOutput + clientOutput);
+                Assert.DoesNotContain("Exception", clientOutput + clientLog + hostOutput + hostLog);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
     }
 }
