@@ -59,7 +59,7 @@ namespace Golf.Tests
         }
 
         /// <summary>Game.exe, Game_Data/Managed (engine, game, Mirror, input system), mods/ (016, the mod and its data) reading events on port.</summary>
-        private static string MakeGame(string name, int port, string commands = null)
+        private static string MakeGame(string name, int port, string commands = null, string langs = null)
         {
             var game = Path.Combine(Bin, "scratch", name + "_" + Guid.NewGuid().ToString("N"));
             var managed = Path.Combine(game, "Game_Data", "Managed");
@@ -71,6 +71,7 @@ namespace Golf.Tests
             foreach (var f in ModFiles) File.Copy(Path.Combine(Bin, f + ".dll"), Path.Combine(mods, f + ".dll"));
             foreach (var f in Directory.GetFiles(Bin, "*.data")) File.Copy(f, Path.Combine(mods, Path.GetFileName(f)));
             if (commands != null) File.WriteAllText(Path.Combine(mods, "commands.data"), commands);
+            if (langs != null) File.WriteAllText(Path.Combine(mods, "langs.data"), langs);
             File.WriteAllText(Path.Combine(mods, "ChaosWebSocketConfig.txt"), port.ToString());
             return game;
         }
@@ -117,13 +118,13 @@ namespace Golf.Tests
         }
 
         /// <summary>One host run with the client's server sending these events.</summary>
-        private static (string output, string log) Run(string name, int frames, string[] events, string commands = null)
+        private static (string output, string log) Run(string name, int frames, string[] events, string commands = null, string langs = null)
         {
             int port = FreePort();
             var server = Room(port, events);
             try
             {
-                var game = MakeGame(name, port, commands);
+                var game = MakeGame(name, port, commands, langs);
                 return Finish(Start(game, frames), game);
             }
             finally
@@ -223,6 +224,25 @@ namespace Golf.Tests
             {
                 server.Stop();
             }
+        }
+
+        [Fact]
+        public void EveryOtherCommandRunsOnceWithoutAnException()
+        {
+            var shipped = File.ReadAllText(Path.Combine(Bin, "commands.data"));
+            var lines = Regex.Matches(shipped, "\"([a-z_]+)\": \"([^\"]*)\"").Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
+            var tried = new[] { "lock_camera", "speed_boost", "jump_power", "give_item", "laser_strike", "mines_surround", "teleport_shuffle_players", "knock_out", "head_scale_up" };
+            var others = lines.Keys.Except(tried).ToArray();
+            Assert.Equal(17, others.Length);
+            var commands = "{\"others\": \"" + string.Join(";", others.Select(id => lines[id])) + "\"}";
+
+            var (output, log) = Run("others", 900, new[] { "others" }, commands, "{\"others\": {\"en\": \"Others\"}}");
+
+            foreach (var id in others)
+                Index(log, "UtilityConsole.RunCommand: process command " + id);
+            Index(log, "Event 'others' executing is completed");
+            Assert.DoesNotContain("Exception", output + log);
+            Assert.DoesNotContain("[ERROR]", log);
         }
     }
 }
