@@ -32,7 +32,7 @@ namespace Valheim.Tests
                 Assert.Contains(client.Received, m => m.Contains("\"config\""));
             }
 
-            Assert.Contains("] plugin init finished", game.Output);
+            Assert.Contains(game.Output, l => l != null && l.EndsWith("] plugin init finished"));
             var log = game.Log;
             Assert.Contains(" connected", log);
             Assert.DoesNotContain("onUpdate error", log);
