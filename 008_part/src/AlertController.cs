@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnitySharedTools.Data;
 
 /// <summary>
 /// Runs alert queues keyed by QueueType: each key has a waiting queue in alerts and at most one

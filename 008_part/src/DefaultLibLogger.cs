@@ -29,6 +29,15 @@ public class DefaultLibLogger : ILogger
        
     }
 
+    // The console has nothing to clear, as in LogClear.
+    public void ClearLog(Action<string> onError)
+    {
+    }
+
+    public void ClearLogBySize(int fileSizeInBytes, Action<string> onError)
+    {
+    }
+
     protected Dictionary<string, int> logTypesLimit = new Dictionary<string, int>();
 
     /// <summary>
@@ -71,6 +80,11 @@ public class DefaultLibLogger : ILogger
     public void LogInfo(object obj)
     {
         Log(obj);
+    }
+
+    public void LogWarn(object obj)
+    {
+        LogWarning(obj);
     }
 
     public void LogWarning(object obj)

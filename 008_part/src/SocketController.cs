@@ -205,7 +205,7 @@ public class SocketController : MonoBehaviour
         alertController = gameObject.GetComponent<AlertController>();
         eventsParser = new EventsDataParser(Debug.Log);
         eventsReader = new JumpscareEventsReader(eventsParser, Debug.Log, Debug.LogError, 1f, 1f, 0.5f);
-        eventsReader.InitDefaultSocket(Application.dataPath, "chaostricks_jumpscare", 13715, "127.0.0.1");
+        eventsReader.InitDefaultSocket(Application.dataPath, "garvivik_jumpscare", 13715, "127.0.0.1");
         eventsReader.SocketHandler.OnCustomMessage = ProcessCustomMessage;
         // The existing handler is wrapped rather than replaced so the reader still applies the
         // config. The flag is then handled on the main thread in Update.
