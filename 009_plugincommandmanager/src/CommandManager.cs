@@ -17,7 +17,7 @@ using plugin_command_manager.NotifyManager;
 
 namespace plugin_command_manager
 {
-    public class CommandManager : IPluginManager
+    public class CommandManager : IPluginManager, IScriptPlugin, IEventsPlugin, ISubtaskReceiverPlugin, ISubtaskSourcePlugin, IConfigurableDirPath
     {
         private const string name = "bft_command_manager";
         public string Id { get; } = name;
@@ -599,7 +599,7 @@ namespace plugin_command_manager
         /// <summary>
         /// Seeding from the millisecond part of the clock allows only 1000 different seeds.
         /// </summary>
-        public static Random random = new Random(DateTime.Now.Millisecond);
+        public static System.Random random = new System.Random(DateTime.Now.Millisecond);
         public static PluginConfig pluginConfigInstance = new PluginConfig();
 
         public static string ArgsToPrintString(IEnumerable<string> args)

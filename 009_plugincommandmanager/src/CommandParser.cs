@@ -329,6 +329,8 @@ namespace plugin_command_manager
             return !IsWordOrCommandArgSymbol(c);
         }
 
+        public ParsedTextWordBlock GetNextWord(string text) => GetNextWord(text, 0);
+
         //Read a word with dots (commands support . as unique tags)
         public ParsedTextWordBlock GetNextWord(string text, int startIndex)
         {

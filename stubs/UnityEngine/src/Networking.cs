@@ -53,7 +53,7 @@ namespace UnityEngine.Networking
             try
             {
                 var uri = new Uri(url, UriKind.RelativeOrAbsolute);
-                if (!uri.IsAbsoluteUri || uri.IsFile) downloadHandler.data = File.ReadAllBytes(uri.IsAbsoluteUri ? uri.LocalPath : url);
+                if (!uri.IsAbsoluteUri || uri.IsFile) downloadHandler.data = File.ReadAllBytes(uri.IsAbsoluteUri ? LocalPath(uri) : url);
                 else using (var client = new WebClient()) downloadHandler.data = client.DownloadData(uri);
                 result = Result.Success;
             }
@@ -64,6 +64,10 @@ namespace UnityEngine.Networking
             }
             return new UnityWebRequestAsyncOperation { isDone = true, webRequest = this };
         }
+
+        // On Unix a file URL names the path after "file://", as in the engine: "file:///" + "/tmp/x" is /tmp/x.
+        private string LocalPath(Uri uri) =>
+            uri.Host.Length > 0 && Path.DirectorySeparatorChar == '/' ? Uri.UnescapeDataString(url.Substring("file://".Length)) : uri.LocalPath;
 
         public void Dispose() { }
     }
