@@ -124,7 +124,8 @@ create_task_end");
                 // What the client's UGC sender answers to that request.
                 client.Commands("update_command_config", $"update_command_config '{config}';");
                 client.Commands("gift_event", "echo(start); delay(1); echo(after_delay); echo(random(left, right)); echo(random_range_int(7, 7)); " +
-                    "echo(config_var(greeting, none)); repeat(2) echo(again); repeat_end shout(loud); echo(after_unknown); notify(gift, viewer, 10, en);");
+                    "echo(config_var(greeting, none)); repeat(2) echo(again); repeat_end shout(loud); echo(after_unknown); notify(gift, viewer, 10, en); " +
+                    "repeat(3) random_group_with_weight group 0 echo(never); group_end group 2 echo(weighted); group_end random_group_with_weight_end repeat_end");
                 client.Commands("custom_event", null);
                 File.WriteAllText(Path.Combine(plugin, "test_commands.txt"), "echo(from_test_file);");
                 var output = run.Result;
@@ -136,6 +137,8 @@ create_task_end");
                 Assert.Equal(2, Echoes(output, "again").Length);
                 // No plugin takes "shout": the command does nothing and the block goes on.
                 Assert.Single(Echoes(output, "after_unknown"));
+                Assert.Equal(3, Echoes(output, "weighted").Length);
+                Assert.Empty(Echoes(output, "never"));
                 // The notice fades in and out: its colour tags carry the alpha.
                 Window.Showing(output, "VIEWER</COLOR> <COLOR=#41A05EFF>SENT A GIFT</COLOR>\"");
                 Line(output, "AlertController AddAlert custom main 0");

@@ -40,11 +40,12 @@ namespace Alerts.Tests
         public Client()
         {
             lock (received) received.Clear();
-            // Another suite's run may hold the port for a while.
+            // The port alone (Mono's address reuse would let another run's server share it); another run may hold it a while.
             for (var watch = Stopwatch.StartNew(); ; Thread.Sleep(500))
             {
-                server = new WebSocketServer("ws://127.0.0.1:13715") { ReuseAddress = true };
+                server = new WebSocketServer("ws://127.0.0.1:13715");
                 server.AddWebSocketService<Room>("/garvivik_jumpscare");
+                server.Log.Output = (data, path) => { };
                 try
                 {
                     server.Start();
@@ -152,14 +153,31 @@ namespace Alerts.Tests
                 .Select(l => l.Substring(9).Split(new[] { " s: " }, 2, StringSplitOptions.None))
                 .Select(p => new KeyValuePair<float, string>(float.Parse(p[0], CultureInfo.InvariantCulture), p[1])).ToArray();
 
-        /// <summary>How long, from when, the window showed something holding that text (the first time).</summary>
+        /// <summary>From when and how long the window showed something holding that text, each time.</summary>
+        public static List<KeyValuePair<float, float>> Runs(string output, string part)
+        {
+            var runs = new List<KeyValuePair<float, float>>();
+            float from = -1;
+            foreach (var shown in Shown(output))
+            {
+                if (shown.Value.Contains(part) == from >= 0) continue;
+                if (from < 0) from = shown.Key;
+                else
+                {
+                    runs.Add(new KeyValuePair<float, float>(from, shown.Key - from));
+                    from = -1;
+                }
+            }
+            if (from >= 0) runs.Add(new KeyValuePair<float, float>(from, float.PositiveInfinity));
+            return runs;
+        }
+
+        /// <summary>The first time the window showed something holding that text.</summary>
         public static KeyValuePair<float, float> Showing(string output, string part)
         {
-            var shown = Shown(output);
-            int from = Array.FindIndex(shown, s => s.Value.Contains(part));
-            Assert.True(from >= 0, part + " never shown:\n" + output);
-            int to = Array.FindIndex(shown, from, s => !s.Value.Contains(part));
-            return new KeyValuePair<float, float>(shown[from].Key, to < 0 ? float.PositiveInfinity : shown[to].Key - shown[from].Key);
+            var runs = Runs(output, part);
+            Assert.True(runs.Count > 0, part + " never shown:\n" + output);
+            return runs[0];
         }
     }
 }
