@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using static GTA.Native.Function;
 using static GTA.Native.Hash;
-using static InteractiveGTA5.Events.EventsSharedData;
+using static InteractiveGTA5.EventsSharedData;
 
 namespace InteractiveGTA5.Events
 {
@@ -181,7 +181,7 @@ namespace InteractiveGTA5.Events
         {
             // Finishing the timer runs the finish action, so an early stop still restores the
             // stats and fades the filter.
-            var timer = HelperServices.inst.scheduleManager.FinishImmediatlyTimerTask(Id);
+            HelperServices.inst.scheduleManager.FinishImmediatlyTimerTask(Id);
         }
     }
 }

@@ -12,10 +12,8 @@ using InteractiveGameClientWPF.HelperUI;
 using InteractiveGameClientWPF.Service;
 using InteractiveGameClientWPF.Service.WebSocket.Data;
 using InteractiveGameClientWPF.Extension;
-using InteractiveGameClientWPF.Service.PresetItemConfig;
 using StreamerConfigUtility.Interfaces;
 using UnitySharedTools.Data;
-using BasePlugin.Events.Events;
 
 namespace InteractiveGameClientWPF.Feature
 {
@@ -66,7 +64,7 @@ namespace InteractiveGameClientWPF.Feature
 
     public Action<bool> onIsEventsPausedChanged;
 
-    public WebSocketUGC_Sender(int port, string room = "/chaostricks") : base(GameNames.UnityChaosGameChallenger, port, room) { }
+    public WebSocketUGC_Sender(int port, string room = "/chaostricks") : base(GameNames.ugc, port, room) { }
 
     public bool IsTargetWindowActive => CaptureWindowUtility.IsCapturedWindowActive();
 
@@ -156,8 +154,8 @@ namespace InteractiveGameClientWPF.Feature
         var costPresetsService = ServiceProvider.GetInstance().GetCostsPresetService();
 
         // Deep clones so later changes to the service's presets do not alter these shared copies.
-        averageJumpscarePreset = costPresetsService.GetGameAveragePreset(GameNames.LargeGame.ToString(), "").DeepClone();
-        averageUGC_Preset = costPresetsService.GetGameAveragePreset(GameNames.UnityChaosGameChallenger.ToString(), "").DeepClone();
+        averageJumpscarePreset = costPresetsService.GetGameAveragePreset(GameNames.jumpscare.ToString(), "").DeepClone();
+        averageUGC_Preset = costPresetsService.GetGameAveragePreset(GameNames.ugc.ToString(), "").DeepClone();
       }
       catch (Exception err)
       {
@@ -339,7 +337,7 @@ namespace InteractiveGameClientWPF.Feature
       // ResetPluginRequestedConfigsState.
       isPluginRequestedConfigs = true;
 
-      ParametersModelUGC parameters = GameInfoProvider.GetInstance().GetGameParameters<ParametersModelUGC>(GameNames.UnityChaosGameChallenger);
+      ParametersModelUGC parameters = GameInfoProvider.GetInstance().GetGameParameters<ParametersModelUGC>(GameNames.ugc);
       if (parameters != null)
       {
         SendAlertAnimationChangedEvent(parameters.IsEnabledAlertAnimation);
@@ -392,7 +390,7 @@ namespace InteractiveGameClientWPF.Feature
 
         waitingWindowTask = Task.Run(async () =>
         {
-          IGameInfo gameInfo = GameInfoProvider.GetInstance().GetGameInfo(GameNames.UnityChaosGameChallenger);
+          IGameInfo gameInfo = GameInfoProvider.GetInstance().GetGameInfo(GameNames.ugc);
           bool isWindowNotifyShown = false;
           bool isEventsPaused = false;
 

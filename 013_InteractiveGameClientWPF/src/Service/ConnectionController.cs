@@ -156,18 +156,18 @@ namespace InteractiveGameClientWPF.Service
             }
         }
 
-        private void OnTikTokConnected()
+        private async Task OnTikTokConnected()
         {
             ChangeConnectionStatus(ConnectionStatus.Connected, IntegrationPlatform.TikTok);
         }
 
-        private void OnTikTokDisconnected()
+        private async Task OnTikTokDisconnected()
         {
             ChangeConnectionStatus(ConnectionStatus.Disconnected, IntegrationPlatform.TikTok);
         }
         private bool UseBrowserMode()
         {
-            return AppSettingsProvider.GetInstance().CommonSettings.SettingsModel.SettingsData.TikTokIntegrationMode == CommonAppSettings.RegisterType.ModeBrowser; 
+            return AppSettingsProvider.GetInstance().CommonSettings.SettingsModel.SettingsData.TikTokIntegrationMode == IntegrationConnectionMethod.Browser; 
         }
         #region connection
 
@@ -647,10 +647,8 @@ namespace InteractiveGameClientWPF.Service
                                            Tools.UndefinedError,
                                            e.PlatformEmitter,
                                            e.EventCurrency,
-                                           isRedeemed: false,
-                                           isEventGame: false,
-                                           e.ExtraInfo,
-                                           needShowGameRunning: false)
+                                           e.IsTikTokEvent,
+                                           extraInfo: e.ExtraInfo)
                 {
                     UsernameNotFiltered = e.UsernameNotFiltered
                 })
