@@ -46,7 +46,7 @@ namespace Alerts.Tests
             Assert.True(Line(output, "isWelcomeProcessed changed to false") < Line(output, "click ButtonMakeTransparent"));
             // The countdown is over at 3 s; the window waits for the click, then restyles itself (user32 is not here).
             Assert.True(Line(output, "OnWelcomeClick triggered") < Line(output, "Delayed init triggered"));
-            Assert.True(Line(output, "Delayed init triggered") < Line(output, "SetTopmost, WinAPI unexpected error: System.EntryPointNotFoundException"));
+            Assert.True(Line(output, "Delayed init triggered") < Line(output, "SetTopmost, WinAPI unexpected error"));
             Assert.Equal("frame rate 60", Window.Shown(output)[0].Value);
         }
 

@@ -19,7 +19,8 @@ namespace Alerts.Tests
 {
     /// <summary>
     /// The client's part: a websocket-sharp server on the client's port and room for this window. It answers a
-    /// config request with the window's settings and sends messages as the client's senders do ({"type","data"}).
+    /// config request with the window's settings and sends messages as the client's senders do ({"type","data"}). The
+    /// client's own WebSocketUGC_Sender can't run here: starting its server touches HelperUI.Tools, which holds WPF types.
     /// </summary>
     public sealed class Client : IDisposable
     {
