@@ -40,7 +40,7 @@ namespace Alerts.Tests
         public void StartTakesTheClientsArgumentsAndGoesTopmostOnceTheWelcomePanelIsClicked()
         {
             var alerts = Window.Layout("start");
-            var output = Window.Run(alerts, "-chaos_tricks_app", "1.2.3", "-show_taskbar_icon", "-show_welcome_ui", "--click-welcome", "4", "--frames", "330").Result;
+            var output = Window.Run(alerts, "-" + UnitySharedTools.Data.AppRunArgs.APP_VERSION_KEY, "1.2.3", "-show_taskbar_icon", "-show_welcome_ui", "--click-welcome", "4", "--frames", "330").Result;
 
             Assert.True(Line(output, "parsed argument 1.2.3") < Line(output, "InitUI triggered"));
             Assert.True(Line(output, "isWelcomeProcessed changed to false") < Line(output, "click ButtonMakeTransparent"));
