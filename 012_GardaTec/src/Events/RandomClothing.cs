@@ -76,7 +76,7 @@ namespace GardaTec.Events
             player.ClearVisibleDamage();
             ClearVariation(HelperEntities.PedComponents.Head);
 
-            HelperFX.CreatePTFX("scr_oddjobtraffickingair", "scr_ojdg4_water_exp", player, Vector3.Zero, Vector3.Zero);
+            HelperFX.CreatePTFX("scr_oddjobtraffickingair", "scr_ojdg4_water_exp", player, Vector3.Zero, Vector3.Zero, 1f);
 
             // Rerolls until neither drawable is in its ignore list; if every possible outfit were
             // excluded this would never end.

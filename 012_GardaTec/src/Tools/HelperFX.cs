@@ -39,7 +39,7 @@ namespace GardaTec.Tools
         {
             if (!RequestAssetFX(asset))
             {
-                GardaTec.Services.ServiceProvider.inst.logger.LogError("error, can't load fx");
+                GardaTec.ServiceProvider.inst.logger.LogError("error, can't load fx");
                 return;
             }
 
@@ -51,7 +51,7 @@ namespace GardaTec.Tools
         {
             if (!RequestAssetFX(asset))
             {
-                GardaTec.Services.ServiceProvider.inst.logger.LogError("CreatePTFX: can't load fx " + name);
+                GardaTec.ServiceProvider.inst.logger.LogError("CreatePTFX: can't load fx " + name);
                 return;
             }
 
