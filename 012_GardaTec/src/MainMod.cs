@@ -235,7 +235,7 @@ namespace GardaTec
 
         private void FlushLog()
         {
-            logger.Flush();
+            logger.Flush(true);
         }
 
         // Event
@@ -349,7 +349,7 @@ namespace GardaTec
 
         private void MainMod_KeyDown(object sender, KeyEventArgs e)
         {
-
+            eventEmitter.TriggerKeyDownEvent(this, e.KeyCode);
         }
 
         // Tick

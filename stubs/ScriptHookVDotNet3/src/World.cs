@@ -65,7 +65,8 @@ namespace GTA
 
         public static Vehicle CreateVehicle(Model model, Vector3 position, float heading = 0f)
         {
-            if (!model.IsVehicle || VehicleCount >= VehicleCapacity) return null;
+            // A model of no known class may be a vehicle this stand-in does not list.
+            if (!model.IsValid || model.IsPed || VehicleCount >= VehicleCapacity) return null;
             return Add(new Vehicle(model, position) { Heading = heading });
         }
 
