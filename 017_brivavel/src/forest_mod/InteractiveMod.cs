@@ -8,7 +8,6 @@ using forest_server_mod.Services;
 using ModHelper;
 using ModHelper.Interfaces;
 using ModHelperUnity;
-using ModHelperUnity.Commands;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -98,7 +97,7 @@ namespace forest_mod
             ScheduleFactory.Instance.NewPeriodicTask(new PeriodicTaskData
             {
                 periodicAction = () => (LoggerFactory.Logger as BufferedLogger)?.Flush(),
-                period = 5f
+                periodInSec = 5f
             });
         }
 

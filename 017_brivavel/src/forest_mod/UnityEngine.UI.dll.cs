@@ -93,7 +93,7 @@ namespace forest_mod
             showFade = true;
             forest_mod.Helpers.ScheduleFactory.Instance.NewTimerTask(new ModHelper.TimerTaskData
             {
-                duration = settings.notifyDuration,
+                durationInSec = settings.notifyDuration,
                 finishAction = () =>
                 {
                     forest_mod.Helpers.WriteLogsEverywhere.Log("Off GUI");

@@ -84,7 +84,7 @@ namespace forest_server_mod
                     {
                         (LoggerFactory.Logger as BufferedLogger)?.Flush(true);
                     },
-                    period = 5f
+                    periodInSec = 5f
                 },
                 false
             );

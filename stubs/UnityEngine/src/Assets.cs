@@ -42,7 +42,7 @@ namespace UnityEngine
         public static Object Load(string path, Type systemTypeInstance)
         {
             if (Player.prefabs.TryGetValue(path, out var prefab))
-                return systemTypeInstance.IsInstanceOfType(prefab) ? prefab : null;
+                return systemTypeInstance.IsInstanceOfType(prefab) ? prefab : typeof(Component).IsAssignableFrom(systemTypeInstance) ? prefab.GetComponent(systemTypeInstance) : null;
             var dir = Path.Combine(Folder, Path.GetDirectoryName(path) ?? "");
             if (!Directory.Exists(dir)) return null;
             return Directory.GetFiles(dir, Path.GetFileName(path) + ".*")

@@ -269,6 +269,16 @@ namespace UnityEngine
         public void SetAlpha(float alpha) => this.alpha = alpha;
         public float GetAlpha() => alpha;
     }
+
+    /// <summary>Keeps the parameters set on it; no animation plays.</summary>
+    public class Animator : Behaviour
+    {
+        public readonly Dictionary<string, int> integers = new Dictionary<string, int>();
+        public readonly HashSet<string> triggers = new HashSet<string>();
+
+        public void SetInteger(string name, int value) => integers[name] = value;
+        public void SetTrigger(string name) => triggers.Add(name);
+    }
 }
 
 namespace UnityEngine.Rendering

@@ -47,7 +47,7 @@ namespace forest_mod.Commands
             var timerData = new TimerTaskData
             {
                 id = Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = () =>
                 {
                     // Restores the base height when each timer ends, even if a later effect is

@@ -45,7 +45,7 @@ namespace forest_mod.Commands
             var timerData = new TimerTaskData
             {
                 id = Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = () =>
                 {
                     // Each timer restores the saved base, even while another change is still

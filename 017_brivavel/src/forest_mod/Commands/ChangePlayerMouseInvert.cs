@@ -43,7 +43,7 @@ namespace forest_mod.Commands
             var timerData = new TimerTaskData
             {
                 id = Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = () =>
                 {
                     // Restores the saved state when each timer ends.

@@ -47,7 +47,7 @@ namespace forest_mod.Commands
             ScheduleFactory.Instance.AppendTimerTask(new TimerTaskData
             {
                 id = Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = delegate
                 {
                     PlayerPreferences.MouseSensitivityX = baseUserMouseSensitivityX;

@@ -37,7 +37,7 @@ namespace forest_mod.Commands
             var periodicData = new PeriodicTaskData
             {
                 id = Id,
-                period = 0f,
+                periodInSec = 0f,
                 periodicAction = () =>
                 {
                     TheForest.Utils.LocalPlayer.FpCharacter.runSpeed = baseRunSpeed * speedFactor;
@@ -48,7 +48,7 @@ namespace forest_mod.Commands
             var timerData = new TimerTaskData
             {
                 id = Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = () =>
                 {
                     // Restore the speed before removing the task, so the boost isn't reapplied

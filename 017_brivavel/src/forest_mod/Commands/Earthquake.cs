@@ -23,7 +23,7 @@ namespace forest_mod.Commands
             var periodicData = new PeriodicTaskData
             {
                 id = Id,
-                period = delay,
+                periodInSec = delay,
                 periodicAction = () =>
                 {
                     float magnitude = UnityEngine.Random.Range(magnitudeMin, magnitudeMax);
@@ -34,7 +34,7 @@ namespace forest_mod.Commands
             var timerData = new TimerTaskData
             {
                 id = Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = () => ScheduleFactory.Instance.FinishImmediatlyPeriodicTask(Id)
             };
             ScheduleFactory.Instance.AppendTimerTask(timerData);

@@ -48,7 +48,7 @@ namespace forest_mod.Commands
             ScheduleFactory.Instance.AppendTimerTask(new TimerTaskData
             {
                 id = id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = delegate
                 {
                     Game.SetGodMode(false);

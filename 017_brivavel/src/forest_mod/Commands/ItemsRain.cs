@@ -150,7 +150,7 @@ namespace forest_mod.Commands
                 var itemName = itemNames.GetRandomItemFromList();          
                 var itemId = ItemDatabase.Items.FirstOrDefault((item) => item._name.ToLower() == itemName)._id;
                 Vector3 spawnPoint = LocalPlayer.Transform.position;
-                spawnPoint = spawnPoint.FindRandomSpawnPointNearPosition(min, max);
+                spawnPoint = MathUtility.FindRandomSpawnPointNearPosition(spawnPoint, min, max);
                 spawnPoint.y += height;
                 if (itemId == LocalPlayer.Inventory.Logs._logItemId)
                 {
@@ -179,7 +179,7 @@ namespace forest_mod.Commands
                 ScheduleFactory.Instance.NewPeriodicTask(new PeriodicTaskData
                 {
                     id = id,
-                    period = preiod,
+                    periodInSec = preiod,
                     periodicAction = delegate
                     {
                         SpawnMeteor(min, max, height);
@@ -196,7 +196,7 @@ namespace forest_mod.Commands
             ScheduleFactory.Instance.AppendTimerTask(new TimerTaskData
             {
                 id = eventId,
-                duration = duration,
+                durationInSec = duration,
                 finishAction = delegate
                 {
                     ScheduleFactory.Instance.FinishImmediatlyPeriodicTask(lowRangeId);

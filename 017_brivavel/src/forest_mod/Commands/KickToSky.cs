@@ -45,7 +45,7 @@ namespace forest_mod.Commands
             var periodicData = new PeriodicTaskData
             {
                 id = Id,
-                period = 0.00f,
+                periodInSec = 0.00f,
                 periodicAction = () =>
                 {
                     var playerRigidbody = TheForest.Utils.LocalPlayer.Rigidbody;
@@ -57,7 +57,7 @@ namespace forest_mod.Commands
             var timerData = new TimerTaskData
             {
                 id = Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = () => { 
                     // Resets the whole stack even if other launches are still pending.
                     this.stackCount = 0;

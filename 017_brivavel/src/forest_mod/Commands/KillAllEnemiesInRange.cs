@@ -55,7 +55,7 @@ namespace forest_mod.Commands
 
                 ScheduleFactory.Instance.NewTimerTask(new TimerTaskData
                 {
-                    duration = 5,
+                    durationInSec = 5,
                     finishAction = delegate
                     {
                         foreach (var worm in wormControllerList)

@@ -15,7 +15,7 @@ namespace forest_mod.Helpers
         /// Advances the enumerator even when parsing fails, so a bad value still uses up its slot
         /// and later reads stay aligned.
         /// </summary>
-        public static int ReadInt(IEnumerator<string> args, int defaultValue)
+        public static int ReadInt(IEnumerator<string> args, int defaultValue = 0)
         {
             var result = defaultValue;
             if (args == null || !args.MoveNext())
@@ -37,7 +37,7 @@ namespace forest_mod.Helpers
             return result;
         }
 
-        public static float ReadFloat(IEnumerator<string> args, float defaultValue)
+        public static float ReadFloat(IEnumerator<string> args, float defaultValue = 0f)
         {
             var result = defaultValue;
             if (args == null || !args.MoveNext())

@@ -1,5 +1,4 @@
 using ModHelper;
-using ModUnityTools;
 
 namespace forest_mod.Helpers
 {

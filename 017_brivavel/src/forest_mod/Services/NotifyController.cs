@@ -51,7 +51,7 @@ namespace forest_mod.Services
         {
             var trans = TranslationFactory.Instance.GetTrans(data.EventID, data.Lang);
             var isActivatedBy = TranslationFactory.Instance.GetTrans("is_activated_by", data.Lang);
-            var name = data.UserName;
+            var name = data.Username;
             var msg = (name + "<color=white>" + isActivatedBy + "</color>" + trans).ToUpper();
             return msg;
         }

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using forest_server_mod.Commands.Interfaces;
+using forest_mod.Commands.Interfaces;
 using forest_server_mod.Helpers;
 using forest_server_mod.Pacthers;
 using ModHelper;
@@ -10,7 +10,7 @@ namespace forest_server_mod.Commands
     {
         public virtual string Id => "player_chopchop";
 
-        public void Execute(string version, IEnumerable<string> args)
+        public void NetExecute(string version, IEnumerable<string> args)
         {
             int timer = CommandsArgsReader.ReadInt(args?.GetEnumerator(), 120);
             CreateQuickTreeChopTimer(timer);
@@ -24,7 +24,7 @@ namespace forest_server_mod.Commands
                 new TimerTaskData
                 {
                     id = Id,
-                    duration = timer,
+                    durationInSec = timer,
                     finishAction = delegate
                     {
                         CoopServerCallbacksPatcher.IsEnableQuickCut = false;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using forest_server_mod.Commands.Interfaces;
+using forest_mod.Commands.Interfaces;
 using forest_server_mod.Helpers;
 using ModHelper;
 using TheForest.Utils.Scene;
@@ -13,7 +13,7 @@ namespace forest_server_mod.Commands
     {
         public virtual string Id => "kill_all_enemies_in_range";
 
-        public void Execute(string version, IEnumerable<string> args)
+        public void NetExecute(string version, IEnumerable<string> args)
         {
             IEnumerator<string> enumerator = args?.GetEnumerator();
             int killRange = CommandsArgsReader.ReadInt(args: enumerator, defaultValue: 20);
@@ -43,7 +43,7 @@ namespace forest_server_mod.Commands
                 KillEnemyList(list, basePos, range, "Die");
                 ScheduleFactory.Instance.NewTimerTask(new TimerTaskData
                 {
-                    duration = 5f,
+                    durationInSec = 5f,
                     finishAction = delegate
                     {
                         foreach (wormHiveController item in wormControllerList)

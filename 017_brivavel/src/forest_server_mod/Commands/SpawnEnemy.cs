@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using forest_server_mod.Commands.Interfaces;
+using forest_mod.Commands.Interfaces;
 using forest_server_mod.Helpers;
 using UnityEngine;
 
@@ -12,7 +12,7 @@ namespace forest_server_mod.Commands
     {
         public virtual string Id => "spawn_enemy";
 
-        public virtual void Execute(string version, IEnumerable<string> args)
+        public virtual void NetExecute(string version, IEnumerable<string> args)
         {
             IEnumerator<string> iEnumerator = args?.GetEnumerator();
             string name = CommandsArgsReader.ReadString(iEnumerator);

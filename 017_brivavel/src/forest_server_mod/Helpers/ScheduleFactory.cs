@@ -1,5 +1,5 @@
 using ModHelper.Interfaces;
-using ModUnityTools;
+using ModHelper;
 
 namespace forest_server_mod.Helpers
 {
