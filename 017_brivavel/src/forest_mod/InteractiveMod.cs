@@ -30,6 +30,12 @@ namespace forest_mod
         private ChangePlayerMouseSensitivity mouseSensitivityCommand;
         private ChangePlayerFov fovCommand;
 
+        static InteractiveMod()
+        {
+            // The client writes this game's events to GarviVik_InteractiveModData/events.txt in the game folder.
+            UtilitySettings.BaseFolder = "GarviVik_InteractiveModData";
+        }
+
         public void ProcessClientCommand(string arg)
         {
             LoggerFactory.Logger.Log("ProcessClientCommand triggered");
@@ -42,6 +48,18 @@ namespace forest_mod
             DontDestroyOnLoad(this.gameObject);
             MainPatcher.InitPatch();
             CoopServerCallbacksPatcher.OnCommandTriggered = ProcessClientCommand;
+        }
+
+        public void Start()
+        {
+            LoggerFactory.Logger.Log("InteractiveMod Start");
+            InitOthersManagers();
+            eventsParser = new EventsIO.EventsDataParser(LoggerFactory.Logger.Log);
+            eventsReader = new EventsIO.EventsReaderOnFrame(Path.Combine(UtilitySettings.BaseFolder, "events.txt"), ProcessEvent, eventsParser, LoggerFactory.Logger.Log, LoggerFactory.Logger.Log);
+            keyEventsPath = Path.Combine(UtilitySettings.BaseFolder, "events_key.txt");
+            eventsReaderByKey = new EventsIO.EventsReaderOnKey(ProcessEvent, eventsParser, LoggerFactory.Logger.Log, LoggerFactory.Logger.Log);
+            notifyService = gameObject.AddComponent<NotifyFade>();
+            InitCommands(true);
         }
 
         public void OnDestroy()
@@ -96,7 +114,7 @@ namespace forest_mod
         {
             ScheduleFactory.Instance.NewPeriodicTask(new PeriodicTaskData
             {
-                periodicAction = () => (LoggerFactory.Logger as BufferedLogger)?.Flush(),
+                periodicAction = () => (LoggerFactory.Logger as BufferedLogger)?.Flush(true),
                 periodInSec = 5f
             });
         }

@@ -31,7 +31,7 @@ namespace forest_server_mod.Pacthers
                 }
             }
             catch { }
-            return hookEvent;
+            return !hookEvent;
         }
 
         private static void Test(GameObject gameObject)
