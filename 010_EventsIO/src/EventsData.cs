@@ -1,6 +1,6 @@
 using EventsIO.Interfaces;
 
-// The mods (assembly InteractiveMod) make the events that their network messages carry.
+// The Unity mods (assembly InteractiveMod) build EventsData with an object initializer.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("InteractiveMod")]
 
 namespace EventsIO
