@@ -142,17 +142,11 @@ namespace PEAK.Tests
                 var hostGame = MakeGame(name + "_host", hostPort);
                 var clientGame = MakeGame(name + "_client", clientPort);
                 var room = Path.Combine(hostGame, "..", Path.GetFileName(hostGame) + "_room");
-                Process hostRun, clientRun;
-                if (clientFirst)
-                {
-                    clientRun = Start(clientGame, 900, room, 2);
-                    hostRun = Start(hostGame, 900, room, 1);
-                }
-                else
-                {
-                    hostRun = Start(hostGame, 900, room, 1);
-                    clientRun = Start(clientGame, 900, room, 2);
-                }
+                // The player who receives the other's messages starts 2 s ahead, so its level is there when they come.
+                var first = clientFirst ? Start(clientGame, 900, room, 2) : Start(hostGame, 900, room, 1);
+                System.Threading.Thread.Sleep(2000);
+                var second = clientFirst ? Start(hostGame, 900, room, 1) : Start(clientGame, 900, room, 2);
+                var (hostRun, clientRun) = clientFirst ? (second, first) : (first, second);
                 var client = Finish(clientRun, clientGame);
                 return (Finish(hostRun, hostGame), client);
             }
