@@ -24,6 +24,8 @@ namespace HelperIO
         public static string BaseSessionWsUrl { get; private set; }
         public static bool UseTestServer { get; set; }
         public static bool UseAlternativeDomain { get; set; }
+        /// <summary>Set: every URL points at this server (e.g. http://127.0.0.1:5000), whatever the flags.</summary>
+        public static string CustomServerUrl { get; set; }
 
         /// <summary>
         /// Must run before any request, because every endpoint below concatenates BaseUrl and
@@ -33,7 +35,12 @@ namespace HelperIO
         /// </summary>
         public static void InitUrl()
         {
-            if (UseAlternativeDomain)
+            if (!string.IsNullOrEmpty(CustomServerUrl))
+            {
+                BaseUrl = BaseStorageUrl = BaseSessionUrl = CustomServerUrl;
+                BaseSessionWsUrl = "ws" + CustomServerUrl.Substring(CustomServerUrl.IndexOf(':'));
+            }
+            else if (UseAlternativeDomain)
             {
                 BaseUrl = protocol + "app.service.example";
                 BaseStorageUrl = protocol + "auth.service.example";

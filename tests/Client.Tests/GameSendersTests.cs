@@ -29,6 +29,7 @@ namespace Client.Tests
             ["minecraft"] = "WebSocketSender minecraft 13715 /garvivik",
             ["gta5_challenge"] = "WebSocketSender gta5_challenge 13715 /garvivik_gta5_challenge",
             ["gta5"] = "WebSocketSender gta5 13719 /garvivik_gta5",
+            ["gta5_modes"] = "VersionedWebSocketSender gta5_modes 13715 /garvivik_gta5_modes",
             ["sbgolf"] = "WebSocketSender sbgolf 13715 /garvivik_sbgolf",
             ["hytale"] = "VersionedWebSocketSender hytale 13715 /garvivik_hytale | EventSender.ServerMod.WebSocketSender hytale",
             ["ghost_exile"] = "WebSocketSender ghost_exile 13715 /garvivik_ghost_exile",

@@ -28,18 +28,20 @@ namespace Client.Tests
             return Path.Combine(dir.FullName, "013_InteractiveGameClientWPF", "bin", configuration);
         }
 
-        /// <summary>The client's exe, its config and its bin/ folder, with a data/lang.json.</summary>
+        /// <summary>The client's exe, its config, its bin/ and data/ folders.</summary>
         private string MakeAppFolder(string name)
         {
             string app = Path.Combine(root, name);
             string output = ClientOutput();
             Directory.CreateDirectory(Path.Combine(app, "bin"));
-            Directory.CreateDirectory(Path.Combine(app, "data"));
             foreach (string file in new[] { HelperIO.HelperUpdater.ClientFileName, HelperIO.HelperUpdater.ClientFileName + ".config" })
                 File.Copy(Path.Combine(output, file), Path.Combine(app, file));
-            foreach (string file in Directory.GetFiles(Path.Combine(output, "bin")))
-                File.Copy(file, Path.Combine(app, "bin", Path.GetFileName(file)));
-            File.WriteAllText(Path.Combine(app, "data", "lang.json"), "{}");
+            foreach (string folder in new[] { "bin", "data" })
+            {
+                Directory.CreateDirectory(Path.Combine(app, folder));
+                foreach (string file in Directory.GetFiles(Path.Combine(output, folder)))
+                    File.Copy(file, Path.Combine(app, folder, Path.GetFileName(file)));
+            }
             // This assembly, for the callback run in the app's domain.
             File.Copy(typeof(StartCheckTests).Assembly.Location, Path.Combine(app, "Client.Tests.dll"));
             return app;

@@ -256,6 +256,7 @@ namespace InteractiveGameClientWPF.Feature
             DebugSettingsFactory.Settings settings = DebugSettingsFactory.GetSettings();
 
             HerokuHelper.UseTestServer = settings.UseTestServer;
+            HerokuHelper.CustomServerUrl = settings.CustomServerUrl;
             if (settings.UseTestServer)
             {
                 HelperLog.LogWithConsole("test server is enabled");
@@ -2358,6 +2359,7 @@ namespace InteractiveGameClientWPF.Feature
             gameModels.Add(GameNames.minecraft, GenerateMinecraftModel());
             gameModels.Add(GameNames.gta5_challenge, GenerateGTA5_Challenge_Model());
             gameModels.Add(GameNames.gta5, GenerateGTA5_Model());
+            gameModels.Add(GameNames.gta5_modes, GenerateModel_GTA5_Modes());
             gameModels.Add(GameNames.sbgolf, GenerateSuperGolfModel());
             gameModels.Add(GameNames.hytale, GenerateHytaleModel());
             gameModels.Add(GameNames.ghost_exile, GenerateGhostExile());

@@ -25,6 +25,7 @@ namespace InteractiveGameClientWPF.Utility
             public bool ForceAutoEnablingDeckSocket { get; set; }
             public string CustomDeckSocketIP { get; set; }
             public int CustomDeckSocketPort { get; set; }
+            public string CustomServerUrl { get; set; }
 
             public bool UseOnlyTikTokDelegatedTasks { get; set; }
         }

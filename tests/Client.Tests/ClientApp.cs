@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Windows;
+using Backend;
+using HelperIO;
+using InteractiveGameClientWPF.Feature;
+using InteractiveGameClientWPF.HelperUI;
+using InteractiveGameClientWPF.Service;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Client.Tests
+{
+    /// <summary>
+    /// The client's model layer as MainWindow's ComplexVM builds it, in this test's folder as the
+    /// app folder: the common settings, the game models of ComplexVM's generators, each
+    /// registered as SettingsComplexVM's constructor does and served by it as ICommonInfo. The two
+    /// view models' constructors also build WPF views Mono lacks, so they are made without them and
+    /// given what those constructors set. The backend is the stand-in, set by the client's setting.
+    /// </summary>
+    public static class ClientApp
+    {
+        public static BackendServer Backend { get; private set; }
+        public static ComplexVM Complex { get; private set; }
+        public static Dictionary<GameNames, GameSettingsModel> Models { get; private set; }
+
+        private const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+
+        private static readonly object locker = new object();
+
+        /// <summary>
+        /// Builds the app once. Called from the tests' constructors, not from a type initializer:
+        /// Mono loads the client's text classes (Lang, Tools, whose image fields are WPF types)
+        /// only outside one.
+        /// </summary>
+        public static void Start()
+        {
+            lock (locker)
+            {
+                if (Backend != null)
+                    return;
+                _ = Tools.Error;
+                _ = Lang.Instance;
+                Backend = new BackendServer();
+                Build();
+            }
+        }
+
+        private static void Build()
+        {
+            HerokuHelper.CustomServerUrl = Backend.Url;
+            HerokuHelper.InitUrl();
+
+            Complex = (ComplexVM)FormatterServices.GetUninitializedObject(typeof(ComplexVM));
+            typeof(DependencyObject).GetConstructor(Type.EmptyTypes).Invoke(Complex, null);
+            AppSettingsProvider.GetInstance().RegisterComplexVM(Complex);
+            var commonSettings = new CommonSettingsVM();
+            Set(Complex, "modDataStorage", new ModDataFileStorage());
+            Set(Complex, "userProfilePath", AppDomain.CurrentDomain.BaseDirectory);
+            // GenerateGameModels also makes the modes game, whose mode list holds WPF images Mono
+            // can't load: the models are made by its generator methods, the others' way.
+            Models = new Dictionary<GameNames, GameSettingsModel>();
+            foreach (var generator in typeof(ComplexVM).GetMethods(Any).Where(m => m.Name.StartsWith("Generate") && m.GetParameters().Length == 0
+                && typeof(GameSettingsModel).IsAssignableFrom(m.ReturnType) && m.Name != "GenerateModel_GTA5_Modes"))
+            {
+                var model = (GameSettingsModel)generator.Invoke(Complex, null);
+                Models.Add(model.NameEnum, model);
+            }
+            Set(Complex, "gameModels", Models);
+
+            var settings = (SettingsComplexVM)FormatterServices.GetUninitializedObject(typeof(SettingsComplexVM));
+            Set(settings, "commonVM", commonSettings);
+            Set(settings, "games", Models);
+            foreach (var pair in Models)
+                GameInfoProvider.GetInstance().RegisterGameInfo(pair.Key, pair.Value);
+            Complex.SettingsVM = settings;
+        }
+
+        public static void Set(object target, string field, object value) => target.GetType().GetField(field, Any).SetValue(target, value);
+
+        public static T Get<T>(object target, string field) => (T)target.GetType().GetField(field, Any).GetValue(target);
+    }
+}
