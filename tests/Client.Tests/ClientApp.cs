@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
@@ -33,9 +35,9 @@ namespace Client.Tests
         private static readonly object locker = new object();
 
         /// <summary>
-        /// Builds the app once. Called from the tests' constructors, not from a type initializer:
-        /// Mono loads the client's text classes (Lang, Tools, whose image fields are WPF types)
-        /// only outside one.
+        /// Builds the app once, from the tests' constructors. Mono can't load HelperUI.Tools (its
+        /// static image fields are WPF types) but inlines its constant Error text, which Lang's
+        /// loading reads: the texts load when this runs first, outside a type initializer.
         /// </summary>
         public static void Start()
         {
@@ -78,6 +80,23 @@ namespace Client.Tests
             foreach (var pair in Models)
                 GameInfoProvider.GetInstance().RegisterGameInfo(pair.Key, pair.Value);
             Complex.SettingsVM = settings;
+        }
+
+        /// <summary>
+        /// Starts a sender's room with the loop WebSocketManager.StartServer runs on its thread;
+        /// StartServer itself first cancels the old token through HelperUI.Tools, whose image
+        /// fields Mono can't load. Once the room runs, the senders' StartSender(false) keeps it.
+        /// Cancelling the token closes it.
+        /// </summary>
+        public static CancellationTokenSource StartRoom(WebSocketManager manager)
+        {
+            var token = new CancellationTokenSource();
+            MethodInfo loop = typeof(WebSocketManager).GetMethod("ThreadStartServer", Any);
+            new Thread(() => loop.Invoke(manager, new object[] { token.Token })) { IsBackground = true }.Start();
+            var watch = Stopwatch.StartNew();
+            while (Get<ChaosWebSocketServer>(manager, "server")?.IsStarted() != true && watch.Elapsed.TotalSeconds < 10)
+                Thread.Sleep(20);
+            return token;
         }
 
         public static void Set(object target, string field, object value) => target.GetType().GetField(field, Any).SetValue(target, value);
