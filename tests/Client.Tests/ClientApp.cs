@@ -70,6 +70,10 @@ namespace Client.Tests
                 && typeof(GameSettingsModel).IsAssignableFrom(m.ReturnType) && m.Name != "GenerateModel_GTA5_Modes"))
             {
                 var model = (GameSettingsModel)generator.Invoke(Complex, null);
+                // As GameSettingsVersionListVM's constructor does: selecting the loaded version
+                // picks that version's sender.
+                if (model is GameSettingsModelVersionList versioned)
+                    versioned.SelectVersion(versioned.SelectedModVersion.VersionId);
                 Models.Add(model.NameEnum, model);
             }
             Set(Complex, "gameModels", Models);

@@ -48,6 +48,7 @@ namespace InteractiveGameClientWPF.Feature
                 isTopmost = model.SettingsData.IsTopmost;
                 AppSettingsProvider.GetInstance().ComplexVM.IsTopMostParameterShortcut = isTopmost;
                 this.isFirstRunInitialValue = model.SettingsData.IsFirstAppRun;
+                Lang.Instance.CurrentLang = LangUI;
             }
 
             InitTranslations();
@@ -205,6 +206,7 @@ namespace InteractiveGameClientWPF.Feature
                 string oldLang = model.SettingsData.Lang;
                 model.SettingsData.Lang = value;
                 model.Save();
+                Lang.Instance.CurrentLang = value;
                 // The language event is raised after the save, and it triggers this class's own
                 // handler, which reloads the translations.
                 ServiceProvider.GetInstance().GetEventEmitterService().TriggerEvent_OnLangChanged(Lang.Instance,
