@@ -733,6 +733,10 @@ namespace InteractiveGameClientWPF.Feature
             {
                 argsSB.Append($"--UseTestServer {gameSettings.UseTestServer} ");
             }
+            if (!string.IsNullOrEmpty(gameSettings.CustomServerUrl))
+            {
+                argsSB.Append($"--CustomServerUrl {gameSettings.CustomServerUrl} ");
+            }
             return argsSB.ToString();
         }
 
