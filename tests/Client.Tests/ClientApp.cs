@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using System.Linq;
 using System.Reflection;
@@ -26,6 +27,7 @@ namespace Client.Tests
     /// </summary>
     public static class ClientApp
     {
+        public const string MetricId = "metric-1";
         public static BackendServer Backend { get; private set; }
         public static ComplexVM Complex { get; private set; }
         public static Dictionary<GameNames, GameSettingsModel> Models { get; private set; }
@@ -47,6 +49,12 @@ namespace Client.Tests
                     return;
                 _ = Tools.Error;
                 _ = Lang.Instance;
+                // The app folder as a first start finds it: no settings, no games of other runs.
+                foreach (string folder in new[] { HelperUpdater.NameSettingsFolder, "games" })
+                    if (Directory.Exists(HelperUpdater.GetAppPath(folder)))
+                        Directory.Delete(HelperUpdater.GetAppPath(folder), true);
+                // The release's marker that switches the metrics on, with their id.
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(HelperUpdater.GetAppPath(HelperUpdater.ThirdPartyToolsFolderName)).FullName, ".custom_metric"), MetricId);
                 Backend = new BackendServer();
                 Build();
             }

@@ -110,6 +110,7 @@ namespace Client.Tests
         {
             string game = Folder("forest");
             ClientApp.Models[GameNames.forest].SettingsData.InstallPath = game;
+            File.Delete(Path.Combine(game, "GarviVik_InteractiveModData", "events.txt"));
 
             Trigger(GameNames.forest, "bob", "spawn_cannibals", 250);
 
