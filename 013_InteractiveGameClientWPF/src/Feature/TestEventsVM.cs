@@ -321,8 +321,7 @@ namespace InteractiveGameClientWPF.Feature
 
                     HelperLog.LogWithConsole($"TestEventsVM->{funcPrefix}: try to trigger event " + data.EventId + " " + data.EventName + " after delay");
 
-                    // Callbacks are turned off so test events do not produce the reactions that
-                    // real events do.
+                    // The point-event setup is skipped: a test event runs the event it names.
                     await trigger.TriggerEvent(data, needInitCustom: false);
 
                     HelperLog.LogWithConsole($"TestEventsVM ends");
