@@ -59,6 +59,7 @@ namespace Client.Tests
             Assert.Equal(app, staged["-assembly_folder"]);
             Assert.Equal("true", staged["-restart"]);
             Assert.Equal("next release", File.ReadAllText(Path.Combine(staged["-prog"], "data", "release.txt")));
+            Directory.Delete(staged["-prog"], true);
         }
     }
 }
