@@ -1,16 +1,9 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
-using EventsIO;
-using WebSocketIO.Data;
-using WebSocketSharp;
-using WebSocketSharp.Server;
 using Xunit;
+using SharedTests;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -21,123 +14,15 @@ namespace Golf.Tests
     /// folder, the game stand-in builds the menu and then the course, and a websocket-sharp server on
     /// 127.0.0.1 does the client's part on the room /garvivik_sbgolf.
     /// </summary>
-    public class ModTests
+    public class ModTests : ModGame
     {
-        private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
-        private static readonly string[] GameFiles = { "UnityEngine.CoreModule", "Assembly-CSharp", "Mirror", "Unity.InputSystem" };
-        private static readonly string[] ModFiles = { "InteractiveMod", "ModLoader", "ModHelperUnity", "ModHelper", "EventsIO", "WebSocketIO", "websocket-sharp", "0Harmony", "Newtonsoft.Json", "Mono.Cecil" };
         private const string Player2 = "76561198000000002";
 
-        /// <summary>The client's part: answers the config request, then sends the event lines.</summary>
-        private class ClientRoom : WebSocketBehavior
-        {
-            public static string[] events = new string[0];
-
-            protected override void OnMessage(MessageEventArgs e)
-            {
-                if (!e.Data.Contains("\"config\""))
-                    return;
-                Send(new WebSocketMessage("config", "{\"applyEffectsToAll\": true}").ToString());
-                foreach (var id in events)
-                {
-                    var generator = new EventsGenerator();
-                    generator.SetEventID(id);
-                    generator.SetUsername("viewer_" + id);
-                    generator.SetLang("en");
-                    Send(new WebSocketMessage("event", generator.Generate()).ToString());
-                }
-            }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        /// <summary>Game.exe, Game_Data/Managed (engine, game, Mirror, input system), mods/ (016, the mod and its data) reading events on port.</summary>
-        private static string MakeGame(string name, int port, string commands = null, string langs = null)
-        {
-            var game = Path.Combine(Bin, "scratch", name + "_" + Guid.NewGuid().ToString("N"));
-            var managed = Path.Combine(game, "Game_Data", "Managed");
-            var mods = Path.Combine(game, "mods");
-            Directory.CreateDirectory(managed);
-            Directory.CreateDirectory(mods);
-            File.WriteAllBytes(Path.Combine(game, "Game.exe"), new byte[0]);
-            foreach (var f in GameFiles) File.Copy(Path.Combine(Bin, f + ".dll"), Path.Combine(managed, f + ".dll"));
-            foreach (var f in ModFiles) File.Copy(Path.Combine(Bin, f + ".dll"), Path.Combine(mods, f + ".dll"));
-            foreach (var f in Directory.GetFiles(Bin, "*.data")) File.Copy(f, Path.Combine(mods, Path.GetFileName(f)));
-            if (commands != null) File.WriteAllText(Path.Combine(mods, "commands.data"), commands);
-            if (langs != null) File.WriteAllText(Path.Combine(mods, "langs.data"), langs);
-            File.WriteAllText(Path.Combine(mods, "ChaosWebSocketConfig.txt"), port.ToString());
-            return game;
-        }
-
         /// <summary>The menu, where 016 attaches the mod after 5 s, then the course; frames (at least 360) for each.</summary>
-        private static Process Start(string game, int frames, string session = null, int player = 1)
+        public ModTests() : base("Game", new[] { "UnityEngine.CoreModule", "Assembly-CSharp", "Mirror", "Unity.InputSystem" },
+            new[] { "InteractiveMod", "ModLoader", "ModHelperUnity", "ModHelper", "EventsIO", "WebSocketIO", "websocket-sharp", "0Harmony", "Newtonsoft.Json", "Mono.Cecil" },
+            "{\"applyEffectsToAll\": true}", "/garvivik_sbgolf", "mods/ModLoader.dll", "menu,course", new[] { "MIRROR_SESSION", "MIRROR_PLAYER", "MIRROR_PLAYERS" })
         {
-            // The host runs alone beside the game: the engine and the game's code must come from the game.
-            var host = Path.Combine(game, "..", Path.GetFileName(game) + "_host", "DoorstopHost.exe");
-            Directory.CreateDirectory(Path.GetDirectoryName(host));
-            File.Copy(Path.Combine(Bin, "DoorstopHost.exe"), host, true);
-            var start = new ProcessStartInfo("mono", $"\"{host}\" mods/ModLoader.dll --game \"StandInGame.Build, Assembly-CSharp\" --scenes menu,course --frames {frames}")
-            {
-                WorkingDirectory = game,
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            if (session != null)
-            {
-                start.EnvironmentVariables["MIRROR_SESSION"] = session;
-                start.EnvironmentVariables["MIRROR_PLAYER"] = player.ToString();
-                start.EnvironmentVariables["MIRROR_PLAYERS"] = "2";
-            }
-            return Process.Start(start);
-        }
-
-        /// <summary>Waits for the run's end; gives the game's output and the mod's log.</summary>
-        private static (string output, string log) Finish(Process process, string game)
-        {
-            var errors = process.StandardError.ReadToEndAsync();
-            var output = process.StandardOutput.ReadToEnd();
-            Assert.True(process.WaitForExit(120000));
-            return (output + errors.Result, File.ReadAllText(Path.Combine(game, "mods", "latest_log.txt")));
-        }
-
-        private static WebSocketServer Room(int port, params string[] events)
-        {
-            ClientRoom.events = events;
-            var server = new WebSocketServer($"ws://127.0.0.1:{port}") { ReuseAddress = true };
-            server.AddWebSocketService<ClientRoom>("/garvivik_sbgolf");
-            server.Start();
-            return server;
-        }
-
-        /// <summary>One host run with the client's server sending these events.</summary>
-        private static (string output, string log) Run(string name, int frames, string[] events, string commands = null, string langs = null)
-        {
-            int port = FreePort();
-            var server = Room(port, events);
-            try
-            {
-                var game = MakeGame(name, port, commands, langs);
-                return Finish(Start(game, frames), game);
-            }
-            finally
-            {
-                server.Stop();
-            }
-        }
-
-        private static int Index(string text, string line, int from = 0)
-        {
-            int i = text.IndexOf(line, from, StringComparison.Ordinal);
-            Assert.True(i >= 0, $"missing '{line}' in:\n{text}");
-            return i;
         }
 
         [Fact]
@@ -195,8 +80,7 @@ namespace Golf.Tests
         [Fact]
         public void ClientSendsItsEventAsAChatMessageWhichTheHostSwallowsQueuesAndRuns()
         {
-            int port = FreePort();
-            var server = Room(port, "give_item");
+            var server = Serve(new[] { "give_item" }, out int port);
             try
             {
                 // Two players in one Mirror session: the host (player 1) has no events, the client (player 2) gets them.

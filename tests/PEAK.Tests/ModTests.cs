@@ -1,15 +1,9 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
-using EventsIO;
-using WebSocketIO.Data;
-using WebSocketSharp;
-using WebSocketSharp.Server;
 using Xunit;
+using SharedTests;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -20,120 +14,17 @@ namespace PEAK.Tests
     /// folder, the game stand-in builds the scenes Title, Airport and Level, and a websocket-sharp server
     /// on 127.0.0.1 does the client's part on the room /garvivik_peak.
     /// </summary>
-    public class ModTests
+    public class ModTests : ModGame
     {
-        private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
-        private static readonly string[] GameFiles = { "UnityEngine.CoreModule", "Assembly-CSharp", "PhotonUnityNetworking", "Unity.InputSystem" };
-        private static readonly string[] ModFiles = { "ModLoader", "InteractiveMod", "ModHelperUnity", "ModHelper", "EventsIO", "WebSocketIO", "websocket-sharp", "0Harmony", "Newtonsoft.Json" };
-
-        /// <summary>The client's part: answers the config request, then sends its event lines.</summary>
-        private sealed class ClientRoom : WebSocketBehavior
+        public ModTests() : base("PEAK", new[] { "UnityEngine.CoreModule", "Assembly-CSharp", "PhotonUnityNetworking", "Unity.InputSystem" },
+            new[] { "ModLoader", "InteractiveMod", "ModHelperUnity", "ModHelper", "EventsIO", "WebSocketIO", "websocket-sharp", "0Harmony", "Newtonsoft.Json" },
+            "{\"applyEffectsToAll\": true, \"applySpawnItemsToAll\": true}", "/garvivik_peak",
+            "mods/ModLoader.dll", "Title,Airport,Level", new[] { "PHOTON_ROOM", "PHOTON_ACTOR", "PHOTON_PLAYERS" }, 180000)
         {
-            private readonly string[] events;
-
-            public ClientRoom(string[] events) => this.events = events;
-
-            protected override void OnMessage(MessageEventArgs e)
-            {
-                if (!e.Data.Contains("\"config\""))
-                    return;
-                Send(new WebSocketMessage("config", "{\"applyEffectsToAll\": true, \"applySpawnItemsToAll\": true}").ToString());
-                foreach (var id in events)
-                {
-                    var generator = new EventsGenerator();
-                    generator.SetEventID(id);
-                    generator.SetUsername("viewer_" + id);
-                    generator.SetLang("en");
-                    Send(new WebSocketMessage("event", generator.Generate()).ToString());
-                }
-            }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        /// <summary>A room server on a free port sending these events; its port.</summary>
-        private static WebSocketServer Serve(string[] events, out int port)
-        {
-            port = FreePort();
-            var server = new WebSocketServer($"ws://127.0.0.1:{port}") { ReuseAddress = true };
-            server.AddWebSocketService("/garvivik_peak", () => new ClientRoom(events));
-            server.Start();
-            return server;
-        }
-
-        /// <summary>PEAK.exe, PEAK_Data/Managed (engine, game, Photon, input system), mods/ (016, the mod, its data) reading events on port.</summary>
-        private static string MakeGame(string name, int port, string commands = null, string langs = null)
-        {
-            var game = Path.Combine(Bin, "scratch", name + "_" + Guid.NewGuid().ToString("N"));
-            var managed = Path.Combine(game, "PEAK_Data", "Managed");
-            var mods = Path.Combine(game, "mods");
-            Directory.CreateDirectory(managed);
-            Directory.CreateDirectory(mods);
-            File.WriteAllBytes(Path.Combine(game, "PEAK.exe"), new byte[0]);
-            foreach (var f in GameFiles) File.Copy(Path.Combine(Bin, f + ".dll"), Path.Combine(managed, f + ".dll"));
-            foreach (var f in ModFiles) File.Copy(Path.Combine(Bin, f + ".dll"), Path.Combine(mods, f + ".dll"));
-            foreach (var f in Directory.GetFiles(Bin, "*.data")) File.Copy(f, Path.Combine(mods, Path.GetFileName(f)));
-            if (commands != null) File.WriteAllText(Path.Combine(mods, "commands.data"), commands);
-            if (langs != null) File.WriteAllText(Path.Combine(mods, "langs.data"), langs);
-            File.WriteAllText(Path.Combine(mods, "ChaosWebSocketConfig.txt"), port.ToString());
-            return game;
-        }
-
-        private static Process Start(string game, int frames, string room = null, int actor = 1)
-        {
-            // The host runs alone beside the game: the engine and the game's code must come from the game.
-            var host = Path.Combine(game, "..", Path.GetFileName(game) + "_host", "DoorstopHost.exe");
-            Directory.CreateDirectory(Path.GetDirectoryName(host));
-            File.Copy(Path.Combine(Bin, "DoorstopHost.exe"), host, true);
-            var start = new ProcessStartInfo("mono", $"\"{host}\" mods/ModLoader.dll --game \"StandInGame.Build, Assembly-CSharp\" --scenes Title,Airport,Level --frames {frames}")
-            {
-                WorkingDirectory = game,
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            if (room != null)
-            {
-                start.EnvironmentVariables["PHOTON_ROOM"] = room;
-                start.EnvironmentVariables["PHOTON_ACTOR"] = actor.ToString();
-                start.EnvironmentVariables["PHOTON_PLAYERS"] = "2";
-            }
-            return Process.Start(start);
-        }
-
-        /// <summary>Waits for the run's end; gives the game's output and the mod's log.</summary>
-        private static (string output, string log) Finish(Process process, string game)
-        {
-            var errors = process.StandardError.ReadToEndAsync();
-            var output = process.StandardOutput.ReadToEnd();
-            Assert.True(process.WaitForExit(180000));
-            return (output + errors.Result, File.ReadAllText(Path.Combine(game, "mods", "latest_log.txt")));
-        }
-
-        /// <summary>One player's run with the client's server sending these events.</summary>
-        private static (string output, string log) Run(string name, int frames, string[] events, string commands = null)
-        {
-            var server = Serve(events, out int port);
-            try
-            {
-                var game = MakeGame(name, port, commands);
-                return Finish(Start(game, frames), game);
-            }
-            finally
-            {
-                server.Stop();
-            }
         }
 
         /// <summary>Host (actor 1) and client (actor 2) in one Photon room, each with its own client room's events.</summary>
-        private static ((string output, string log) host, (string output, string log) client) Session(string name, string[] hostEvents, string[] clientEvents, bool clientFirst)
+        private ((string output, string log) host, (string output, string log) client) Session(string name, string[] hostEvents, string[] clientEvents, bool clientFirst)
         {
             var hostServer = Serve(hostEvents, out int hostPort);
             var clientServer = Serve(clientEvents, out int clientPort);
@@ -264,13 +155,6 @@ namespace PEAK.Tests
             {
                 server.Stop();
             }
-        }
-
-        private static int Index(string text, string line, int from = 0)
-        {
-            int i = text.IndexOf(line, from, StringComparison.Ordinal);
-            Assert.True(i >= 0, $"missing '{line}' after {from} in:\n{text}");
-            return i;
         }
     }
 }

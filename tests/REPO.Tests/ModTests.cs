@@ -1,16 +1,9 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
-using EventsIO;
-using WebSocketIO.Data;
-using WebSocketSharp;
-using WebSocketSharp.Server;
 using Xunit;
+using SharedTests;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -21,115 +14,13 @@ namespace REPO.Tests
     /// REPO folder, the game stand-in builds the level, and a websocket-sharp server on 127.0.0.1
     /// does the client's part on the room /garvivik_repo.
     /// </summary>
-    public class ModTests
+    public class ModTests : ModGame
     {
-        private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
-        private static readonly string[] GameFiles = { "UnityEngine.CoreModule", "Assembly-CSharp", "PhotonUnityNetworking", "Unity.InputSystem" };
-        private static readonly string[] ModFiles = { "InteractiveMod", "ModHelperUnity", "ModHelper", "EventsIO", "WebSocketIO", "websocket-sharp", "0Harmony", "Newtonsoft.Json", "Mono.Cecil" };
-
-        /// <summary>The client's part: answers the config request, then sends the event lines.</summary>
-        private class ClientRoom : WebSocketBehavior
+        public ModTests() : base("REPO", new[] { "UnityEngine.CoreModule", "Assembly-CSharp", "PhotonUnityNetworking", "Unity.InputSystem" },
+            new[] { "InteractiveMod", "ModHelperUnity", "ModHelper", "EventsIO", "WebSocketIO", "websocket-sharp", "0Harmony", "Newtonsoft.Json", "Mono.Cecil" },
+            "{\"ApplySpawnEventsForAll\": true, \"ApplyEffectEventsForAll\": true}", "/garvivik_repo",
+            "mods/ModHelperUnity.dll --entry ModHelperUnity.Preloader.Main", "Level", new[] { "PHOTON_ROOM", "PHOTON_ACTOR", "PHOTON_PLAYERS" })
         {
-            public static string[] events = new string[0];
-
-            protected override void OnMessage(MessageEventArgs e)
-            {
-                if (!e.Data.Contains("\"config\""))
-                    return;
-                Send(new WebSocketMessage("config", "{\"ApplySpawnEventsForAll\": true, \"ApplyEffectEventsForAll\": true}").ToString());
-                foreach (var id in events)
-                {
-                    var generator = new EventsGenerator();
-                    generator.SetEventID(id);
-                    generator.SetUsername("viewer_" + id);
-                    generator.SetLang("en");
-                    Send(new WebSocketMessage("event", generator.Generate()).ToString());
-                }
-            }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        /// <summary>REPO.exe, REPO_Data/Managed (engine, game, Photon, input system), mods/ (018, the mod and its data) reading events on port.</summary>
-        internal static string MakeGame(string name, int port, string commands = null, string langs = null)
-        {
-            var game = Path.Combine(Bin, "scratch", name + "_" + Guid.NewGuid().ToString("N"));
-            var managed = Path.Combine(game, "REPO_Data", "Managed");
-            var mods = Path.Combine(game, "mods");
-            Directory.CreateDirectory(managed);
-            Directory.CreateDirectory(mods);
-            File.WriteAllBytes(Path.Combine(game, "REPO.exe"), new byte[0]);
-            foreach (var f in GameFiles) File.Copy(Path.Combine(Bin, f + ".dll"), Path.Combine(managed, f + ".dll"));
-            foreach (var f in ModFiles) File.Copy(Path.Combine(Bin, f + ".dll"), Path.Combine(mods, f + ".dll"));
-            foreach (var f in Directory.GetFiles(Bin, "*.data")) File.Copy(f, Path.Combine(mods, Path.GetFileName(f)));
-            if (commands != null) File.WriteAllText(Path.Combine(mods, "commands.data"), commands);
-            if (langs != null) File.WriteAllText(Path.Combine(mods, "langs.data"), langs);
-            File.WriteAllText(Path.Combine(mods, "ChaosWebSocketConfig.txt"), port.ToString());
-            return game;
-        }
-
-        internal static Process Start(string game, int frames, string room = null, int actor = 1)
-        {
-            // The host runs alone beside the game: the engine and the game's code must come from the game.
-            var host = Path.Combine(game, "..", Path.GetFileName(game) + "_host", "DoorstopHost.exe");
-            Directory.CreateDirectory(Path.GetDirectoryName(host));
-            File.Copy(Path.Combine(Bin, "DoorstopHost.exe"), host, true);
-            var start = new ProcessStartInfo("mono", $"\"{host}\" mods/ModHelperUnity.dll --entry ModHelperUnity.Preloader.Main --game \"StandInGame.Build, Assembly-CSharp\" --scenes Level --frames {frames}")
-            {
-                WorkingDirectory = game,
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            if (room != null)
-            {
-                start.EnvironmentVariables["PHOTON_ROOM"] = room;
-                start.EnvironmentVariables["PHOTON_ACTOR"] = actor.ToString();
-                start.EnvironmentVariables["PHOTON_PLAYERS"] = "2";
-            }
-            return Process.Start(start);
-        }
-
-        /// <summary>Waits for the run's end; gives the game's output and the mod's log.</summary>
-        internal static (string output, string log) Finish(Process process, string game)
-        {
-            var errors = process.StandardError.ReadToEndAsync();
-            var output = process.StandardOutput.ReadToEnd();
-            Assert.True(process.WaitForExit(120000));
-            return (output + errors.Result, File.ReadAllText(Path.Combine(game, "mods", "latest_log.txt")));
-        }
-
-        /// <summary>One run with the client's server sending these events.</summary>
-        private static (string output, string log) Run(string name, int frames, string[] events, string commands = null, string langs = null)
-        {
-            int port = FreePort();
-            ClientRoom.events = events;
-            var server = new WebSocketServer($"ws://127.0.0.1:{port}") { ReuseAddress = true };
-            server.AddWebSocketService<ClientRoom>("/garvivik_repo");
-            server.Start();
-            try
-            {
-                var game = MakeGame(name, port, commands, langs);
-                return Finish(Start(game, frames), game);
-            }
-            finally
-            {
-                server.Stop();
-            }
-        }
-
-        private static int Index(string text, string line)
-        {
-            int i = text.IndexOf(line, StringComparison.Ordinal);
-            Assert.True(i >= 0, $"missing '{line}' in:\n{text}");
-            return i;
         }
 
         [Fact]
@@ -179,11 +70,7 @@ namespace REPO.Tests
         [Fact]
         public void ClientSendsANetworkEventToTheMasterWhichRunsItForTheClientsAvatar()
         {
-            int port = FreePort();
-            ClientRoom.events = new[] { "spawn_item", "heal_player_amount" };
-            var server = new WebSocketServer($"ws://127.0.0.1:{port}") { ReuseAddress = true };
-            server.AddWebSocketService<ClientRoom>("/garvivik_repo");
-            server.Start();
+            var server = Serve(new[] { "spawn_item", "heal_player_amount" }, out int port);
             try
             {
                 // Two players in one Photon room: the host (actor 1) has no events, the client (actor 2) gets them.
