@@ -195,5 +195,32 @@ namespace RoR2Mod.Tests
                 Assert.Equal(0, Count(second, "Hoof"));
             });
         }
+
+        [Fact]
+        public void ParametersTheClientSendsWhileTheGameRunsApplyToTheNextEvent()
+        {
+            var game = MakeGame();
+            Room.events = new string[0];
+            var server = new WebSocketServer("ws://127.0.0.1:13715") { ReuseAddress = true };
+            server.AddWebSocketService<Room>("/garvivik_ror2");
+            server.Start();
+            try
+            {
+                InStage(game, (first, second) =>
+                {
+                    // What the client's sender sends for command_update_parameters, then the next event.
+                    var room = server.WebSocketServices["/garvivik_ror2"].Sessions;
+                    room.Broadcast(new WebSocketMessage("config", "{\"isAllPlayers\": false}").ToString());
+                    room.Broadcast(new WebSocketMessage("event", Line("give_hoof")).ToString());
+                    Player.RunFrames(150);
+                    Assert.Equal(3, Count(first, "Hoof"));
+                    Assert.Equal(0, Count(second, "Hoof"));
+                });
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
     }
 }

@@ -128,6 +128,7 @@ namespace ror2_interactive_mod
                 eventsReader.InitDefaultSocket(BASE_FOLDER, "garvivik_ror2", 13715, "127.0.0.1");
                 eventsReader.OpenSocket(true);
             }
+            SettingsManager.Received = () => eventsReader.Settings;
 
             //init key events
             Tools.Log("init EventsReaderOnKey");

@@ -10,12 +10,14 @@ namespace ror2_interactive_mod
 
     /// <summary>
     /// Holds the current settings. A null or failed load keeps the previous values, which start as
-    /// the defaults (isAllPlayers true).
+    /// the defaults (isAllPlayers true). Once the client has sent its parameters over the socket, they are the settings.
     /// </summary>
     public class SettingsManager
     {
         private static SettingsData data = new SettingsData();
-        public static SettingsData Data { get => data; }
+        /// <summary> The parameters the client last sent over the socket, or null before it sent any. </summary>
+        public static Func<SettingsData> Received;
+        public static SettingsData Data { get => Received?.Invoke() ?? data; }
 
         //LoadSettings
 
