@@ -26,7 +26,8 @@ namespace REPO.Tests
         [Fact]
         public void StartMakesServicesOpensTheReaderRegistersEveryCommandAndPatches()
         {
-            var (output, log) = Run("start", 120, new string[0]);
+            // The menu first: the mod outlives the change of scene, and the event sent in the menu runs in the level.
+            var (output, log) = Run("start", 120, new[] { "hurt_player_amount" }, scenes: "MainMenu,Level");
 
             Assert.Contains("init mod services", log);
             Assert.Contains(" connected", log);
@@ -39,6 +40,8 @@ namespace REPO.Tests
             Assert.Contains("mod initiation ends", log);
             Assert.DoesNotContain("MainPatcher error", log);
             Assert.DoesNotContain("[ERROR]", log);
+            Index(output, "[game] Player 1 hurt 30");
+            Assert.Single(Regex.Matches(log, "InteractiveMod OnDestroy"));
         }
     
         [Fact]

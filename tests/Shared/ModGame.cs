@@ -105,13 +105,13 @@ namespace SharedTests
         }
 
         /// <summary>The host in the game folder for these frames; with a session, as this player of two.</summary>
-        protected Process Start(string game, int frames, string session = null, int player = 1)
+        protected Process Start(string game, int frames, string session = null, int player = 1, string scenes = null)
         {
             // The host runs alone beside the game: the engine and the game's code must come from the game.
             var host = Path.Combine(game, "..", Path.GetFileName(game) + "_host", "DoorstopHost.exe");
             Directory.CreateDirectory(Path.GetDirectoryName(host));
             File.Copy(Path.Combine(Bin, "DoorstopHost.exe"), host, true);
-            var start = new ProcessStartInfo("mono", $"\"{host}\" {loader} --game \"StandInGame.Build, Assembly-CSharp\" --scenes {scenes} --frames {frames}")
+            var start = new ProcessStartInfo("mono", $"\"{host}\" {loader} --game \"StandInGame.Build, Assembly-CSharp\" --scenes {scenes ?? this.scenes} --frames {frames}")
             {
                 WorkingDirectory = game,
                 UseShellExecute = false,
@@ -137,13 +137,13 @@ namespace SharedTests
         }
 
         /// <summary>One player's run with the client's server sending these events.</summary>
-        protected (string output, string log) Run(string name, int frames, string[] events, string commands = null, string langs = null)
+        protected (string output, string log) Run(string name, int frames, string[] events, string commands = null, string langs = null, string scenes = null)
         {
             var server = Serve(events, out int port);
             try
             {
                 var game = MakeGame(name, port, commands, langs);
-                return Finish(Start(game, frames), game);
+                return Finish(Start(game, frames, scenes: scenes), game);
             }
             finally
             {

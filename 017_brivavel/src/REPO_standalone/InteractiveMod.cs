@@ -65,6 +65,8 @@ namespace REPO_standalone
         public void Awake()
         {
             inst = this;
+            // Keeps the mod alive across scene loads: 018's loader leaves the object unmarked.
+            DontDestroyOnLoad(gameObject);
 
             // The log is trimmed before any new line is written, so this session's startup lines
             // survive.
