@@ -1,7 +1,9 @@
 using EventsIO.Interfaces;
 
-// The Unity mods (assembly InteractiveMod) build EventsData with an object initializer.
+// The Unity mods (assembly InteractiveMod) and brivavel's older folders (brivavel_legacy) build EventsData
+// with an object initializer.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("InteractiveMod")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("brivavel_legacy")]
 
 namespace EventsIO
 {

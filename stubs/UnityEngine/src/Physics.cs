@@ -86,6 +86,10 @@ namespace UnityEngine
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) =>
             Raycast(origin, direction, out hitInfo, float.PositiveInfinity);
 
+        /// <summary>A ray through the sphere's center: the radius is not used.</summary>
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance) =>
+            Raycast(origin, direction, out hitInfo, maxDistance);
+
         /// <summary>Slab test of a ray against an axis-aligned box; t is the distance to the entry point.</summary>
         private static bool Hit(Bounds b, Vector3 o, Vector3 d, out float t)
         {

@@ -67,4 +67,12 @@ namespace UnityEngine.UI
         internal override bool NeedsRectTransform => true;
         public bool isOn { get; set; }
     }
+
+    public class Slider : Behaviour
+    {
+        internal override bool NeedsRectTransform => true;
+        public float minValue { get; set; }
+        public float maxValue { get; set; } = 1f;
+        public float value { get; set; }
+    }
 }

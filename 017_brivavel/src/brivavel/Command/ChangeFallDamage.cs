@@ -55,7 +55,7 @@ namespace brivavel.Command
             Helper.ScheduleFactory.Instance.AppendTimerTask(new()
             {
                 id = Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = () =>
                 {
                     Helper.FallDamageHelper.SetFallDamage(Helper.Game.Player, baseFD);

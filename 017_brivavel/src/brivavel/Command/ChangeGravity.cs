@@ -58,7 +58,7 @@ namespace brivavel.Command
             Helper.ScheduleFactory.Instance.AppendTimerTask(new()
             {
                 id = Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = () =>
                 {
                     ChangePlayerGravity(Helper.Game.Player, baseGravity);

@@ -1,4 +1,5 @@
 using brivavel.Helper;
+using ModHelper;
 using brivavel.Helper.CustomNetwork;
 using brivavel.Helper.CustomNetwork.Data;
 using brivavel.Patch;

@@ -91,7 +91,7 @@ namespace brivavel.Command
             Helper.ScheduleFactory.Instance.NewTimerTask(new ModHelper.TimerTaskData
             {
                 id = Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = () =>
                 {
                     // Clearing isActive lets the next command capture a new base scale.

@@ -1,4 +1,5 @@
 using brivavel.Helper;
+using ModHelper;
 using ModHelper.Interfaces;
 using System;
 using System.Collections.Generic;

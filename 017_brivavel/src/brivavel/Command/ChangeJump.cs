@@ -73,7 +73,7 @@ namespace brivavel.Command
             Helper.ScheduleFactory.Instance.AppendTimerTask(new TimerTaskData()
             {
                 id = Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = () =>
                 {
                     ChangePlayerJumpSpeed(Helper.Game.Player, basePlayerJump);

@@ -1,12 +1,9 @@
 using brivavel.Helper;
 using brivavel.Helper.CustomNetwork;
 using brivavel.Helper.CustomNetwork.Data;
-using brivavel.Helper.Data;
 using brivavel.Patch;
 using ModHelper;
-using ModHelper.Extension;
 using ModHelper.Interfaces;
-using ModHelper.TimerTasks;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -77,7 +74,7 @@ namespace brivavel.Command
             ScheduleFactory.Instance.AppendTimerTask(new()
             {
                 id = Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = () =>
                 {
                     ChangePlayerSpeed(Game.Player, basePlayerSprintSpeed, basePlayerNormalSpeed);

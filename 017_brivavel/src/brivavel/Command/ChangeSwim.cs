@@ -59,7 +59,7 @@ namespace brivavel.Command
             Helper.ScheduleFactory.Instance.AppendTimerTask(new()
             {
                 id = Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = () =>
                 {
                     SetSwimSpeed(Helper.Game.Player, basePlayerSwimSpeed);

@@ -59,7 +59,7 @@ namespace brivavel.Command
                 Helper.ScheduleFactory.Instance.AppendTimerTask(new TimerTaskData()
                 {
                     id = Id,
-                    duration = timer,
+                    durationInSec = timer,
                     finishAction = () =>
                     {
                         Helper.Game.WeatherManager.SetWeather(prevWeather, true);

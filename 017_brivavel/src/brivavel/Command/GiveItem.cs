@@ -118,5 +118,19 @@ namespace brivavel.Command
             // Reached only when every slot is filled and none holds a hat; nothing is given.
             LoggerFactory.Logger.Log("GiveRandomHat error, have no slots");
         }
+
+        /// <summary>
+        /// Creates the named item at pos with the game's items manager (rain: created with its OnCreate, then
+        /// falls; pook: stays where it appears, kinematic).
+        /// </summary>
+        public static void SpawnItem(string itemName, UnityEngine.Vector3 pos, bool callOnCreate, bool isKinematic)
+        {
+            Item item = ItemsManager.Get().CreateItem(itemName, callOnCreate, pos, UnityEngine.Quaternion.identity);
+            UnityEngine.Rigidbody body = item ? item.GetComponent<UnityEngine.Rigidbody>() : null;
+            if (body != null)
+            {
+                body.isKinematic = isKinematic;
+            }
+        }
     }
 }

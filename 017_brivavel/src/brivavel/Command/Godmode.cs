@@ -43,7 +43,7 @@ namespace brivavel.Command
             Helper.ScheduleFactory.Instance.AppendTimerTask(new TimerTaskData()
             {
                 id = this.Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = (Action)(() =>
                 {
                     Cheats.m_GodMode = false;

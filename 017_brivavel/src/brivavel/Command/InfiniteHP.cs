@@ -64,7 +64,7 @@ namespace brivavel.Command
             ScheduleFactory.Instance.AppendTimerTask(new()
             {
                 id = Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = () =>
                 {
                     IsAlwaysHealthy = false;

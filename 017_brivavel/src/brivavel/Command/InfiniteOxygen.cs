@@ -62,7 +62,7 @@ namespace brivavel.Command
             ScheduleFactory.Instance.AppendTimerTask(new()
             {
                 id = Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = () =>
                 {
                     // Clearing isActive lets the next call capture the rate afresh.

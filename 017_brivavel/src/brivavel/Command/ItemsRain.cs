@@ -143,7 +143,7 @@ namespace brivavel.Command
                 ScheduleFactory.Instance.NewPeriodicTask(new()
                 {
                     id = id,
-                    period = period,
+                    periodInSec = period,
                     periodicAction = () =>
                     {
                         SpawnRandomItem(max, height);
@@ -160,7 +160,7 @@ namespace brivavel.Command
             ScheduleFactory.Instance.AppendTimerTask(new()
             {
                 id = Id,
-                duration = duration,
+                durationInSec = duration,
                 finishAction = () =>
                 {
                     ScheduleFactory.Instance.FinishImmediatlyPeriodicTask(Id);

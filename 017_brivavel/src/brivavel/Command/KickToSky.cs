@@ -54,7 +54,7 @@ namespace brivavel.Command
             Helper.ScheduleFactory.Instance.NewPeriodicTask(new ModHelper.PeriodicTaskData
             {
                 id = Id,
-                period = 0,
+                periodInSec = 0,
                 periodicAction = () =>
                 {
                     Vector3 newPos = Helper.Game.Player.transform.position;
@@ -68,7 +68,7 @@ namespace brivavel.Command
             Helper.ScheduleFactory.Instance.AppendTimerTask(new ModHelper.TimerTaskData
             {
                 id = Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = () =>
                 {
                     stackCount = 0;

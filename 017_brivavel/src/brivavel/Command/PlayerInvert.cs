@@ -90,7 +90,7 @@ namespace brivavel.Command
             ScheduleFactory.Instance.AppendTimerTask(new()
             {
                 id = Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = () =>
                 {
                     toggle.isOn = basePlayerInvert;

@@ -69,7 +69,7 @@ namespace brivavel.Command
             Helper.ScheduleFactory.Instance.AppendTimerTask(new TimerTaskData()
             {
                 id = Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = () =>
                 {
                     Patch.JumpPatcher.JumpSpeed = basePlayerJump;

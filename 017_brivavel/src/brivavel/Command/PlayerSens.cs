@@ -52,7 +52,7 @@ namespace brivavel.Command
             Helper.ScheduleFactory.Instance.AppendTimerTask(new TimerTaskData()
             {
                 id = Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = () =>
                 {
                     Helper.Game.Settings.controls.MouseSensitivity = basePlayerSens;

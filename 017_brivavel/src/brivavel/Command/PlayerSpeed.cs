@@ -78,7 +78,7 @@ namespace brivavel.Command
             // Launch timer to reset back changes after time
             ScheduleFactory.Instance.AppendTimerTask(new TimerTaskData() {
                 id = Id,
-                duration = timer,
+                durationInSec = timer,
                 finishAction = () => {
                     // Restores the captured bases, not values derived from the current speed.
                     Game.FPPController.m_WalkSpeed = this.basePlayerWalkSpeed;

@@ -118,7 +118,7 @@ namespace brivavel.Command
                 ScheduleFactory.Instance.NewPeriodicTask(new PeriodicTaskData()
                 {
                     id = taskId,
-                    period = period,
+                    periodInSec = period,
                     periodicAction = () =>
                     {
                         SpawnRandomItem(itemsArr, range, height);
@@ -142,7 +142,7 @@ namespace brivavel.Command
             ScheduleFactory.Instance.AppendTimerTask(new TimerTaskData()
             {
                 id = Id + "_" + items,
-                duration = duration,
+                durationInSec = duration,
                 finishAction = () =>
                 {
                     // Finish pook periodic task

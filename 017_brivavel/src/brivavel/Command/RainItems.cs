@@ -76,7 +76,7 @@ namespace brivavel.Command
                 Helper.ScheduleFactory.Instance.NewPeriodicTask(new PeriodicTaskData()
                 {
                     id = taskId,
-                    period = period,
+                    periodInSec = period,
                     periodicAction = () =>
                     {
                         SpawnRandomItem(itemsArr, max, height);
@@ -94,7 +94,7 @@ namespace brivavel.Command
             Helper.ScheduleFactory.Instance.AppendTimerTask(new TimerTaskData()
             {
                 id = Id + "_" + items,
-                duration = duration,
+                durationInSec = duration,
                 finishAction = () =>
                 {
                     Helper.ScheduleFactory.Instance.FinishImmediatlyPeriodicTask(Id + "_" + items);

@@ -112,7 +112,7 @@ namespace brivavel.Command
         {
             if (PlayerOnRaft())
             {
-                Vector3 rndPos = UnityHelper.GetRandomOutOfRaft(range);
+                Vector3 rndPos = UnityHelper.GetRandomOutOfRaft(range, 0);
                 LoggerFactory.Logger.Log($"Teleport rnd pos {rndPos}");
 
                 // Casts from 150 units up across 150 units, so only surfaces at or above the

@@ -57,5 +57,43 @@ namespace brivavel.Helper {
                 LoggerFactory.Logger.Log(string.Format("SendLocalChatMessage error: {0}", ex));
             }
         }
+
+        // Called by the commands written for Green Hell.
+        public static PlayerConditionModule PlayerCondition => PlayerConditionModule.Get();
+        public static PlayerDiseasesModule Diseases => PlayerDiseasesModule.Get();
+        public static BodyInspectionController BodyInspectionController => BodyInspectionController.Get();
+        public static GreenHellGame GreenHellGame => GreenHellGame.Instance;
+        public static PlayerInjuryModule PlayerInjuryModule => ComponentManager<PlayerInjuryModule>.Value;
+        public static PlayerSanityModule PlayerSanityModule => ComponentManager<PlayerSanityModule>.Value;
+        public static InventoryBackpack InventoryBackpack => ComponentManager<InventoryBackpack>.Value;
+        public static FPPController FPPController => ComponentManager<FPPController>.Value;
+        public static SleepController SleepController => ComponentManager<SleepController>.Value;
+        public static SkillsManager SkillsManager => ComponentManager<SkillsManager>.Value;
+        public static AIManager AIManager => ComponentManager<AIManager>.Value;
+        public static MainLevel MainLevel => ComponentManager<MainLevel>.Value;
+
+        // Called by the commands written for Rogue Legacy 2.
+        public static T ParseEnum<T>(string value) where T : struct => (T)System.Enum.Parse(typeof(T), value);
+
+        /// <summary>
+        /// Only logs the request: what that game does for it is not written here.
+        /// </summary>
+        public static void SetWeapon(AbilityType abilityType, bool isPrimary) {
+            LoggerFactory.Logger.Log($"SetWeapon {abilityType} {isPrimary}");
+        }
+
+        /// <summary>
+        /// Only logs the request: what that game does for it is not written here.
+        /// </summary>
+        public static void GiveRelic(RelicType relicType, int count, bool isEquipped, bool isNonCommon) {
+            LoggerFactory.Logger.Log($"GiveRelic {relicType} {count} {isEquipped} {isNonCommon}");
+        }
+
+        /// <summary>
+        /// Only logs the request: what that game does for it is not written here.
+        /// </summary>
+        public static void GiveRelicDrop(RelicType relicType, RelicModType modType) {
+            LoggerFactory.Logger.Log($"GiveRelicDrop {relicType} {modType}");
+        }
     }
 }

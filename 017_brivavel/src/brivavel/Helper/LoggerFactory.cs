@@ -14,7 +14,7 @@ namespace brivavel.Helper
         private readonly static Lazy<IDebugLogger> instance = new(() =>
         {
             // Buffers up to 50 entries, writes to the named file and echoes to the console.
-            return new BufferedLogger(50, logFileName: "interactive_mod_log.txt", consoleLog: true);
+            return new BufferedLogger(50, "interactive_mod_log.txt");
         });
     }
 }

@@ -1,5 +1,5 @@
 using ModHelper.Interfaces;
-using ModUnityTools;
+using ModHelper;
 using System;
 
 namespace brivavel.Helper

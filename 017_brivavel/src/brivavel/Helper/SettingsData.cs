@@ -6,5 +6,11 @@ namespace brivavel.Helper
     public class SettingsData
     {
         public bool isAllPlayers = true;
+        public float savedResolve;
+
+        /// <summary>
+        /// Resolve added to the player's own (Patch/PlayerActualResolve.cs).
+        /// </summary>
+        public float GetCurrentSavedResolve() => savedResolve;
     }
 }
