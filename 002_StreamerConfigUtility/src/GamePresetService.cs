@@ -41,8 +41,8 @@ namespace StreamerConfigUtility
         }
 
         /// <summary>
-        /// This write does not take the lock, so a list changed on another thread during
-        /// serialization can make it fail; any error is only logged.
+        /// The list is serialized under the lock before the file is opened; any error is only
+        /// logged.
         /// </summary>
         public void SaveGamePresetData(string presetFolderPath)
         {
@@ -55,9 +55,14 @@ namespace StreamerConfigUtility
                     // writer directly.
                     HelperUpdater.PrepareFileOrFolderAccess(filePath, logErrors);
                 }
+                string json;
+                lock (locker)
+                {
+                    json = JsonConvert.SerializeObject(gamePresetStorage, Formatting.Indented);
+                }
                 using (StreamWriter sw = new StreamWriter(filePath))
                 {
-                    sw.Write(JsonConvert.SerializeObject(gamePresetStorage, Formatting.Indented));
+                    sw.Write(json);
                 }
             }
             catch (Exception err)
