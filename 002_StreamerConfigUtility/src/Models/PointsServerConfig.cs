@@ -65,7 +65,10 @@ namespace StreamerConfigUtility.Models
 
         public IPointsServerConfig DeepClone()
         {
-            return new PointsServerConfig(config.DeepClone());
+            lock (config)
+            {
+                return new PointsServerConfig(config.DeepClone());
+            }
         }
 
         public void UpdateEventByRewardID(string rewardID, ServerPointsEventData data)
