@@ -434,14 +434,14 @@ namespace HelperIO
 
             processFolder(source);
 
-            // Ignored folder names are skipped one folder at a time. Because the listing is
-            // recursive, the subfolders of an ignored folder are still visited and copied.
-            // Contrast this with GetFilteredDirectories, which prunes the whole subtree.
+            // A folder is skipped when its own name or any parent name below source is ignored,
+            // so the whole subtree is pruned, as GetFilteredDirectories also does.
             foreach (var dirPath in Directory.GetDirectories(source, "*", SearchOption.AllDirectories))
             {
                 var folderName = new DirectoryInfo(dirPath).Name;
 
-                if (isIgnoreDir != null && isIgnoreDir(folderName))
+                if (isIgnoreDir != null && (isIgnoreDir(folderName) ||
+                    Array.Exists(dirPath.Substring(source.Length).Split(Path.DirectorySeparatorChar), s => isIgnoreDir(s))))
                 {
                     continue;
                 }
