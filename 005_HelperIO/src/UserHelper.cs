@@ -195,7 +195,14 @@ namespace HelperIO
                 var fileName = Path.GetFileName(filePath);
                 // Splits by string length without calling Path.GetDirectoryName; the folder part
                 // keeps its trailing separator.
-                OpenFolderAndSelectItem(filePath.Substring(0, filePath.Length - fileName.Length), fileName);
+                try
+                {
+                    OpenFolderAndSelectItem(filePath.Substring(0, filePath.Length - fileName.Length), fileName);
+                }
+                catch (Exception e)
+                {
+                    HelperLog.LogWithConsole($"SafeOpenFolderInExplorer error: {e}");
+                }
             }
             catch (Exception e)
             {
