@@ -192,6 +192,7 @@ namespace ModHelper
         private ContainerObjAndInt GetNextValue(Type valueType, string s, int index, bool isSkipSep)
         {
             DebugLog($"debug {logMsgBase} GetNextValue");
+            valueType = Nullable.GetUnderlyingType(valueType) ?? valueType;
             int nextStringStartingIndex = SkipIgnoredChars(s, index, true, isSkipSep);
             if (nextStringStartingIndex >= s.Length)
             {
@@ -223,11 +224,21 @@ namespace ModHelper
                         case TypeCode.SByte:
                             // special native numeric cases
                             double doubleConvertValue;
-                            // Numbers are parsed as double with the invariant culture first, so
-                            // "1.5" or "1e3" work for any numeric field. The double is then
+                            decimal decimalConvertValue;
+                            // Numbers are parsed with the invariant culture, as decimal for 64-bit
+                            // and decimal fields and otherwise as double, so "1.5" or "1e3" work
+                            // for any numeric field. The number is then
                             // converted, so 2.6 read into an int rounds to 3, and an out-of-range
                             // value throws and falls back to the default.
-                            if (double.TryParse(containerStringAndInt.valueString,
+                            if ((typeCode == TypeCode.Int64 || typeCode == TypeCode.UInt64 ||
+                                 typeCode == TypeCode.Decimal) &&
+                                decimal.TryParse(containerStringAndInt.valueString,
+                                    System.Globalization.NumberStyles.Any,
+                                    System.Globalization.CultureInfo.InvariantCulture, out decimalConvertValue))
+                            {
+                                valueObj = Convert.ChangeType(decimalConvertValue, valueType);
+                            }
+                            else if (double.TryParse(containerStringAndInt.valueString,
                                     System.Globalization.NumberStyles.Any,
                                     System.Globalization.CultureInfo.InvariantCulture, out doubleConvertValue))
                             {
@@ -315,7 +326,7 @@ namespace ModHelper
 
         /// <summary>
         /// Every list is built as List&lt;itemType&gt; regardless of the requested collection type.
-        /// The returned index is one past the closing ']' or '}'.
+        /// The returned index is past the closing ']' or '}' and any trailing separators.
         /// </summary>
         private ContainerObjAndInt ParseIListByItemType(Type itemType, string s, int index)
         {
@@ -331,21 +342,21 @@ namespace ModHelper
                 };
             }
 
-            // The loop runs at least once, so an empty "[]" still calls GetNextValue once and adds
-            // one item, an empty string or a default value.
-            do
+            // The loop stops at once on a closing bracket, so an empty "[]" gives an empty list.
+            index = SkipIgnoredChars(s, index, true, true);
+            while (index < s.Length && s[index] != endArray && s[index] != endClass)
             {
                 var containerObjAndInt0 = GetNextValue(itemType, s, index, true);
                 var value = containerObjAndInt0.valueObj;
                 index = containerObjAndInt0.valueInt;
                 resultList.Add(value);
                 index = SkipIgnoredChars(s, index, true, true);
-            } while (index < s.Length && s[index] != endArray && s[index] != endClass);
+            }
 
             return new ContainerObjAndInt()
             {
                 valueObj = resultList,
-                valueInt = index + 1,
+                valueInt = SkipIgnoredChars(s, index + 1, true, true),
             };
         }
 
@@ -456,13 +467,14 @@ namespace ModHelper
             return new ContainerObjAndInt()
             {
                 valueObj = resultDict,
-                valueInt = index + 1,
+                valueInt = SkipIgnoredChars(s, index + 1, true, true),
             };
         }
 
         /// <summary>
         /// True if targetType fits sourceType, or if any class in sourceType's assembly implements
-        /// the generic targetType and sourceType has argsCount generic arguments. The scan depends
+        /// the generic targetType and is, or implements, sourceType's generic definition, which has
+        /// argsCount generic arguments. The scan depends
         /// on the assembly, not only on sourceType itself.
         /// </summary>
         private bool IsTypeOf(Type targetType, Type sourceType, int argsCount)
@@ -483,7 +495,12 @@ namespace ModHelper
                     {
                         if (i.IsGenericType &&
                             i.GetGenericTypeDefinition() == targetType &&
-                            sourceType.GetGenericArguments().Length == argsCount)
+                            sourceType.GetGenericArguments().Length == argsCount &&
+                            sourceType.IsGenericType &&
+                            ((type.IsGenericType &&
+                              type.GetGenericTypeDefinition() == sourceType.GetGenericTypeDefinition()) ||
+                             type.GetInterfaces().Any(t => t.IsGenericType &&
+                                 t.GetGenericTypeDefinition() == sourceType.GetGenericTypeDefinition())))
                         {
                             DebugLog($"debug {logMsgBase} is {targetType.Name} assembly interface");
                             return true;
@@ -546,7 +563,7 @@ namespace ModHelper
                     if (string.IsNullOrWhiteSpace(fieldName))
                     {
                         DebugLog($"{logMsgBase} IsNullOrWhiteSpace field {fieldName}, class type {resultType.Name}");
-                        itt = GetNextValue(typeof(string), s, itt, true).valueInt;
+                        itt = GetNextValue(typeof(string), s, containerStringAndInt0.valueInt, true).valueInt;
                         continue;
                     }
 
