@@ -38,7 +38,8 @@ namespace ModHelper
                     // IsDefined rejects numbers with no named member, e.g. 5 for an enum with
                     // values 0..2.
                     if (int.TryParse(arg, out int resultInt) && Enum.IsDefined(type, resultInt)) { result = (TEnum)Enum.ToObject(type, resultInt); return true; }
-                    else logger?.Log("TryParseEnum can't parse int from " + arg + " for enum " + type.Name);
+                    foreach (TEnum item in Enum.GetValues(type)) if (Enum.GetName(type, item).Equals(arg, StringComparison.OrdinalIgnoreCase)) { result = item; return true; }
+                    logger?.Log("TryParseEnum can't parse int from " + arg + " for enum " + type.Name);
                 }
                 else if (nameType == typeof(sbyte))
                 {
