@@ -242,7 +242,7 @@ namespace ModUnityTools
 			// enumerating the dictionary or list would throw.
 			List<TimerTaskData> finishedTimerTaskIds = new List<TimerTaskData>();
 
-			foreach (TimerTaskData task in list)
+			foreach (TimerTaskData task in list.ToList())
 			{
 				// Time left over is not carried across; any task at zero or below finishes on this
 				// same update.
@@ -263,7 +263,7 @@ namespace ModUnityTools
 		{
 			List<PeriodicTaskData> finishedPeriodicTaskIds = new List<PeriodicTaskData>();
 
-			foreach (PeriodicTaskData periodicTask in list)
+			foreach (PeriodicTaskData periodicTask in list.ToList())
 			{
 				// Only one trigger happens per update. If dt covers several periods, the extra
 				// periods are lost and the countdown resets to a full period.
@@ -321,9 +321,12 @@ namespace ModUnityTools
 
 				foreach (TimerTaskData id in finishedTimerTaskIds)
 				{
-					// Removes by id. If a finish action added a new task under the same id, that
-					// new task is removed too.
-					this.timerTasks.Remove(id.id);
+					// Removes by id only while the stored task is still this one, so a new task
+					// added under the same id by a finish action stays.
+					if (this.timerTasks.ContainsKey(id.id) && this.timerTasks[id.id] == id)
+					{
+						this.timerTasks.Remove(id.id);
+					}
 					logger?.Log($"ScheduleManager OnUpdate finished timer task {id}");
 				}
 
@@ -408,23 +411,23 @@ namespace ModUnityTools
 		/// </summary>
 		public void FinishAllImmediatly()
 		{
-			// When a finish action adds or removes tasks during this loop, enumeration throws.
-			foreach (TimerTaskData action in this.timerTasks.Values)
+			// The loops run over copies, so finish actions may add or remove tasks meanwhile.
+			foreach (TimerTaskData action in this.timerTasks.Values.ToList())
 			{
 				this.SafeRunAction(action.finishAction);
 			}
 
-			foreach (PeriodicTaskData periodicTask in this.periodicTasks.Values)
+			foreach (PeriodicTaskData periodicTask in this.periodicTasks.Values.ToList())
 			{
 				this.SafeRunAction(periodicTask.finishAction);
 			}
 
-			foreach (TimerTaskData timerTaskNoId in this.timerTasksNoId)
+			foreach (TimerTaskData timerTaskNoId in this.timerTasksNoId.ToList())
 			{
 				this.SafeRunAction(timerTaskNoId.finishAction);
 			}
 
-			foreach (PeriodicTaskData periodicTaskNoId in this.periodicTasksNoId)
+			foreach (PeriodicTaskData periodicTaskNoId in this.periodicTasksNoId.ToList())
 			{
 				this.SafeRunAction(periodicTaskNoId.finishAction);
 			}
