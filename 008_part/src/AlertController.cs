@@ -24,8 +24,8 @@ public class AlertController : MonoBehaviour
 
     /// <summary>
     /// A null QueueType falls into the "test" queue. IsBreakQueue empties the waiting queue and
-    /// stops the playing item, and IsAppend adds time to an item with the same Id instead of
-    /// queuing a duplicate.
+    /// stops the playing item; without IsBreakQueue, IsAppend adds time to an item with the same Id
+    /// instead of queuing a duplicate.
     /// </summary>
     public void AddAlert(AlertData data)
     {
@@ -44,7 +44,7 @@ public class AlertController : MonoBehaviour
                 // the new alert has been queued, so that alert is the one Update dequeues next.
                 alerts[data.QueueType] = new Queue<AlertItem>();
             }
-            if (data.IsAppend)
+            if (data.IsAppend && !data.IsBreakQueue)
             {
                 AlertItem appendAlert = FindAlertForAppend(data);
 
