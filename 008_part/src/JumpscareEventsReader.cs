@@ -25,7 +25,7 @@ public class JumpscareEventsReader : WebSocketEventsReader<AlertAppSettings>
         {
             var parsedData = JsonConvert.DeserializeObject<AlertAppSettings>(data);
             log?.Invoke("settings parsing completed");
-            return parsedData;
+            return parsedData ?? new AlertAppSettings();
         }
         catch (Exception e)
         {
