@@ -166,8 +166,8 @@ public class PluginManager : MonoBehaviour
         foreach (var plugin in asyncInitPlugins)
         {
             // Scheduled on the Unity synchronization context so Init runs on the main thread.
-            // StartNew with an async lambda returns the outer task, so WhenAll may finish before
-            // each Init completes.
+            // StartNew with an async lambda returns the outer task, so it is unwrapped to let
+            // WhenAll wait for each Init to complete.
             tasks.Add(Task.Factory.StartNew(async () =>
             {
                 try
@@ -180,7 +180,7 @@ public class PluginManager : MonoBehaviour
                 {
                     Debug.LogError($"PluginManager id {((IBasePlugin)plugin).Id} initiating unexpected error: {e}");
                 }
-            }, token, TaskCreationOptions.None, TaskScheduler.FromCurrentSynchronizationContext()));
+            }, token, TaskCreationOptions.None, TaskScheduler.FromCurrentSynchronizationContext()).Unwrap());
         }        
         await Task.WhenAll(tasks);
         // The token source is dropped after init; token stays a copy of its token.
