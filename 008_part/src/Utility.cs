@@ -113,7 +113,7 @@ public static class Utility
         {
             var interfaceType = typeof(IBasePlugin);
 
-            bool isPlugin = type != interfaceType && type.IsClass && interfaceType.IsAssignableFrom(type);
+            bool isPlugin = type != interfaceType && type.IsClass && !type.IsAbstract && interfaceType.IsAssignableFrom(type);
 
             if (isDebug)
                 Debug.Log($"[LOADING] {type.Namespace} {type.Name} {isPlugin}");
