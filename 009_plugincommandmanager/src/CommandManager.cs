@@ -92,9 +92,10 @@ namespace plugin_command_manager
             if (gameObject == null)
                 return;
 
-            // When the component is already present, the field is left as it was, so the
-            // assignment below needs it to have been set by an earlier call.
-            if (gameObject.GetComponent<CommandManagerScript>() == null)
+            // When the component is already present, the existing one is used, otherwise a new
+            // one is added.
+            commandManagerScript = gameObject.GetComponent<CommandManagerScript>();
+            if (commandManagerScript == null)
                 commandManagerScript = gameObject.AddComponent<CommandManagerScript>();
 
             commandManagerScript.commandManager = this;
