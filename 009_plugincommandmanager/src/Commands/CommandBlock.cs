@@ -178,6 +178,10 @@ namespace plugin_command_manager.Commands
                                     // A plain group starts at once, so its leading instant
                                     // commands run in the same update.
                                     innerCommandBlock.OnUpdate(dt);
+                                    if (!innerCommandBlock.isCompleted)
+                                    {
+                                        return;
+                                    }
                                     if (innerCommandBlock.isCompleted)
                                     {
                                         var result = innerCommandBlock.isProcessedTimerCommandLastTick;
