@@ -102,7 +102,7 @@ namespace plugin_command_manager.Commands
 
         /// <summary>
         /// Moves each axis independently at its own speed, so the path is not a straight line when
-        /// axis speeds differ. Snaps to the target only once all three axes are within one step,
+        /// axis speeds differ. Each axis lands on its target once it is within one step there,
         /// which prevents overshoot jitter.
         /// </summary>
         private static Vector3 MoveWithSpeed(Vector3 from, Vector3 to, Vector3 speed, float dt)
@@ -124,9 +124,9 @@ namespace plugin_command_manager.Commands
                 return to;
             }
 
-            var moveX = Mathf.Sign(remainingX) * currSpeedX;
-            var moveY = Mathf.Sign(remainingY) * currSpeedY;
-            var moveZ = Mathf.Sign(remainingZ) * currSpeedZ;
+            var moveX = Mathf.Abs(remainingX) <= currSpeedX + float.Epsilon ? remainingX : Mathf.Sign(remainingX) * currSpeedX;
+            var moveY = Mathf.Abs(remainingY) <= currSpeedY + float.Epsilon ? remainingY : Mathf.Sign(remainingY) * currSpeedY;
+            var moveZ = Mathf.Abs(remainingZ) <= currSpeedZ + float.Epsilon ? remainingZ : Mathf.Sign(remainingZ) * currSpeedZ;
 
             return from + new Vector3(moveX, moveY, moveZ);
         }
