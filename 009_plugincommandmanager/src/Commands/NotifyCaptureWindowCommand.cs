@@ -46,9 +46,9 @@ namespace plugin_command_manager.Commands
         {
             IsCompleted = true;
 
-            if (CommandManager.notifyManager == null)
+            if (CommandManager.windowCaptureNotifyManager == null)
             {
-                logger?.LogWarning($"NotifyCommand, notifyManager is null ");
+                logger?.LogWarning($"NotifyCommand, windowCaptureNotifyManager is null ");
                 return;
             }
 
@@ -58,8 +58,8 @@ namespace plugin_command_manager.Commands
                 return;
             }
             
-            // Both null checks guard notifyManager, yet the call goes to
-            // windowCaptureNotifyManager.
+            // The null checks guard windowCaptureNotifyManager and translation before
+            // the call goes to windowCaptureNotifyManager.
             CommandManager.windowCaptureNotifyManager.SetActiveNotify(windowCaption, notifyType, langKey, CommandManager.translation);
         }
     }
