@@ -96,12 +96,12 @@ namespace plugin_command_manager.Data
         public float NormalizedScaleY => scaleY / 100.0f;
         
         /// <summary>
-        /// A random range applies only when both bounds are nonzero; if either bound is 0, the
+        /// A random range applies when either bound is nonzero; if both bounds are 0, the
         /// offset is 0. Example: min 10, max 90 gives a value in [10, 90).
         /// </summary>
         private static float GetRandomizeOffset(float min, float max)
         {
-            if (Utils.IsNotZeroFloat(min) && Utils.IsNotZeroFloat(max))
+            if (Utils.IsNotZeroFloat(min) || Utils.IsNotZeroFloat(max))
             {
                 return (float)(min + Utils.random.NextDouble() * (max - min));
             }
