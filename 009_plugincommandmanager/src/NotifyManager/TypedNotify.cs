@@ -242,6 +242,12 @@ namespace plugin_command_manager.NotifyManager
             return notfyTypes[0];
         }
 
+        private TypedNotifyParameters GetParametersForMessageType(string messageType)
+        {
+            var byType = Settings.notifyParameters?.FirstOrDefault(p => p.type == messageType);
+            return byType ?? GetTypedNotifyParameters(messageType);
+        }
+
         public void AddNotifyToQueue(EventData eventData, ITranslation translation)
         {
             // Only logged; a null eventData still throws on the next use below.
@@ -362,7 +368,7 @@ namespace plugin_command_manager.NotifyManager
                     // Peek rather than dequeue: the message leaves the queue only after
                     // IsMessageProcessed, so it is still counted while shown.
                     CurrentMessage = msg;
-                    CurrentNotifyParameters = GetTypedNotifyParameters(CurrentMessage.messageType);
+                    CurrentNotifyParameters = GetParametersForMessageType(CurrentMessage.messageType);
                     delayAfterNotify = CurrentNotifyParameters.delayAfterNotify;
                     StartShowAnimation();
                     return;
