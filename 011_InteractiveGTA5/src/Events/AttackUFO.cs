@@ -179,9 +179,9 @@ namespace InteractiveGTA5.Events
                 leftSpawn = 0;
                 waveSize = 0;
 
-                // Only the ranged modifier is reset to 1 here. The melee modifier keeps the value
-                // 0.6.
+                // Both the ranged and the melee modifiers are reset to 1 here.
                 Function.Call(Hash.SET_PLAYER_WEAPON_DEFENSE_MODIFIER, GTA.Game.Player, 1f);
+                Function.Call(Hash.SET_PLAYER_MELEE_WEAPON_DEFENSE_MODIFIER, GTA.Game.Player, 1f);
 
                 Tools.SafeRemoveAll(currentEnemies);
                 Tools.Log($"UFO ends");
