@@ -107,13 +107,10 @@ namespace InteractiveGTA5.Events
                 {
                     try
                     {
-                        if (spawned.PedGroup != null && player.PedGroup != null)
-                        {
-                            spawned.RelationshipGroup = player.RelationshipGroup;
-                        }
+                        spawned.RelationshipGroup = player.RelationshipGroup;
 
-                        Function.Call(Hash.SET_RELATIONSHIP_BETWEEN_GROUPS, 0, spawned.PedGroup, player.PedGroup);
-                        Function.Call(Hash.SET_RELATIONSHIP_BETWEEN_GROUPS, 0, player.PedGroup, spawned.PedGroup);
+                        Function.Call(Hash.SET_RELATIONSHIP_BETWEEN_GROUPS, 0, spawned.RelationshipGroup, player.RelationshipGroup);
+                        Function.Call(Hash.SET_RELATIONSHIP_BETWEEN_GROUPS, 0, player.RelationshipGroup, spawned.RelationshipGroup);
                     }
                     catch (System.Exception ex2)
                     {
