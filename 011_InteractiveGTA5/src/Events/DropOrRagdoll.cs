@@ -31,13 +31,17 @@ namespace InteractiveGTA5.Events
                 // On foot the player is only ragdolled. No timer or update handler is registered
                 // on this path.
                 GTA.Native.Function.Call(GTA.Native.Hash.SET_PED_TO_RAGDOLL, ped.Handle, 600, 2000, 0, true, false, false);
+                IsActive = false;
                 return;
             }
 
             var vehicle = ped.LastVehicle;
-            // Only air vehicles get the timed lock. Other vehicles return with nothing changed.
+            // Only air vehicles get the timed lock. Other vehicles return without a timer.
             if (!HelperVehicles.IsAirsVehicle(vehicle))
+            {
+                IsActive = false;
                 return;
+            }
 
             HelperServices.inst.eventEmitter.ReplaceOrAddOnUpdateHandler(Id, OnUpdate);
 
