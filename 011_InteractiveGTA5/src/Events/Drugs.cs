@@ -44,6 +44,7 @@ namespace InteractiveGTA5.Events
         /// Wheelie stat values saved on activation so the finish action can restore them.
         /// </summary>
         private readonly int[] oldWheel = new int[3];
+        private bool oldWheelSaved;
 
         public bool Execute(IEnumerable<string> args)
         {
@@ -102,11 +103,12 @@ namespace InteractiveGTA5.Events
                 int abilityNameHash = GTA.Game.GenerateHash($"SP{i}_WHEELIE_ABILITY");
                 var oldWheelState = new GTA.Native.OutputArgument();
                 Call(Hash.STAT_GET_INT, abilityNameHash, oldWheelState, -1);
-                oldWheel[i] = oldWheelState.GetResult<int>();
-                // Triggering again while active overwrites the saved values with the zero set
-                // here.
+                if (!oldWheelSaved) oldWheel[i] = oldWheelState.GetResult<int>();
+                // Saved values are kept while the effect is active, so triggering again does
+                // not overwrite them with the zero set here.
                 Call(Hash.STAT_SET_INT, abilityNameHash, 0, 1);
             }
+            oldWheelSaved = true;
             Call(Hash.SET_PLAYER_WEAPON_DEFENSE_MODIFIER, GTA.Game.Player, 0.5f);
             Call(Hash.SET_PLAYER_MELEE_WEAPON_DEFENSE_MODIFIER, GTA.Game.Player, 0.5f);
 
@@ -127,11 +129,13 @@ namespace InteractiveGTA5.Events
                 {
                     ped.Task.ClearAll();
                     Call(Hash.SET_PED_MOVE_ANIMS_BLEND_OUT, ped.Handle, 0f);
+                    Call(Hash.RESET_PED_MOVEMENT_CLIPSET, ped.Handle, 0.0f);
                     for (int i = 0; i < 3; i++)
                     {
                         int abilityNameHash = GTA.Game.GenerateHash($"SP{i}_WHEELIE_ABILITY");
                         Call(Hash.STAT_SET_INT, abilityNameHash, oldWheel[i], 1);
                     }
+                    oldWheelSaved = false;
                     // Hands the filter to OnUpdate, which fades it out instead of clearing it at
                     // once.
                     isForceEnd = true;
