@@ -107,6 +107,8 @@ namespace InteractiveGTA5.Events
                     Function.Call(Hash.SET_RANDOM_VEHICLE_DENSITY_MULTIPLIER_THIS_FRAME, 1f);
                     Function.Call(Hash.SET_PARKED_VEHICLE_DENSITY_MULTIPLIER_THIS_FRAME, 1f);
                     Function.Call(Hash.SET_VEHICLE_DENSITY_MULTIPLIER_THIS_FRAME, 1f);
+                    Function.Call(Hash.SET_VEHICLE_POPULATION_BUDGET, 3);
+                    Function.Call(Hash.SET_PED_POPULATION_BUDGET, 3);
                     Function.Call(Hash.SET_ALL_VEHICLE_GENERATORS_ACTIVE_IN_AREA, false);
                     Function.Call(Hash.SET_ZONE_ENABLED, "PRISON_ALARMS", false);
                     Function.Call(Hash.SET_SCENARIO_GROUP_ENABLED, "re_prison", false);
