@@ -56,6 +56,14 @@ namespace InteractiveGTA5.Events
                     if (veh != null)
                         Function.Call((Hash)1745056329391671738L, veh.Handle, 1);
 
+                    var player = GTA.Game.Player.Character;
+                    if (player != null && player.Exists())
+                    {
+                        player.CanBeDraggedOutOfVehicle = true;
+                        player.CanBeKnockedOffBike = true;
+                        player.SetConfigFlag(32, true);
+                    }
+
                     Tools.Log("VehicleHighmass ends");
                 },
             }, false);
