@@ -40,8 +40,8 @@ namespace InteractiveGTA5.Events
         {
             HelperServices.inst.eventEmitter.ReplaceOrAddOnUpdateHandler(Id, OnUpdate);
 
-            // Only the vehicle present at start is restored to full opacity at the end; later
-            // vehicles are reset by the update loop as the player switches.
+            // The vehicle present at start and the last one in use are restored to full opacity at
+            // the end; vehicles in between are reset by the update loop as the player switches.
             var veh = GTA.Game.Player.Character.LastVehicle;
             if (veh != null)
             {
@@ -61,6 +61,8 @@ namespace InteractiveGTA5.Events
                     
                     if (veh != null)
                         veh.Opacity = 255;
+                    if (lastInvisibleVeh != null && lastInvisibleVeh.Exists())
+                        lastInvisibleVeh.Opacity = 255;
                     
                     var player = GTA.Game.Player;
                     // Both native settings go back to 1 at the end, undoing the per-frame POWER
@@ -97,8 +99,8 @@ namespace InteractiveGTA5.Events
                 if (veh.IsDamaged)
                     veh.Repair();
 
-                Function.Call(unchecked((Hash)(-6553281179779846388L)), player.Handle, POWER);
-                Function.Call((Hash)5503652662492472418L, player.Handle, POWER);
+                Function.Call(unchecked((Hash)(-6553281179779846388L)), player.Handle, (float)POWER);
+                Function.Call((Hash)5503652662492472418L, player.Handle, (float)POWER);
             }
         }
 
