@@ -81,8 +81,8 @@ namespace InteractiveGTA5.Events
                 {
                     veh.ApplyForceRelative(new Vector3(0, -brakes * Tools.ScaleCoeffFPS, 0), new Vector3(0, 0, 0), ForceType.MaxForceRot);
                 }
-                // Steering help is added only while world-space Y velocity exceeds 2.
-                if (hand > 0 && veh.Velocity.Y > 2)
+                // Steering help is added only while forward speed along the car's heading exceeds 2.
+                if (hand > 0 && Vector3.Dot(veh.Velocity, veh.ForwardVector) > 2)
                 {
                     SetHandling(veh);
                 }
