@@ -78,8 +78,8 @@ namespace InteractiveGTA5
 
             // Calculate the rotation
             const double radiansToDegrees = 180 / Math.PI;
-            var pitch = (float) (Math.Atan2(direction.Z, direction.Y) * radiansToDegrees);
-            var rotZ = (float) (-Math.Atan2(direction.Y, direction.X) * radiansToDegrees);
+            var pitch = (float) (Math.Atan2(direction.Z, Math.Sqrt(direction.X * direction.X + direction.Y * direction.Y)) * radiansToDegrees);
+            var rotZ = (float) (Math.Atan2(-direction.X, direction.Y) * radiansToDegrees);
 
             // Angle in degrees
             return new Vector3(pitch, y, rotZ);
@@ -174,7 +174,9 @@ namespace InteractiveGTA5
                 return camPos + (camDirection * 10);
             }
 
-            var point3DConverted = camPos + (camDirection * 10.0f) + (camRightRoll * x) + (camUpRoll * y);
+            var scaleX = x / (point2DZeroX - point2DX);
+            var scaleY = y / (point2DZeroY - point2DY);
+            var point3DConverted = camPos + (camDirection * 10.0f) + (camRightRoll * scaleX) + (camUpRoll * scaleY);
             return point3DConverted;
         }
     }
