@@ -39,6 +39,7 @@ namespace GardaTec.Events
 
         bool isActive = false;
         bool isForceEnd = false;
+        bool wheelSaved = false;
         float power = 0f;
         string lastName;
 
@@ -125,16 +126,20 @@ namespace GardaTec.Events
             Function.Call(Hash.RESET_PED_MOVEMENT_CLIPSET, player.Handle, 0.0f);
             Function.Call(Hash.SET_PED_MOVEMENT_CLIPSET, player.Handle, effect, 0.25f);
 
-            // A second activation before the timer ends saves the already zeroed values, so the
-            // originals are lost on restore.
+            // A second activation before the timer ends keeps the values saved by the first, so
+            // the originals are written back on restore.
             for (int i = 0; i < 3; i++)
             {
                 int hash = (int)StringHash.AtStringHashUtf8($"SP{i}_WHEELIE_ABILITY", 0u);
                 OutputArgument arg = new OutputArgument();
                 Function.Call(Hash.STAT_GET_INT, hash, arg, -1);
-                oldWheel[i] = arg.GetResult<int>();
+                if (!wheelSaved)
+                {
+                    oldWheel[i] = arg.GetResult<int>();
+                }
                 Function.Call(Hash.STAT_SET_INT, hash, 0, 1);
             }
+            wheelSaved = true;
 
             // 0.5 here and 1 in the finish action.
             Function.Call(Hash.SET_PLAYER_WEAPON_DEFENSE_MODIFIER, Game.Player, 0.5f);
@@ -167,6 +172,7 @@ namespace GardaTec.Events
                         int hash = (int)StringHash.AtStringHashUtf8($"SP{i}_WHEELIE_ABILITY", 0u);
                         Function.Call(Hash.STAT_SET_INT, hash, oldWheel[i], 1);
                     }
+                    wheelSaved = false;
                     Function.Call(Hash.SET_PLAYER_WEAPON_DEFENSE_MODIFIER, Game.Player, 1f);
                     Function.Call(Hash.SET_PLAYER_MELEE_WEAPON_DEFENSE_MODIFIER, Game.Player, 1f);
                     serviceProvider.logger.LogInfo("drugs ends");
