@@ -106,9 +106,9 @@ namespace GardaTec.Events
                 ServiceProvider.inst.logger.LogError($"SpawnRandomVeh->Spawn: list {randomListName} is empty");
                 return;
             }
-            // Any name containing ".txt" is treated as a file or preset name, so preset keys only
-            // work if they contain ".txt"; anything else is parsed as hash ids split by '|'.
-            VehicleHash[] vehListByName = randomListName.Contains(".txt") ? GetVehiclesFromFiles() : GetVehiclesFromPipe();
+            // A preset key or any name containing ".txt" is treated as a file or preset name;
+            // anything else is parsed as hash ids split by '|'.
+            VehicleHash[] vehListByName = randomListName.Contains(".txt") || vehList?.ContainsKey(randomListName) == true ? GetVehiclesFromFiles() : GetVehiclesFromPipe();
             if (vehListByName == null || vehListByName.Length == 0)
             {
                 ServiceProvider.inst.logger.LogError($"SpawnRandomVeh->Spawn: list {randomListName} is not found or empty");
