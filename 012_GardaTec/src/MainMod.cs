@@ -262,6 +262,12 @@ namespace GardaTec
                 teleportationService.isActivated = false;
             }
 
+            // stop finishService
+            if (finishService != null)
+            {
+                finishService.isActivated = false;
+            }
+
             // stop entity service
             entityService?.Stop();
 
