@@ -237,8 +237,8 @@ namespace GardaTec.Tools
                 npc = World.CreatePed(model, pos + new Vector3(0, 0, offsetZ));
             }
 
-            // Only null is checked here; a retry that still returns a handle of 0 is passed on.
-            if (npc == null)
+            // A retry that still returns null or a handle of 0 is treated as a failed spawn.
+            if (!IsValidSpawnedEntity(npc))
             {
                 ServiceProvider.inst.logger.LogError("SpawnPedAroundPos: error, can't spawn ped");
                 return null;
