@@ -97,8 +97,6 @@ public class ScrollToSelectedBehavior : Behavior<ScrollViewer>
                 if (lastContainer != null)
                 {
                     CenterItemInScrollViewer(lastContainer);
-
-                    counterToStop = 0;
                 }
             }
         }
