@@ -141,7 +141,7 @@ public partial class ButtonCollapserWithTitle : UserControl
     }
 
     /// <summary>
-    /// Only the target and collapsed-state properties are handled; the icon properties have no
+    /// Only the target, collapsed-state and title properties are handled; the icon properties have no
     /// callback, so changing them alone does not update the image.
     /// </summary>
     private static void OnPropertyChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
@@ -154,6 +154,10 @@ public partial class ButtonCollapserWithTitle : UserControl
 
             root.InitContainerVisibility(isCollapsed);
             root.InitButtonContentBlock(isCollapsed);
+        }
+        else if (args.Property == TitleContentProperty)
+        {
+            root.titleTextBlock.Text = root.TitleText;
         }
     }
 
@@ -199,7 +203,7 @@ public partial class ButtonCollapserWithTitle : UserControl
     }
 
     public static readonly DependencyProperty TitleContentProperty =
-        DependencyProperty.Register(nameof(TitleText), typeof(string), typeof(ButtonCollapserWithTitle), new FrameworkPropertyMetadata(null));
+        DependencyProperty.Register(nameof(TitleText), typeof(string), typeof(ButtonCollapserWithTitle), new FrameworkPropertyMetadata(null, OnPropertyChanged));
 
     public string TitleText
     {
