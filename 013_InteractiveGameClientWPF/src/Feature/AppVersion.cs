@@ -46,11 +46,11 @@ namespace InteractiveGameClientWPF.Feature
         {
             public int Compare(object inst1, object inst2)
             {
-                // A null on either side returns -1, so the operators treat null as smaller, and
-                // even null == null is false.
+                // A null sorts before any version, and two nulls compare equal, so null == null is
+                // true.
                 if (inst1 == null || inst2 == null)
                 {
-                    return -1;
+                    return inst1 == inst2 ? 0 : (inst1 == null ? -1 : 1);
                 }
                 // Reference check first, so comparing an instance with itself skips the field
                 // walk.
