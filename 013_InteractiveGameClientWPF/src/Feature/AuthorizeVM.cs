@@ -366,6 +366,8 @@ namespace InteractiveGameClientWPF.Feature
             catch (Exception ex)
             {
                 HelperLog.LogWithConsole($"CmdAuthorize {ex}");
+                await StopAuthTimerAnimation();
+                InitTranslations();
             }
         }
 
