@@ -64,6 +64,7 @@ namespace InteractiveGameClientWPF.Feature
           isAnyValueInvalidCounter = 0;
           isInEditMode = value;
           RaiseNotifyPropertyChanged(nameof(IsInEditMode));
+          RaiseNotifyPropertyChanged(nameof(IsAnyValueInvalidInEditMode));
         }
       }
     }
@@ -83,9 +84,11 @@ namespace InteractiveGameClientWPF.Feature
         }
         else
         {
-          // No lower bound, so an unbalanced false report can drive the counter below zero and
-          // hide a later invalid report.
-          isAnyValueInvalidCounter--;
+          // Kept at zero or above, so an unbalanced false report cannot hide a later invalid report.
+          if (isAnyValueInvalidCounter > 0)
+          {
+            isAnyValueInvalidCounter--;
+          }
         }
         RaiseNotifyPropertyChanged(nameof(IsAnyValueInvalidInEditMode));
       }
