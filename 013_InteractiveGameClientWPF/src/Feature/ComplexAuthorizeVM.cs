@@ -155,8 +155,8 @@ namespace InteractiveGameClientWPF.Feature
             var tasks = new List<Task>();
             foreach (AuthorizeVM vm in AuthorizeVMList)
             {
-                // StartNew with an async lambda returns Task<Task>, so WhenAll waits only until
-                // each check reaches its first await, not until it completes.
+                // StartNew with an async lambda returns Task<Task>, so it is unwrapped to let
+                // WhenAll wait until each check completes.
                 // FromCurrentSynchronizationContext requires a caller with a synchronization
                 // context, such as the UI thread.
                 tasks.Add(Task.Factory.StartNew(async () =>
@@ -169,14 +169,14 @@ namespace InteractiveGameClientWPF.Feature
                     {
                         HelperLog.LogWithConsole($"{vm.PlatformName}->{nameof(CheckAuth)} auth stage error: {ex}");
                     }
-                }, System.Threading.CancellationToken.None, TaskCreationOptions.AttachedToParent, TaskScheduler.FromCurrentSynchronizationContext()));
+                }, System.Threading.CancellationToken.None, TaskCreationOptions.AttachedToParent, TaskScheduler.FromCurrentSynchronizationContext()).Unwrap());
             }
             
             await Task.WhenAll(tasks);
             
-            // IsAuthorized is updated through a dispatched handler, so at this point it may still
-            // hold the value from before these checks.
-            if (IsAuthorized)
+            // IsAuthorized is updated through a dispatched handler and may still hold the value
+            // from before these checks, so the platforms are read directly here.
+            if (TwitchAuthorizeVM.IsAuthorized || DonationAlertsAuthorizeVM.IsAuthorized || GmailAuthorizeVM.IsAuthorized)
             {
                 AppSettingsProvider.GetInstance().CommonSettings.SendChatSettings();
             }
