@@ -74,7 +74,7 @@ namespace InteractiveGameClientWPF.Feature
 
         if (ChannelPointsService.IsValidPointKey(eventId))
         {
-          SetEventStorageKey(oldId);
+          SetEventStorageKey(oldEventID ?? oldId);
           Reward.EventID = eventId;
         }
 
