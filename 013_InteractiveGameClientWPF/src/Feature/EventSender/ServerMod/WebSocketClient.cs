@@ -135,7 +135,14 @@ namespace InteractiveGameClientWPF.Feature.EventSender.ServerMod
                             HelperLog.LogWithConsole("ServerMod WebSocketClient can't reconnect");
                             // After the reconnect attempts are used up, the client stops itself
                             // and shows an error; a new StartWS is needed to connect again.
-                            StopWS();
+                            lock (sync)
+                            {
+                                if (token.IsCancellationRequested)
+                                {
+                                    return;
+                                }
+                                StopWS();
+                            }
                             ErrorUI(HelperUI.Lang.Instance.DedicatedServerWsError.Trans);
                             return;
                         }
