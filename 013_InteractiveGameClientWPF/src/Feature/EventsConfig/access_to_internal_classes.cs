@@ -173,6 +173,7 @@ namespace InteractiveGameClientWPF.Feature.EventsConfig
         }
         private void StartSaveConfigTask()
         {
+            System.Threading.Tasks.Task pendingSave;
             lock (locker)
             {
                 // A request that arrives while a save is pending but not yet writing is dropped:
@@ -183,7 +184,7 @@ namespace InteractiveGameClientWPF.Feature.EventsConfig
                 // Set under the lock so concurrent duration edits within the delay window collapse
                 // into one save.
                 isSaveTaskRun = true;
-                System.Threading.Tasks.Task.Run(async () =>
+                pendingSave = System.Threading.Tasks.Task.Run(async () =>
                 {
                     // Debounce window: edits made within one second of the first change are saved
                     // together in a single write.
@@ -198,7 +199,8 @@ namespace InteractiveGameClientWPF.Feature.EventsConfig
                     }
                     Pages.Settings.Game.UnityGameChallenger.EventsConfigManagerUGC.instance.SaveConfig(Feature.Pages.Settings.Game.UnityGameChallenger.EventsConfigManagerUGC.GetConfigPath(gameEnumID));
                     lock (locker) { isConfigSaving = false; }
-                }).FireAndForgetSafeAsync(HelperIO.HelperLog.LogWithConsole, "");
+                });
+                pendingSave.FireAndForgetSafeAsync(HelperIO.HelperLog.LogWithConsole, "");
             }
             // The reload notice is sent on every change, not debounced, and only when the game
             // being edited is the one in the current session.
@@ -206,9 +208,9 @@ namespace InteractiveGameClientWPF.Feature.EventsConfig
             if (globInst.GetGameSessionService().CurrentSessionGame == gameEnumID)
                 System.Threading.Tasks.Task.Run(async () =>
                 {
-                    // Runs in parallel with the save task and relies on timing alone: both wait
-                    // one second, so the game may be told to reload before the write has finished.
-                    await System.Threading.Tasks.Task.Delay(1000); // wait for save
+                    // Waits for the save task started above, so the game is told to reload only
+                    // after the write has finished.
+                    await pendingSave; // wait for save
                     var gameInfo = Service.GameInfoProvider.GetInstance().GetGameInfo(gameEnumID);
                     if (gameInfo != null)
                         if (gameInfo.GetEventSender() is WebSocketUGC_Sender sender)
