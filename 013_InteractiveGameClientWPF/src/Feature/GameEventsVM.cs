@@ -213,7 +213,7 @@ namespace InteractiveGameClientWPF.Feature
 
                 var changes = editModeChanges.ToArray();
                 var needChangePreset = false;
-                if (!GamePresetService.IsCustomPreset(presetID))
+                if (changes.Length > 0 && !GamePresetService.IsCustomPreset(presetID))
                 {
                     presetID = CreateCustomPresetOnApplyChanges(presetID);
                     needChangePreset = true;
@@ -505,6 +505,7 @@ namespace InteractiveGameClientWPF.Feature
                     await Task.Delay(1000);
                     lock (changingPresetByExternalEventLocker)
                     {
+                        canProcess = false;
                         if (!isChangingPresetByExternalEvent)
                         {
                             isChangingPresetByExternalEvent = true;
