@@ -207,9 +207,15 @@ namespace InteractiveGameClientWPF.Feature
                     HelperIO.HelperLog.LogWithConsole(string.Format("ChaosPlugin->RunApp running error: {0}", ex));
                     ErrorUI?.Invoke(Lang.Instance.RunChaosConsoleError.TransWithDiscordURL());
                     // CloseApp waits on the same semaphore. SemaphoreSlim is not reentrant and the
-                    // lock is still held here, so this call will not return until the lock is
-                    // released.
-                    await CloseApp();
+                    // lock is still held here, so the console is closed directly instead.
+                    try
+                    {
+                        await console.CloseConsole();
+                    }
+                    catch (Exception closeEx)
+                    {
+                        HelperIO.HelperLog.LogWithConsole(string.Format("ChaosPlugin->RunApp closing console error: {0}", closeEx));
+                    }
                     return false;
                 }
             }
