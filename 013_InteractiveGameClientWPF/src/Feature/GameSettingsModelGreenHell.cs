@@ -26,19 +26,21 @@ namespace InteractiveGameClientWPF.Feature
             {
                 string installPath = SettingsData.InstallPath;
                 // With no valid install path or no .bak file, the file restore is skipped entirely
-                // and base uninstall is not called.
-                if (!IsValidDirectory(installPath)) return;
+                // and only base uninstall runs.
+                if (IsValidDirectory(installPath))
+                {
+                    string file = Path.Combine(installPath, "GH_Data", "Managed", "UnityEngine.CoreModule.dll");
+                    string afterOriginalFile = Path.Combine(installPath, "GH_Data", "Managed", "UnityEngine.CoreModule.dll.bak");
 
-                string file = Path.Combine(installPath, "GH_Data", "Managed", "UnityEngine.CoreModule.dll");
-                string afterOriginalFile = Path.Combine(installPath, "GH_Data", "Managed", "UnityEngine.CoreModule.dll.bak");
-
-                if(!File.Exists(afterOriginalFile)) return;
-
-                HelperLog.LogWithConsole("GameSettingsModelGreenHell->Uninstall found bak file, try to restore.");
-                // The modded file is deleted first because File.Move throws when the target
-                // already exists.
-                if(File.Exists(file)) File.Delete(file);
-                File.Move(afterOriginalFile, file);
+                    if(File.Exists(afterOriginalFile))
+                    {
+                        HelperLog.LogWithConsole("GameSettingsModelGreenHell->Uninstall found bak file, try to restore.");
+                        // The modded file is deleted first because File.Move throws when the target
+                        // already exists.
+                        if(File.Exists(file)) File.Delete(file);
+                        File.Move(afterOriginalFile, file);
+                    }
+                }
             }
             catch(Exception ex)
             {
@@ -46,7 +48,7 @@ namespace InteractiveGameClientWPF.Feature
                 errorUI?.Invoke(Lang.Instance.ModUninstallRestoreOriginalError.Trans);
             } 
 
-            // Reached after a successful restore or after a logged restore error, so the base
+            // Reached after a successful or skipped restore or after a logged restore error, so the base
             // uninstall still runs even if the restore failed.
             base.Uninstall(errorUI, runMetric: true);
         }
