@@ -126,23 +126,29 @@ namespace InteractiveGameClientWPF.Feature
             // Taken after the dispatcher call so the semaphore is not held while waiting on the UI
             // thread.
             await pluginRunnerLocker.WaitAsync();
+            bool isOpened = false;
 
             try
             {
                 await ServiceProvider.GetInstance().GetWindowAlerts().OpenAlertApp(isAdmin, showIcon, showWelcomeUI);
+                isOpened = true;
             }
             catch (Exception e)
             {
                 HelperLog.LogWithConsole($"Jumpscares->RunApp error: {e}");
                 ErrorUI?.Invoke(Lang.Instance.RunAlertAppError.Trans);
-                // CloseApp waits on the same semaphore; it finishes only because finally has
-                // already released it by the time the await runs, otherwise it would deadlock.
-                await CloseApp();
-                return false;
             }
             finally
             {
                 pluginRunnerLocker.Release();
+            }
+
+            if (!isOpened)
+            {
+                // CloseApp waits on the same semaphore, so it runs only after finally has
+                // released it.
+                await CloseApp();
+                return false;
             }
             
             // Waits for the disclaimer video (7000 ms) before enabling the priority manager, so
