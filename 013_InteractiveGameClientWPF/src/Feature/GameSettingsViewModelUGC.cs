@@ -305,6 +305,7 @@ namespace InteractiveGameClientWPF.Feature
                 HelperLog.LogWithConsole($"ChaosCraft->RunApp init parameters error: {e}");
             }
 
+            bool isOpenFailed = false;
             await pluginRunnerLocker.WaitAsync();
 
             try
@@ -315,12 +316,17 @@ namespace InteractiveGameClientWPF.Feature
             {
                 HelperLog.LogWithConsole($"ChaosCraft->RunApp error: {e}");
                 ErrorUI?.Invoke(Lang.Instance.RunAlertAppError.Trans);
-                await CloseApp();
-                return false;
+                isOpenFailed = true;
             }
             finally
             {
                 pluginRunnerLocker.Release();
+            }
+
+            if (isOpenFailed)
+            {
+                await CloseApp();
+                return false;
             }
 
             PostRunAppInit(ugcSender, isAdmin, showIcon, showWelcomeUI);
