@@ -62,8 +62,8 @@ namespace InteractiveGameClientWPF.Feature
     {
       string logPrefix = $"MemoryFileSender->SendMessage_{code}";
       try {
-        // Creates the file and mutex lazily, so a send after StopSender starts a fresh file with
-        // fileSize 0.
+        // Creates the file and mutex lazily, so a send after StopSender creates or reopens the file
+        // with fileSize 0.
         InternalStartSender(logPrefix);
         const int waitMutexTimeoutMs = 10000;
         // On timeout the sender is torn down and this message is dropped. The next send recreates
@@ -146,9 +146,8 @@ namespace InteractiveGameClientWPF.Feature
     private void InternalStartSender(string logPrefix)
     {
       if (file == null) {
-        // CreateNew throws if a mapping with this name already exists. The callers then stop the
-        // sender.
-        file = MemoryMappedFile.CreateNew(fileName, fileCapacity);
+        // CreateOrOpen reuses a mapping with this name that the game side still holds open.
+        file = MemoryMappedFile.CreateOrOpen(fileName, fileCapacity);
         fileSize = 0;
         HelperLog.LogWithConsole(logPrefix + " memory file is created");
       }
