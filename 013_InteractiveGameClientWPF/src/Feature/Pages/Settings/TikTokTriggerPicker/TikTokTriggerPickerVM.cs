@@ -1000,9 +1000,8 @@ namespace InteractiveGameClientWPF.Feature.Pages.Settings.TikTokTriggerPicker
         public RelayCommand CmdSelectComboBoxEvent { get; set; }
 
         /// <summary>
-        /// Compares the clicked item with the container's saved TargetEvent, not with the current
-        /// selection. Clicking the saved event again changes nothing, even after another event was
-        /// picked.
+        /// Compares the clicked item with the current selection. Clicking the currently selected
+        /// event again changes nothing.
         /// </summary>
         private void SelectComboBoxEvent(object o)
         {
@@ -1017,9 +1016,9 @@ namespace InteractiveGameClientWPF.Feature.Pages.Settings.TikTokTriggerPicker
 
             if (o is ComboBoxItem_TriggerEventInfo targetItem)
             {
-                var oldId = currentEventContainer.TargetEvent;
+                var oldId = currentTriggerEventInfo?.Value;
                 var newId = targetItem.Value;
-                // A missing saved event always counts as a change.
+                // A missing current event always counts as a change.
                 if (oldId == null || newId.EventID != oldId.EventID || newId.CategoryID != oldId.CategoryID)
                 {
                     isParametersChanged = true;
