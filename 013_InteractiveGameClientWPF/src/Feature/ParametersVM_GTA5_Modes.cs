@@ -536,6 +536,10 @@ namespace InteractiveGameClientWPF.Feature
                 // just above.
                 KOTH_SetParametersFromModel();
                 
+                if (model.Parameters.pointSettings == null) { model.Parameters.pointSettings = new ModeSettings_PointGeneral(); }
+                if (model.Parameters.statsSettings == null) { model.Parameters.statsSettings = new ModeSettings_Stats(); }
+                if (model.Parameters.zoneSettings == null) { model.Parameters.zoneSettings = new ModeSettings_Zone(); }
+                if (model.Parameters.goalSettings == null) { model.Parameters.goalSettings = new ModeSettings_Goal(); }
                 Point_TextScale = FloatParameterValueToInt(model.Parameters.pointSettings.textScale);
                 Point_TargetCircleColor = model.Parameters.pointSettings.targetCircleColor;
                 Stats_ShowGoal = model.Parameters.statsSettings.showGoal;
