@@ -118,11 +118,11 @@ public class ParametersViewModelJumpscare : GameParametersVM
     }
 
     /// <summary>
-    /// The name registered here differs from the CLR property name "Volume", unlike the other
+    /// The name registered here matches the CLR property name "Volume", like the other
     /// properties.
     /// </summary>
     public static readonly DependencyProperty VolumeProperty =
-        DependencyProperty.Register("VolumeProperty", typeof(double), typeof(ParametersViewModelJumpscare),
+        DependencyProperty.Register("Volume", typeof(double), typeof(ParametersViewModelJumpscare),
             new PropertyMetadata(50.0, OnPropertyChanged));
 
     public double Volume
