@@ -372,7 +372,7 @@ namespace InteractiveGameClientWPF.Feature
                     string mode = model.Parameters.CaptureNotifyMode;
                     SelectedCaptureNotifyMode = GetCaptureNotifyModeFromParameter(mode);
 
-                    sender?.UpdateCaptureNotifyModeParameter(ParseNotifyMode(mode));
+                    sender?.UpdateCaptureNotifyModeParameter(ParseNotifyMode(SelectedCaptureNotifyMode));
                 }
             }
             catch (Exception ex)
