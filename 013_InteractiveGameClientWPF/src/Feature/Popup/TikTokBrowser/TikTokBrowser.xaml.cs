@@ -57,6 +57,8 @@ namespace InteractiveGameClientWPF.Feature.Popup.TikTokBrowser
             // of blocking Loaded.
             Dispatcher.InvokeAsync(async () =>
             {
+                try
+                {
                 HelperLog.LogWithConsole("TikTokBrowser loaded starts");
                 string subFolderPath = Path.Combine(
                     Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
@@ -78,6 +80,11 @@ namespace InteractiveGameClientWPF.Feature.Popup.TikTokBrowser
                 Browser.CoreWebView2.WebMessageReceived += CoreWebView2_WebMessageReceived;
                 HelperLog.LogWithConsole("TikTokBrowser loaded finished");
                 Browser.Source = new Uri($"https://www.tiktok.com/@{username}/live");
+                }
+                catch (Exception ex)
+                {
+                    HelperLog.LogWithConsole($"TikTokBrowser loaded error: {ex}");
+                }
             });
         }
 
