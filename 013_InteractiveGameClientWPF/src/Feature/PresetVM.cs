@@ -57,12 +57,13 @@ namespace InteractiveGameClientWPF.Feature
                     this.InitTranslations();
                     if (this.isInitiated)
                     {
+                        var actualPresetID = this.ActualSelectedPreset?.ID;
                         ResetStatus();
                         InternalInitPresets();
                         // Rebuilding creates new containers, so the selection is looked up again
                         // by ID to point at an entry of the new list; false avoids saving a value
                         // that did not change.
-                        this.ChangeSelectedPreset(this.selectedPreset?.ID, false);
+                        this.ChangeSelectedPreset(actualPresetID, false);
                     }
                     this.RaiseNotifyAllPropertiesChanged();
                 });
@@ -262,10 +263,11 @@ namespace InteractiveGameClientWPF.Feature
                         HelperLog.LogConsole("PresetVM->CmdDeletePreset");
                         try
                         {
+                            var deletedPresetID = SelectedEditPreset?.ID;
                             this.DeletePresetAction();
-                            // The deleted event carries SelectedPreset, which while the edit block
-                            // is open is the same entry as SelectedEditPreset.
-                            OnPresetDeleted?.Invoke( SelectedPreset?.ID);
+                            // The deleted event carries the ID of SelectedEditPreset, read before
+                            // the entry is removed from the lists.
+                            OnPresetDeleted?.Invoke(deletedPresetID);
                             ResetStatus();
                             InternalInitPresets();
                             // After deleting, the selection always falls back to the default
@@ -505,9 +507,9 @@ namespace InteractiveGameClientWPF.Feature
                     // The edit block lists only custom presets; when the previous choice is a
                     // built-in one, the first custom preset is offered instead, and that exists
                     // because the edit button is only added when custom presets exist.
+                    this.IsShown_EditPresetBlock = true;
                     this.SelectedEditPreset = PresetList_EditBlock.Contains(selectedPresetBeforeEditing) ?
                         this.selectedPresetBeforeEditing : PresetList_EditBlock.FirstOrDefault(item => item is EventPresetDataContainer presetContainer && !presetContainer.isOperation) as EventPresetDataContainer;
-                    this.IsShown_EditPresetBlock = true;
                     break;
             }
         }
