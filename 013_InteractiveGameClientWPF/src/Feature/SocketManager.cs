@@ -63,8 +63,8 @@ namespace InteractiveGameClientWPF.Feature
         }
 
         /// <summary>
-        /// Returns true only when the first attempt succeeds. Retries run recursively, but their
-        /// result is ignored, so a retry that works still returns false. The retry limits count
+        /// Returns true when the first attempt or a retry succeeds. Retries run recursively and
+        /// their result is returned. The retry limits count
         /// down for the whole life of the object and are never reset.
         /// </summary>
         public bool SocketSend(byte[] data)
@@ -88,7 +88,7 @@ namespace InteractiveGameClientWPF.Feature
                 if (gameClosedErrorReconnectLimit > 0)
                 {
                     gameClosedErrorReconnectLimit--;
-                    SocketSend(data);
+                    return SocketSend(data);
                 }
             }
             catch (Exception e)
@@ -97,7 +97,7 @@ namespace InteractiveGameClientWPF.Feature
                 if (unexpectedErrorReconnectLimit > 0)
                 {
                     unexpectedErrorReconnectLimit--;
-                    SocketSend(data);
+                    return SocketSend(data);
                 }
             }
             return false;
