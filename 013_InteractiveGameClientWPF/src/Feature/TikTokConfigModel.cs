@@ -165,6 +165,7 @@ namespace InteractiveGameClientWPF.Feature
                 return;
             }
             await asyncLocker.WaitAsync();
+            String previousConfigPath = this.configPath;
             try
             {
                 if (this.lastLoadedPresetID == presetID)
@@ -190,6 +191,7 @@ namespace InteractiveGameClientWPF.Feature
             }
             catch (Exception ex)
             {
+                this.configPath = previousConfigPath;
                 HelperLog.LogWithConsole($"TikTokConfigModel->InitModel {this.gameEnumID} error: {ex}");
             }
             finally
