@@ -97,7 +97,10 @@ namespace InteractiveGameClientWPF.Feature
                 if (needUpdateApp)
                 {
                     await this.DownloadAppUpdate();
-                    this.UpdateApp();
+                    if (processUpdateData.ContainsKey(HelperUpdater.KeyTempPathProg))
+                    {
+                        this.UpdateApp();
+                    }
                 }
             }
             finally
