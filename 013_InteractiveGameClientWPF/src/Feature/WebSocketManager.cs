@@ -46,6 +46,7 @@ namespace InteractiveGameClientWPF.Feature
         }
         protected void ThreadStartServer(CancellationToken token) {
 
+            ChaosWebSocketServer ownServer = null;
             try {
                 // The lock makes creating the server atomic with StartServer and StopServer, which
                 // also reach the server field under it.
@@ -54,6 +55,7 @@ namespace InteractiveGameClientWPF.Feature
                     {
                         WebSocketHandlerGenerator = WebSocketHandlerGenerator
                     };
+                    ownServer = server;
                     server.Start(true);
                 }
 
@@ -79,7 +81,7 @@ namespace InteractiveGameClientWPF.Feature
             } catch (Exception exc) {
                 HelperLog.LogWithConsole($"WebSocketServer->ThreadStartServer unexpected error: {exc}");
             }finally {
-                server?.Close();
+                ownServer?.Close();
             }
         }
 
