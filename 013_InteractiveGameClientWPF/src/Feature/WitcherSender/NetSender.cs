@@ -94,7 +94,7 @@ namespace InteractiveGameClientWPF.Feature.WitcherSender
         /// </summary>
         private byte[] GetDataFromStringUtf8(string s)
         {
-            return SocketCodes.StringUtf8.Concat(GetDataFromInt16((short) s.Length)).Concat(Encoding.UTF8.GetBytes(s));
+            return SocketCodes.StringUtf8.Concat(GetDataFromInt16((short) Encoding.UTF8.GetByteCount(s))).Concat(Encoding.UTF8.GetBytes(s));
         }
 
         private byte[] GetDataFromInt16(short n)
