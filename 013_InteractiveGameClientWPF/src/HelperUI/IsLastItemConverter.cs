@@ -19,6 +19,8 @@ namespace InteractiveGameClientWPF.HelperUI
             }
 
             ItemsControl itemsControl = ItemsControl.ItemsControlFromItemContainer(item);
+            if (itemsControl == null)
+                return false;
 
             // This is only valid while the container belongs to an ItemsControl.
             return ((itemsControl.ItemContainerGenerator.IndexFromContainer(item)) == itemsControl.Items.Count - 1);
