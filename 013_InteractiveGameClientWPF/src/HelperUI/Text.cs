@@ -464,6 +464,13 @@ namespace InteractiveGameClientWPF.HelperUI
         {
             var transValues = new Dictionary<string, string>();
 
+            // A null or any other non-object token is consumed whole and yields an empty Text.
+            if (reader.TokenType != Newtonsoft.Json.JsonToken.StartObject)
+            {
+                reader.Skip();
+                return new Text(transValues);
+            }
+
             // The reader is expected to start on the StartObject token, so the first Read lands on
             // the first property name. Any other token, normally EndObject, ends the loop. For
             // example, {"en":"Hi","ru":"Привет"} yields the keys EN and RU.
