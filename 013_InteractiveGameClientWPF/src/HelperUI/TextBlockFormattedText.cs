@@ -99,12 +99,21 @@ namespace InteractiveGameClientWPF.HelperUI
                     // positions and the rest after "}" becomes the displayed text.
                     int firstBraceIndex = content.IndexOf("{");
                     int secondBraceIndex = content.IndexOf("}");
-                    string url = content.Substring(firstBraceIndex + 1, secondBraceIndex - 1);
+                    if (firstBraceIndex < 0 || secondBraceIndex < firstBraceIndex)
+                    {
+                        return new Run(section);
+                    }
+
+                    string url = content.Substring(firstBraceIndex + 1, secondBraceIndex - firstBraceIndex - 1);
                     string displayText = content.Substring(secondBraceIndex + 1);
+                    if (!Uri.TryCreate(url, UriKind.Absolute, out Uri navigateUri))
+                    {
+                        return new Run(section);
+                    }
 
                     Hyperlink hyperlink = new Hyperlink
                     {
-                        NavigateUri = new Uri(url)
+                        NavigateUri = navigateUri
                     };
 
                     hyperlink.RequestNavigate += Hyperlink_RequestNavigate;
@@ -154,9 +163,8 @@ namespace InteractiveGameClientWPF.HelperUI
                 return false;
             }
 
-            // The first ">" anywhere is used, so a ">" before the first "<" gives a negative
-            // length to SafeSubstring.
-            int closingBracketIndex = text.IndexOf(">");
+            // The first ">" after the first "<" closes the token.
+            int closingBracketIndex = text.IndexOf(">", startIndex);
             if (closingBracketIndex < 0)
             {
                 return false;
