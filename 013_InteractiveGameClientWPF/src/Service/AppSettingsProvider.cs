@@ -87,11 +87,11 @@ namespace InteractiveGameClientWPF.Service
             {
                 public int Compare(object inst1, object inst2)
                 {
-                    // Any null operand yields -1. Because of this, null == null is false and null
+                    // A null operand sorts before any version. Because of this, null == null is true and null
                     // < v is true.
                     if (inst1 == null || inst2 == null)
                     {
-                        return -1;
+                        return inst1 == inst2 ? 0 : (inst1 == null ? -1 : 1);
                     }
 
                     if (inst1 == inst2)
