@@ -135,6 +135,9 @@ namespace InteractiveGameClientWPF.Service
             }
             else
             {
+                isBrowserTikTokRun = false;
+                if (tikTokBrowserController.isConnected || tikTokBrowserController.isConnecting)
+                    tikTokBrowserController.StopListenChat("RestartTikTokController", true);
                 // The direct client is restarted on a background task so the caller is not
                 // blocked. Failures are reported through errUI and the status instead of being
                 // thrown.
