@@ -189,9 +189,8 @@ namespace InteractiveGameClientWPF.Service.EventSource
             await DispatcherUtilityUI.RunAsyncDispatchedTask(async () =>
             {
                 // The null-conditional operator stops the call when there is no config view model.
-                // Awaiting that null result would still throw a NullReferenceException, and that
-                // exception would come out of Connect.
-                await GameInfoProvider.GetInstance().GetTikTokConfigVM(game, true)?.OnSessionStarted();
+                // A completed task is awaited in place of the null result, so Connect goes on.
+                await (GameInfoProvider.GetInstance().GetTikTokConfigVM(game, true)?.OnSessionStarted() ?? Task.CompletedTask);
             });
             return ConnectionResult.Ok;
         }
