@@ -131,6 +131,7 @@ namespace InteractiveGameClientWPF.Service.EventSource.Platform
                 catch
                 {
                     HelperLog.LogWithConsole($"{nameof(ConnectionControllerTikTok)}->{nameof(Connect)} waiting ws connection unexpectedly failed");
+                    return IntegrationEventSource.ConnectionResult.Fail;
                 }
 
                 await OnConnectedSafe();
