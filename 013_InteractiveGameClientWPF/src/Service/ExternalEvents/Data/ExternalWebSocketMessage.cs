@@ -13,6 +13,7 @@ namespace InteractiveGameClientWPF.Service.ExternalEvents.Data
         public string type = "";
         public string data = "";
 
+        [JsonConstructor]
         public ExternalWebSocketMessage(string type, string data)
         {
             this.type = type;
