@@ -10,9 +10,12 @@ namespace InteractiveGameClientWPF.Service.ExternalEvents.Data
     /// </summary>
     class WebSocketMessage
     {
+        [JsonProperty]
         protected string type = "";
+        [JsonProperty]
         protected string data = "";
 
+        [JsonConstructor]
         public WebSocketMessage(string type, string data)
         {
             this.type = type;
