@@ -114,7 +114,7 @@ namespace InteractiveGameClientWPF.Service
                 }
                 lst.Start();
                 HelperLog.LogWithConsole("LocalServer->InitThread starting has finished");
-                while (!token.IsCancellationRequested)
+                while (!token.IsCancellationRequested && lst.Prefixes.Count > 0)
                 {
                     ProcessNextRequest(lst, token);
                 }
