@@ -242,9 +242,8 @@ namespace InteractiveGameClientWPF.Service
         {
             var triggers = await config.GetRandomEventsTriggersCopyAsync(null);
 
-            // This query is deferred. Matching, and therefore updating cooldowns, happens when it
-            // is enumerated. Any() and the caller's AddRange each enumerate it, so the trigger
-            // checks and cooldown updates run once for each.
+            // This query is materialized once, so the trigger checks and cooldown updates run a
+            // single time for both Any() and the caller's AddRange.
             var result = triggers.Where(currentMsg =>
             {
                 try
@@ -265,7 +264,8 @@ namespace InteractiveGameClientWPF.Service
                 }
             })
                 .Select(trigger => trigger.GetTriggeredEventId(gameInfo))
-                .Where(id => id != null);
+                .Where(id => id != null)
+                .ToList();
 
             if (!result.Any())
             {
@@ -378,6 +378,15 @@ namespace InteractiveGameClientWPF.Service
             }
             catch (Exception ex)
             {
+                if (token.IsCancellationRequested
+                    && (IsExceptionTypeOf(ex, typeof(OperationCanceledException))
+                        || IsExceptionTypeOf(ex, typeof(TaskCanceledException))))
+                {
+                    HelperLog.LogWithConsole("TikTokController->InitSocketThreadTask socket is canceled");
+                    errUI?.Invoke(Lang.Instance.TikTokSession_IntegrationStopped.Trans);
+                    return;
+                }
+
                 bool forceStop = false;
 
                 // Socket-level and device-blocked failures get one automatic restart per
