@@ -163,12 +163,12 @@ namespace InteractiveGameClientWPF.Service.TikTokGifts
                 GiftsData = new List<ImageContainer>(mergedGifts.Count);
                 foreach (Gift gift in mergedGifts)
                 {
-                    // A cached picture wins over a downloaded one, so for an updated gift whose
-                    // url changed the old cached picture is still shown in this run, even though a
-                    // fresh one was downloaded.
-                    if (!cachedImages.TryGetValue(gift.id, out BitmapImage image))
+                    // A downloaded picture wins over a cached one, so an updated gift whose url
+                    // changed shows its fresh picture; the cached one is used when no download
+                    // succeeded.
+                    if (!downloadedImages.TryGetValue(gift.id, out BitmapImage image) || image == null)
                     {
-                        downloadedImages.TryGetValue(gift.id, out image);
+                        cachedImages.TryGetValue(gift.id, out image);
                     }
                     image ??= failedGiftPlaceholder;
                     GiftsData.Add(new ImageContainer
