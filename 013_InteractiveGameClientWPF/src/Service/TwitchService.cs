@@ -145,7 +145,7 @@ namespace InteractiveGameClientWPF.Service
         /// Constructor that accepts a GUID for operations such as session continuation.
         /// </summary>
         /// <param name="guid">Unique identifier for the specific session or operation.</param>
-        public TwitchService(string guid)
+        public TwitchService(string guid) : this()
         {
             GUID = guid;
         }
