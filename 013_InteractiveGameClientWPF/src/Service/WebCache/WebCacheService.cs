@@ -271,8 +271,8 @@ public class WebCacheService : IWebCacheService
     }
 
     /// <summary>
-    /// Writes the count before encoding, so an image that fails to encode leaves fewer entries than
-    /// the count states.
+    /// Writes a placeholder count first and rewrites it at the end with the number of images
+    /// actually written.
     /// </summary>
     public async Task SaveImageBatch(string groupName, string fileId, Dictionary<string, BitmapImage> images)
     {
@@ -282,7 +282,8 @@ public class WebCacheService : IWebCacheService
             var path = GetGroupPath(groupName, fileId);
             using var stream = new FileStream(path, FileMode.Create, FileAccess.Write);
             using var writer = new BinaryWriter(stream, Encoding.UTF8, false);
-            writer.Write(images.Count);
+            writer.Write(0);
+            var written = 0;
             var buffer = new byte[50 * 1024];
             foreach (var item in images)
             {
@@ -293,27 +294,30 @@ public class WebCacheService : IWebCacheService
                     var ms = new MemoryStream();
                     encoder.Save(ms);
                     ms.Seek(0, SeekOrigin.Begin);
+                    if (ms.Length > MAX_FILE_SIZE)
+                    {
+                        // An image over 20 MB is left out of the batch.
+                        HelperLog.LogWithConsole($"WebCacheService->SaveImageBatch image {item.Key} skipped: size {ms.Length}");
+                        continue;
+                    }
                     // The key is written only after encoding succeeds, so a failed image writes no
                     // key at all.
                     writer.Write(item.Key);
-                    if (ms.Length > MAX_FILE_SIZE)
-                    {
-                        // Truncation keeps the size field in step with the bytes written, but a
-                        // PNG cut at 20 MB will not decode.
-                        ms.SetLength(MAX_FILE_SIZE);
-                    }
                     writer.Write((int)ms.Length);
                     int read;
                     while ((read = ms.Read(buffer, 0, buffer.Length)) > 0)
                     {
                         writer.Write(buffer, 0, read);
                     }
+                    written++;
                 }
                 catch (Exception e)
                 {
                     HelperLog.LogWithConsole($"WebCacheService->SaveImageBatch image {item.Key} error: {e}");
                 }
             }
+            writer.Seek(0, SeekOrigin.Begin);
+            writer.Write(written);
         });
     }
 
