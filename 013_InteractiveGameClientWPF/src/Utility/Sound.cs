@@ -22,6 +22,8 @@ namespace InteractiveGameClientWPF.Utility
         }
         public void Play(string path, float volume)
         {
+            lock (locker)
+            {
             // Stops and frees the previous reader before a new one is opened; the device stays
             // alive for reuse.
             StopSound(false);
@@ -32,6 +34,7 @@ namespace InteractiveGameClientWPF.Utility
             // becomes 1.0.
             outputDevice.Volume = Math.Min(1.0f, Math.Max(0f, volume / 100.0f));
             outputDevice.Play();
+            }
         }
         public void StopSound(bool needDispose = false)
         {
@@ -102,7 +105,14 @@ namespace InteractiveGameClientWPF.Utility
         /// </summary>
         private void OnPlaybackStopped(object sender, StoppedEventArgs args)
         {
-            StopSound();
+            lock (locker)
+            {
+                if (outputDevice != null && outputDevice.PlaybackState != PlaybackState.Stopped)
+                {
+                    return;
+                }
+                InnerStopSound(false);
+            }
         }
         private void Dispose(bool disposing)
         {
