@@ -112,6 +112,7 @@ namespace InteractiveGameClientWPF.Utility
                 }
                 else
                 {
+                    Directory.CreateDirectory(Path.GetDirectoryName(itemPath));
                     entry.ExtractToFile(itemPath, overrideFiles);
                 }
             }
