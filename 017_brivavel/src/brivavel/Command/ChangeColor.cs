@@ -210,8 +210,8 @@ namespace brivavel.Command
                 uint pattern = GetRndPattern();
 
                 Message_PaintBlock msg = GeneratePaintBlockMessage(block, colorOne, colorTwo, 3, pattern);
-                // Only the host paints locally here; a client just sends the message and leaves
-                // its own block as it was.
+                // The host broadcasts by RPC and a client sends the message peer to peer; both
+                // paint their own block locally.
                 if (Raft_Network.IsHost)
                 {
                     Helper.Game.Player.Network.RPC(msg, Target.Other, EP2PSend.k_EP2PSendReliable, NetworkChannel.Channel_Game);
@@ -219,6 +219,7 @@ namespace brivavel.Command
                 } else
                 {
                     Helper.Game.Player.SendP2P(msg, EP2PSend.k_EP2PSendReliable, NetworkChannel.Channel_Game);
+                    block.SetInstanceColorAndPattern(colorOne, colorTwo, 3, pattern);
                 }
             }
             LoggerFactory.Logger.Log("Paint chaos raft");
