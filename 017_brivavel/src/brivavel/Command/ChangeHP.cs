@@ -61,9 +61,9 @@ namespace brivavel.Command
 
         public void Respawn(Network_Player player)
         {
-            // Only acts while the local player is dead; otherwise health is changed without a
+            // Only acts while the given player is dead; otherwise health is changed without a
             // respawn.
-            if (!Helper.Game.Player.PlayerScript.IsDead) return;
+            if (!player.PlayerScript.IsDead) return;
 
             // The player is released from whoever carries them before respawning.
             if (player.RessurectComponent.BeingCarried) 
