@@ -25,8 +25,8 @@ namespace brivavel.Command
             IEnumerator<string> argsIter = args?.GetEnumerator();
 
             CommandArgsReader reader = Helper.CommandArgsReaderFactory.Reader;
-            string place = reader.ReadString(argsIter, "lhand");
-            string injury = reader.ReadString(argsIter, "scratch");
+            string place = reader.ReadString(argsIter, "LHand");
+            string injury = reader.ReadString(argsIter, "SmallWoundScratch");
 
             PlaceInjury(place, injury);
             return true;
@@ -133,8 +133,8 @@ namespace brivavel.Command
             {
                 injury = ModHelper.UtilityRandom.GetRandomItemFromList(validTypes);
             }
-            // Enum.Parse is case-sensitive and throws on unknown names, so the lowercase defaults
-            // "lhand" and "scratch" only work if the enums define them that way.
+            // Enum.Parse is case-sensitive and throws on unknown names, so the defaults
+            // "LHand" and "SmallWoundScratch" match the enum names exactly.
             Enums.InjuryType injuryType = (Enums.InjuryType)Enum.Parse(typeof(Enums.InjuryType), injury);
 
 
