@@ -97,7 +97,10 @@ namespace brivavel.Command
             else
             {
                 LoggerFactory.Logger.Log("AddState disease not active");
-                SetState(state, stateLvl);
+                if (stateLvl >= 0)
+                {
+                    SetState(state, stateLvl);
+                }
             }
         }
 
