@@ -40,7 +40,12 @@ namespace brivavel.Command
         {
             var iter = args?.GetEnumerator();
             var groupId = CommandArgsReaderFactory.Reader.ReadString(iter);
-            var list = hashGroups[groupId];
+            string[] list = null;
+            if (groupId == null || !hashGroups.TryGetValue(groupId, out list) || list.Length == 0)
+            {
+                LoggerFactory.Logger.Log("Unknown random group: " + groupId);
+                return false;
+            }
 
             var index = rnd.Next(0, list.Length);
             var commandLine = list[index];
