@@ -4,6 +4,7 @@ using brivavel.Patch;
 using ModHelper.Interfaces;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace brivavel.Command
@@ -29,7 +30,7 @@ namespace brivavel.Command
 
         public void ShuffleItems(Network_Player player)
         {
-            var slotList = player.Inventory.allSlots;
+            var slotList = player.Inventory.allSlots.ToList();
             // Without a backpack, backpack slots are left out of the shuffle.
             if (!InvPatcher.BackpackEquipped)
             {
