@@ -138,7 +138,7 @@ namespace brivavel.Command
                 // with a null font.
                 if (font == null)
                 {
-                    font = (Font) Resources.Load("Fonts/ChineseRocks.ttf", typeof(Font));
+                    font = (Font) Resources.Load("Fonts/ChineseRocks", typeof(Font));
                 }
             }
             catch (Exception e)
