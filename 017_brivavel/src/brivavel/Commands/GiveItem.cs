@@ -31,6 +31,7 @@ namespace brivavel.Commands
 
         public bool ExecuteHostAction(IEnumerable<string> args, PlayerInfo targetPlayer)
         {
+            targetPlayer = targetPlayer ?? GameUtils.GetCurrentPlayer();
             var reader = ArgsReaderFactory.NewReader(args);
             string itemName = reader.ReadString("");
             int usageCount = reader.ReadInt(1);
