@@ -16,13 +16,13 @@ using ModHelper.Interfaces;
 namespace brivavel.Patch {
     [HarmonyPatch(typeof(AI_State_Decay_Shark), "CheckToSpawnOnDecay")]
     public class DecaySharkPatcher {
-        private static float lastDeltaTime;
+        private static int lastFrameCount = -1;
 
         private static bool IsSharkCreatedThisFrame() {
-            if(DecaySharkPatcher.lastDeltaTime == Time.deltaTime) {
+            if(DecaySharkPatcher.lastFrameCount == Time.frameCount) {
                 return true;
             }
-            DecaySharkPatcher.lastDeltaTime = Time.deltaTime;
+            DecaySharkPatcher.lastFrameCount = Time.frameCount;
             return false;
         }
 
