@@ -190,7 +190,7 @@ namespace forest_mod.Commands
 
         public void StartRain(int duration)
         {
-            LoggerFactory.Logger.Log($"StartRain {itemNames[0]} rain for {duration}");
+            LoggerFactory.Logger.Log($"StartRain {itemNames.FirstOrDefault()} rain for {duration}");
             InitRangeTask(lowRangeId, lowRangeMin, lowRangeMax, lowRangePeriod, lowRangeSpawnHeight);
             InitRangeTask(highRangeId, highRangeMin, highRangeMax, highRangePeriod, highRangeSpawnHeight);
             ScheduleFactory.Instance.AppendTimerTask(new TimerTaskData
@@ -201,7 +201,7 @@ namespace forest_mod.Commands
                 {
                     ScheduleFactory.Instance.FinishImmediatlyPeriodicTask(lowRangeId);
                     ScheduleFactory.Instance.FinishImmediatlyPeriodicTask(highRangeId);
-                    LoggerFactory.Logger.Log(itemNames[0] +" rain is finished");
+                    LoggerFactory.Logger.Log(itemNames.FirstOrDefault() +" rain is finished");
                 }
             });
         }
