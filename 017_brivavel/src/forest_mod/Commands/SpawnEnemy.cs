@@ -62,7 +62,7 @@ namespace forest_mod.Commands
         {
             if (String.IsNullOrEmpty(properties))
             {
-                return;
+                properties = String.Empty;
             }
             string[] propertiesArray = properties.Split('_')
                 .Select(item => item.ToLower())
