@@ -85,7 +85,7 @@ namespace forest_mod.Helpers
                 infiniteEnergyCounter++;
                 // Force enable restores the count to 1 when extra disables have pushed it below
                 // zero.
-                if (isForceEnable && infiniteEnergyCounter < 0)
+                if (isForceEnable && infiniteEnergyCounter <= 0)
                 {
                     infiniteEnergyCounter = 1;
                 }
