@@ -13,7 +13,7 @@ namespace peak_standalone.Commands
         public bool Execute(IEnumerable<string> args)
         {
             float thornsCount = ArgsReaderFactory.NewReader(args).ReadFloat(0);
-            for (var i = 0; i <= thornsCount; i++)
+            for (var i = 0; i < thornsCount; i++)
             {
                 Character.localCharacter.refs.afflictions.AddThorn(-1, 999, silent: true);
             }
