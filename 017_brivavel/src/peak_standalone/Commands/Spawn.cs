@@ -62,12 +62,11 @@ namespace peak_standalone.Commands
         }
 
         /// <summary>
-        /// This ends only the timer with the bare Id. The Scoutmaster timer is registered as Id +
-        /// "_Scoutmaster", so this id is not the one that timer uses.
+        /// This ends the Scoutmaster timer, which is registered as Id + "_Scoutmaster".
         /// </summary>
         public void ForceEnd()
         {
-            ServiceProvider.inst.scheduleManager.FinishImmediatlyTimerTask(Id);
+            ServiceProvider.inst.scheduleManager.FinishImmediatlyTimerTask(Id + "_Scoutmaster");
         }
 
         public bool IsValidCommandArgs(IEnumerable<string> args)
