@@ -80,7 +80,8 @@ namespace valheim_mod.Commands
 					{
 						var playerTransform = player.transform;
 						Vector3 direction = playerTransform.position + playerTransform.forward * 3f;
-						CustomSpawner.SpawnSingleObject(item, direction + Vector3.up);
+						for (int i = 0; i < Math.Max(1, count); i++)
+							CustomSpawner.SpawnSingleObject(item, direction + Vector3.up);
 					}
 					else
 					{
