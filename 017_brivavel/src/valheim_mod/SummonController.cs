@@ -55,7 +55,7 @@ namespace valheim_mod
     private static void InitCharacterHud(Character c) {
 
       try {
-        Traverse.Create(EnemyHud.instance).Method("ShowHud", new object[] { c, false });
+        Traverse.Create(EnemyHud.instance).Method("ShowHud", new object[] { c, false }).GetValue();
       }
       catch (System.Exception ex) {
         LoggerFactory.Logger.LogDebugError($"InitCharacterHud {ex}");
