@@ -27,7 +27,7 @@ namespace ModHelperUnity
                     {
                         // The message stays at the head of the queue while it is shown, so
                         // ClearNotifyQueue during display also removes it and the final Dequeue
-                        // can throw on an empty queue, which the catch below only logs.
+                        // only removes the head when it is still this message.
                         currentMessage = messages.Peek();
                         StartShowAnimation();
                     }
@@ -57,7 +57,10 @@ namespace ModHelperUnity
                     // frame.
                     if (isMessageProcessed)
                     {
-                        messages.Dequeue();
+                        if (messages.Count > 0 && ReferenceEquals(messages.Peek(), currentMessage))
+                        {
+                            messages.Dequeue();
+                        }
                         currentMessage = null;
                         isMessageProcessed = false;
                     }
