@@ -463,7 +463,9 @@ namespace ModHelperUnity.TypedNotify
                 // Remove finished message from queue
                 if (isMessageProcessed == true)
                 {
-                    messages.Dequeue();
+                    // Only when it is still the head: a cleared queue may hold new messages.
+                    if (messages.Count > 0 && messages.Peek() == CurrentMessage)
+                        messages.Dequeue();
                     CurrentMessage = null;
                     isMessageProcessed = false;
                 }
@@ -596,7 +598,8 @@ namespace ModHelperUnity.TypedNotify
             if (isDisposed)
                 return;
 
-            ClearMessageTextures();
+            if (disposing)
+                ClearMessageTextures();
             messageTextures = null;
 
             isDisposed = true;
