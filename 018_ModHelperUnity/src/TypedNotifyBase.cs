@@ -330,8 +330,12 @@ namespace ModHelperUnity
 
         public virtual void StopCurrentNotify()
         {
-            // All stages are marked finished and isMessageProcessed cleared, so the message is not
-            // dequeued; the next Update peeks the same queue head again and replays it.
+            // All stages are marked finished and isMessageProcessed cleared; the stopped message is
+            // removed from the queue head so the next Update starts the following one.
+            if(CurrentMessage != null && messages.Count > 0 && messages.Peek() == CurrentMessage)
+            {
+                messages.Dequeue();
+            }
             CurrentMessage = null;
 
             isShowAnimationStageFinished = true;
@@ -361,8 +365,7 @@ namespace ModHelperUnity
                     if(messages.Count > 0)
                     {
                         // Peek, not Dequeue: the message stays at the queue head until its hide
-                        // stage finishes, so ClearNotifyQueue during playback makes the later
-                        // Dequeue throw.
+                        // stage finishes.
                         CurrentMessage = messages.Peek();
                         CurrentNotifyParameters = GetTypedNotifyParameters(CurrentMessage.messageType);
                         // Delay is loaded at start of a message, so it elapses after that message
@@ -391,9 +394,12 @@ namespace ModHelperUnity
 
                 if(isMessageProcessed)
                 {
-                    // Removes the message that was peeked when it started; relies on nothing else
-                    // dequeuing meanwhile.
-                    messages.Dequeue();
+                    // Removes the message that was peeked when it started, if it is still at the
+                    // queue head.
+                    if(messages.Count > 0 && messages.Peek() == CurrentMessage)
+                    {
+                        messages.Dequeue();
+                    }
                     CurrentMessage = null;
                     isMessageProcessed = false;
                 }
@@ -488,7 +494,7 @@ namespace ModHelperUnity
                 foreach(var tex in messageTextures.Values)
                 {
                     // Destroy from a finalizer thread is not permitted by Unity; Dispose(false)
-                    // reaches this too.
+                    // does not reach this.
                     tex.hideFlags = HideFlags.HideAndDontSave;
                     Destroy(tex);
                 }
@@ -502,7 +508,10 @@ namespace ModHelperUnity
                 return;
             }
 
-            ClearMessageTextures();
+            if(disposing)
+            {
+                ClearMessageTextures();
+            }
             // After disposal messageTextures is null, so GetMessageTexture and LoadResources would
             // throw.
             messageTextures = null;
