@@ -38,7 +38,7 @@ namespace ModHelperUnity.Utilities
                 delayInSec = 0f;
             }
 
-            script.StartCoroutine(ActionCoroutine(delayInSec, action));
+            script.StartCoroutine(ActionCoroutine(delayInSec, action, log));
         }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace ModHelperUnity.Utilities
                 delayInFrames = 1;
             }
 
-            script.StartCoroutine(ActionCoroutineInFrames(delayInFrames, action));
+            script.StartCoroutine(ActionCoroutineInFrames(delayInFrames, action, log));
         }
 
         private static IEnumerator ActionCoroutineInFrames(int delayInFrames, Action action, Action<string> log = null)
@@ -147,7 +147,7 @@ namespace ModHelperUnity.Utilities
                 repeatDelayInSec = 0f;
             }
 
-            script.StartCoroutine(WhileCoroutine(repeatDelayInSec, action));
+            script.StartCoroutine(WhileCoroutine(repeatDelayInSec, action, log));
         }
 
         /// <summary>
