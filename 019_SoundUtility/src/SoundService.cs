@@ -42,7 +42,7 @@ namespace SoundUtility
             {
                 if (storage.ContainsKey(key))
                 {
-                    storage[key].StopSound();
+                    storage[key].Dispose();
                 }
 
                 storage[key] = sound;
@@ -63,7 +63,7 @@ namespace SoundUtility
             {
                 if (storage.ContainsKey(key))
                 {
-                    storage[key].StopSound();
+                    storage[key].Dispose();
                     storage.Remove(key);
                 }
             }
@@ -100,7 +100,7 @@ namespace SoundUtility
         {
             foreach (var item in storage)
             {
-                item.Value.StopSound();
+                item.Value.Dispose();
             }
         }
 
