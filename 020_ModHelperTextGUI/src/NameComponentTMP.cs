@@ -66,9 +66,8 @@ namespace ModHelperTextGUI {
 
         protected virtual Vector3 GetDefaultInitLocalPosition() {
             Vector3 parentSize = GetParentSize();
-            // Reads the current local position, so repeated Init calls stack the parent height and
-            // offset again.
-            Vector3 rootPos = root.transform.localPosition;
+            // Starts from the parent's origin, so repeated Init calls give the same position.
+            Vector3 rootPos = Vector3.zero;
             rootPos.y += parentSize.y;
             return rootPos + textOffset;
         }
