@@ -15,7 +15,7 @@ namespace ModHelperTextGUI {
         public Font textFont = null;
         public TextAnchor textAnchor = TextAnchor.MiddleCenter;
         public TextAlignment textAlignment = TextAlignment.Center;
-        public Vector3 rootLocalScale;
+        public Vector3 rootLocalScale = Vector3.one;
         public bool isDisableTextByRange = true;
         public float disableTextRange = 150.0f;
         public int rootLayer = 0;
@@ -93,8 +93,8 @@ namespace ModHelperTextGUI {
             if (textFont != null) {
                 textMesh.font = textFont;
             }
-            // rootLocalScale has no default, so unless it is set it stays zero and the label is
-            // scaled to nothing.
+            // rootLocalScale defaults to one, so unless it is set the label keeps its natural
+            // size.
             root.transform.localScale = rootLocalScale;
             if (getCustomInitLocalPosition != null) {
                 root.transform.localPosition = getCustomInitLocalPosition();
