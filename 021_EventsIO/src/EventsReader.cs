@@ -30,18 +30,19 @@ namespace EventsIO
 
             try
             {
-                using (var streamReader = new StreamReader(path, Encoding.UTF8))
+                using (var fileStream = new FileStream(path, FileMode.Open, isClearFile ? FileAccess.ReadWrite : FileAccess.Read, FileShare.Read))
+                using (var streamReader = new StreamReader(fileStream, Encoding.UTF8))
                 {
                     var separ = new char[] { '\r', '\n' };
                     result = streamReader.ReadToEnd().Split(separ, StringSplitOptions.RemoveEmptyEntries);
-                }
 
-                if (isClearFile && result != null && result.Length >= 1)
-                {
-                    ReaderLog($"read {result.Length} events");
+                    if (isClearFile && result != null && result.Length >= 1)
+                    {
+                        ReaderLog($"read {result.Length} events");
 
-                    // Opening a StreamWriter truncates the file to zero length.
-                    using (var streamWriter = new StreamWriter(path)) { }
+                        // Truncating through the same handle keeps other writers out between the read and the truncate.
+                        fileStream.SetLength(0);
+                    }
                 }
             }
             catch (FileNotFoundException)
