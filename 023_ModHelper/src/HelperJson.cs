@@ -181,13 +181,14 @@ namespace ModHelper
         ContainerObjAndInt GetNextValue(Type valueType, string s, int index, bool isSkipSep)
         {
             VerboseDebugLog(logMsgBase + " GetNextValue");
+            valueType = Nullable.GetUnderlyingType(valueType) ?? valueType;
             // Reaching the end only logs; parsing still goes on and produces an empty or default
             // value.
             int indexAfterSkip = SkipIgnoredChars(s, index, true, isSkipSep: isSkipSep);
             if (indexAfterSkip >= s.Length) {
                 logger?.LogError(logMsgBaseError + " class parsing internal issue at value type " + valueType.Name + ". Set default value.");
             }
-            if (valueType.IsPrimitive) {
+            if (valueType.IsPrimitive || valueType == typeof(decimal)) {
                 var container = ParseNextStringValue(s, indexAfterSkip, isSkipSep: isSkipSep);
                 try {
                     object value;
@@ -256,6 +257,43 @@ namespace ModHelper
             return s.Length;
         }
 
+        /// <summary>
+        /// Skips a nested object or array value that starts after any ignored characters and
+        /// colons, and returns the index past its trailing separators, or -1 when none starts there.
+        /// </summary>
+        private int SkipNestedValue(string s, int index)
+        {
+            int i = index;
+            while (i < s.Length && (s[i] == nameValueSeparator || (ignoreChars.Contains(s[i]) && s[i] != startClass && s[i] != startArray))) {
+                i++;
+            }
+            if (i >= s.Length || (s[i] != startClass && s[i] != startArray)) {
+                return -1;
+            }
+            int depth = 0;
+            bool isInString = false;
+            for (; i < s.Length; i++) {
+                char c = s[i];
+                if (isInString) {
+                    if (c == special) {
+                        i++;
+                    } else if (c == startString) {
+                        isInString = false;
+                    }
+                } else if (c == startString) {
+                    isInString = true;
+                } else if (c == startClass || c == startArray) {
+                    depth++;
+                } else if (c == endClass || c == endArray) {
+                    depth--;
+                    if (depth == 0) {
+                        return SkipIgnoredChars(s, i + 1, true, true);
+                    }
+                }
+            }
+            return s.Length;
+        }
+
         ContainerObjAndInt ParseIListByItemType(Type itemType, string s, int index)
         {
             object resultListObj = Activator.CreateInstance(typeof(List<>).MakeGenericType(new[] {itemType}));
@@ -264,9 +302,9 @@ namespace ModHelper
                 logger?.LogError(logMsgBaseError + " can't create IList for item type " + itemType.Name);
                 return new ContainerObjAndInt() {valueObj = null, valueInt = s.Length};
             }
-            // Runs at least once, so "[]" still adds one element: an empty string or a default
-            // value.
-            do {
+            // Checks for a closing bracket first, so "[]" gives an empty list.
+            index = SkipIgnoredChars(s, index, true, true);
+            while (index < s.Length && s[index] != endArray && s[index] != endClass) {
                 var container = GetNextValue(itemType, s, index, isSkipSep: true);
                 var item = container.valueObj;
                 index = container.valueInt;
@@ -275,7 +313,7 @@ namespace ModHelper
                 // Skips commas and colons between elements so the loop test sees either the next
                 // value or a closing bracket.
                 index = SkipIgnoredChars(s, index, true, true);
-            } while (index < s.Length && s[index] != endArray && s[index] != endClass);
+            }
             // The + 1 steps past the closing bracket.
             return new ContainerObjAndInt() {valueObj = listIListWrapper, valueInt = index + 1};
         }
@@ -329,7 +367,8 @@ namespace ModHelper
             Type keyType = args[0];
             Type valueType = args[1];
 
-            do {                    
+            index = SkipIgnoredChars(s, index, true, true);
+            while (index < s.Length && s[index] != endClass && s[index] != endArray) {
                 // The key is read with isSkipSep false so it stops at the colon; the value is then
                 // read with isSkipSep true, which skips that colon.
                 var containerKey = GetNextValue(keyType, s, index, isSkipSep: false);
@@ -341,7 +380,7 @@ namespace ModHelper
                 dictIDictionaryWrapper.Add(containerKey.valueObj, containerValue.valueObj);
                 VerboseDebugLog($"{logMsgBase} dict add key {containerKey.valueObj}");
                 index = SkipIgnoredChars(s, index, true, true);
-            } while (index < s.Length && s[index] != endClass && s[index] != endArray);
+            }
             return new ContainerObjAndInt() {valueObj = dictIDictionaryWrapper, valueInt = index + 1};
         }
 
@@ -352,10 +391,10 @@ namespace ModHelper
                 return true;
             }
 
-            // Scans every class in sourceType's assembly for any implementation of targetType. For
-            // common types this is the core library, so the check can pass even when sourceType
-            // itself does not implement the interface.
-            Type[] types = sourceType.Assembly.GetTypes();
+            // For an interface, scans every class in sourceType's assembly for any implementation
+            // of targetType, so the check can pass even when sourceType itself does not implement
+            // it. Other types are checked through their own interfaces.
+            Type[] types = sourceType.IsInterface ? sourceType.Assembly.GetTypes() : new[] { sourceType };
             foreach (var t in types) {
                 if (!t.IsClass) {
                     continue;
@@ -407,9 +446,12 @@ namespace ModHelper
                     fieldName = container.valueString;
                     if (String.IsNullOrWhiteSpace(fieldName)) {
                         VerboseDebugLog($"{logMsgBase} IsNullOrWhiteSpace field " + fieldName + ", class type " + resultType.Name);
-                        // An empty field name means a stray token; its value is consumed so the
-                        // loop still advances.
-                        i = GetNextValue(typeof(string), s, i, true).valueInt;
+                        // An empty field name means a stray separator or token; parsing resumes
+                        // after it, and a value that follows a colon is consumed.
+                        i = container.valueInt;
+                        if (i < s.Length && s[i] == nameValueSeparator) {
+                            i = GetNextValue(typeof(string), s, i, true).valueInt;
+                        }
                         continue;
                     }
                     i = container.valueInt;
@@ -427,9 +469,10 @@ namespace ModHelper
 
                     if (fi == null) {
                         logger?.LogWarning($"{logMsgBaseError} can't find field {fieldName} for type {resultType.Name}. Try to skip.");
-                        // Unknown fields are skipped as a string value; a nested object or array
-                        // in that position is not skipped as a whole.
-                        i = GetNextValue(typeof(string), s, i, isSkipSep: true).valueInt;
+                        // Unknown fields are skipped as a string value, or as a whole nested
+                        // object or array when one is in that position.
+                        int skipped = SkipNestedValue(s, i);
+                        i = skipped >= 0 ? skipped : GetNextValue(typeof(string), s, i, isSkipSep: true).valueInt;
                     } else {
                         ContainerObjAndInt container2 = GetNextValue(fi.FieldType, s, i, isSkipSep: true);
                         object oj2 = container2.valueObj;
