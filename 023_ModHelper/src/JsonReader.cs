@@ -187,12 +187,20 @@ namespace ModHelper
                             }
                         }
                     }
-                    // Unknown keys are logged and their value is consumed as a string. A nested
-                    // object under an unknown key is therefore not skipped as a whole unit.
+                    // Unknown keys are logged and their value is skipped: a nested object or array
+                    // as a whole unit, anything else as a string.
                     if (memberInfo == null && propertyInfo == null)
                     {
                         logger?.LogWarn($"{logMsgBaseError} can't find field / property {field} for type {resultType.Name}. Try to skip.");
-                        i = GetNextValue(typeof(string), s, i).valueInt;
+                        var valueStart = SkipSpaceChars(s, i, true, true);
+                        if (valueStart < s.Length && (s[valueStart] == startClass || s[valueStart] == startArray))
+                        {
+                            i = SkipNestedValue(s, valueStart);
+                        }
+                        else
+                        {
+                            i = GetNextValue(typeof(string), s, i).valueInt;
+                        }
                     }
                     else
                     {
@@ -423,6 +431,7 @@ namespace ModHelper
         private ContainerObjAndInt GetNextValue(Type valueType, string s, int index, bool skipSep = true)
         {
             VerboseDebugLog($"{logMsgBase} GetNextValue");
+            valueType = Nullable.GetUnderlyingType(valueType) ?? valueType;
             var index1 = SkipSpaceChars(s, index, true, skipSep);
             // Only logged; the parsers below handle an index at the end of the string by returning
             // a missed or empty value.
@@ -431,7 +440,7 @@ namespace ModHelper
                 logger?.LogError($"{logMsgBaseError} class parsing internal issue at value type {valueType.Name}. Set default value.");
             }
 
-            if (valueType.IsPrimitive)
+            if (valueType.IsPrimitive || valueType == typeof(decimal))
             {
                 var parsedValue = ParseNextStringValue(s, index1, skipSep);
                 if (parsedValue.isMissedValue)
@@ -484,6 +493,13 @@ namespace ModHelper
             {
                 var parsedValue = ParseNextStringValue(s, index1, skipSep);
                 return new ContainerObjAndInt { valueObj = parsedValue.valueString, valueInt = parsedValue.valueInt, isMissedValue = parsedValue.isMissedValue };
+            }
+
+            // A bare null token for an object or collection yields null.
+            if (index1 < s.Length && string.CompareOrdinal(s, index1, "null", 0, 4) == 0)
+            {
+                var nullValue = ParseNextStringValue(s, index1, skipSep);
+                return new ContainerObjAndInt { valueObj = null, valueInt = nullValue.valueInt };
             }
 
             var value1 = GetFromString(valueType, s, index1);
@@ -558,6 +574,41 @@ namespace ModHelper
             return s.Length;
         }
 
+        private int SkipNestedValue(string s, int index)
+        {
+            int depth = 0;
+            bool inString = false;
+            for (var i = index; i < s.Length; i++)
+            {
+                var c = s[i];
+                if (inString)
+                {
+                    if (c == special)
+                    {
+                        i++;
+                    }
+                    else if (c == startString)
+                    {
+                        inString = false;
+                    }
+                }
+                else if (c == startString)
+                {
+                    inString = true;
+                }
+                else if (c == startClass || c == startArray)
+                {
+                    depth++;
+                }
+                else if ((c == endClass || c == endArray) && --depth == 0)
+                {
+                    return SkipIgnoredChars(s, i + 1, true, true);
+                }
+            }
+
+            return s.Length;
+        }
+
         private ContainerObjAndInt ParseIList(Type resultType, string s, int index)
         {
             // A non-generic IList has no element type, so itemType ends up null and the List<>
@@ -604,7 +655,7 @@ namespace ModHelper
                 }
                 index = nextValue.valueInt;
 
-                index = SkipIgnoredChars(s, index, true, true);
+                index = SkipSpaceChars(s, index, true, true);
 
             } while (index < s.Length && s[index] != endArray && s[index] != endClass);
 
