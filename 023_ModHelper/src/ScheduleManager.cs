@@ -239,14 +239,14 @@ namespace ModHelper
             // collection during foreach would invalidate the enumerator.
             List<TimerTaskData> toRemove = new List<TimerTaskData>();
 
-            foreach (var item in list)
+            foreach (var item in new List<TimerTaskData>(list))
             {
+                if (!list.Contains(item)) continue;
                 item.durationInSec -= dtInSec;
                 if (item.durationInSec <= 0f)
                 {
-                    // The finish action runs while the collection is still being enumerated; if it
-                    // adds or removes a task in that same collection, the enumeration throws and
-                    // OnUpdate ends in its catch block.
+                    // The finish action runs while a copy of the collection is enumerated, so it
+                    // may add or remove tasks in that same collection.
                     SafeRunAction(item.finishAction);
                     toRemove.Add(item);
                     logger?.LogInfo($"ScheduleManager triggered finish action timer task {item.id}");
@@ -315,7 +315,9 @@ namespace ModHelper
                 var timerToRemove = ProcessTimersList(timerTasks.Values, dtInSec);
                 foreach (var element in timerToRemove)
                 {
-                    timerTasks.Remove(element.id);
+                    TimerTaskData current;
+                    if (timerTasks.TryGetValue(element.id, out current) && current == element)
+                        timerTasks.Remove(element.id);
                     logger?.LogInfo($"ScheduleManager OnUpdate finished timer task {element}");
                 }
 
@@ -391,24 +393,24 @@ namespace ModHelper
 
         public void FinishAllImmediatly()
         {
-            // If a finish action adds or removes a task, the enumeration throws before
+            // Copies are enumerated, so a finish action may add or remove a task before
             // RemoveAllTasks runs.
-            foreach (var item in timerTasks.Values)
+            foreach (var item in new List<TimerTaskData>(timerTasks.Values))
             {
                 SafeRunAction(item.finishAction);
             }
 
-            foreach (var item in periodicTasks.Values)
+            foreach (var item in new List<PeriodicTaskData>(periodicTasks.Values))
             {
                 SafeRunAction(item.finishAction);
             }
 
-            foreach (var item in timerTasksNoId)
+            foreach (var item in new List<TimerTaskData>(timerTasksNoId))
             {
                 SafeRunAction(item.finishAction);
             }
 
-            foreach (var item in periodicTasksNoId)
+            foreach (var item in new List<PeriodicTaskData>(periodicTasksNoId))
             {
                 SafeRunAction(item.finishAction);
             }
