@@ -198,7 +198,10 @@ namespace StreamerConfigUtility.Models
 
         public IGameConfig DeepClone()
         {
-            return new GameConfig(configs.DeepClone());
+            lock (configs)
+            {
+                return new GameConfig(configs.DeepClone());
+            }
         }
 
         public void RemoveCategory(string categoryID)
