@@ -29,8 +29,8 @@ namespace ModHelper
 		}
 
 		/// <summary>
-		/// Int and sbyte enums are parsed by number and must be defined values; other underlying
-		/// types are matched by name, ignoring case.
+		/// Int and sbyte enums are parsed by number and must be defined values; int enums and
+		/// other underlying types are also matched by name, ignoring case.
 		/// </summary>
 		public bool TryParseEnum<TEnum>(string arg, out TEnum result, TEnum defaultValue = default)
 		{
@@ -41,16 +41,20 @@ namespace ModHelper
 				if (enumUnderType == typeof(Int32))
 				{
 					int test;
-					// "7" succeeds only if 7 is a declared member; names such as "Red" fail on
-					// this path.
+					// "7" succeeds only if 7 is a declared member; names such as "Red" are
+					// matched next, ignoring case.
 					if (Int32.TryParse(arg, out test) && Enum.IsDefined(type, test)) {
 						result = (TEnum)Enum.ToObject(type, test);
 						return true;
 					}
-					else 
+					foreach (TEnum i in Enum.GetValues(type))
 					{
-						logger?.LogWarning($"TryParseEnum can't parse int from {arg} for enum {type.Name}");
+						if (Enum.GetName(type, i).Equals(arg, StringComparison.OrdinalIgnoreCase)) {
+							result = i;
+							return true;
+						}
 					}
+					logger?.LogWarning($"TryParseEnum can't parse int from {arg} for enum {type.Name}");
 				}
 				else if(enumUnderType == typeof(SByte))
 				{
