@@ -265,8 +265,9 @@ namespace ModHelper
         {
             List<PeriodicTaskData> toRemove = new List<PeriodicTaskData>();
 
-            foreach (var item in list)
+            foreach (var item in new List<PeriodicTaskData>(list))
             {
+                if (!list.Contains(item)) continue;
                 item.periodCalculatedInSec -= dtInSec;
 
                 // At most one trigger per call: a dt longer than several periods still fires only
@@ -324,7 +325,9 @@ namespace ModHelper
                 var periodicToRemove = ProcessPeriodicList(periodicTasks.Values, dtInSec);
                 foreach (var element in periodicToRemove)
                 {
-                    periodicTasks.Remove(element.id);
+                    PeriodicTaskData current;
+                    if (periodicTasks.TryGetValue(element.id, out current) && current == element)
+                        periodicTasks.Remove(element.id);
                     logger?.LogInfo($"ScheduleManager OnUpdate finished periodic task {element}");
                 }
 
