@@ -335,7 +335,10 @@ namespace ModUnityTools
 
 				foreach (PeriodicTaskData id in finishedPeriodicTaskIds)
 				{
-					this.periodicTasks.Remove(id.id);
+					if (this.periodicTasks.ContainsKey(id.id) && this.periodicTasks[id.id] == id)
+					{
+						this.periodicTasks.Remove(id.id);
+					}
 					logger?.Log($"ScheduleManager OnUpdate finished periodic task {id}");
 				}
 
