@@ -145,14 +145,16 @@ namespace ModHelper
                     var fieldInfo = GetNextFieldName(s, i);
                     string field = fieldInfo.valueString;
 
-                    // A blank name, such as the empty slot after a trailing comma, is skipped by
-                    // reading past one value as a string.
+                    // A blank name, such as the empty slot after a trailing comma, is skipped;
+                    // a value that follows it after a colon is read past as a string.
                     if (string.IsNullOrWhiteSpace(field?.Trim()))
                     {
                         VerboseDebugLog($"{logMsgBase} IsNullOrWhiteSpace field {field}, class type {resultType.Name}");
-                        // Reading from the old i, not from fieldInfo.valueInt, so the skip always
-                        // starts at the position where the blank name began.
-                        i = GetNextValue(typeof(string), s, i).valueInt;
+                        i = fieldInfo.valueInt;
+                        if (i < s.Length && s[i] == nameValueSeparator)
+                        {
+                            i = GetNextValue(typeof(string), s, i).valueInt;
+                        }
                         continue;
                     }
 
@@ -310,7 +312,8 @@ namespace ModHelper
 
             var keyType = genericArgs[0];
             var valueType = genericArgs[1];
-            do
+            index = SkipIgnoredChars(s, index, true, true);
+            while (index < s.Length && s[index] != endClass && s[index] != endArray)
             {
                 var key = GetNextValue(keyType, s, index, false);
                 index = key.valueInt;
@@ -327,7 +330,7 @@ namespace ModHelper
                 VerboseDebugLog($"{logMsgBase} dict add key {key.valueObj}");
                 index = SkipIgnoredChars(s, index, true, true);
 
-            } while (index < s.Length && s[index] != endClass && s[index] != endArray);
+            }
 
             // + 1 steps past the closing '}' or ']'.
             return new ContainerObjAndInt { valueObj = dict, valueInt = index + 1 };
@@ -451,13 +454,22 @@ namespace ModHelper
                 {
                     object value;
                     var typeCode = Type.GetTypeCode(valueType);
-                    // All numeric types from SByte through Decimal pass through double with the
-                    // invariant culture, and Convert.ChangeType then rounds the value. For
-                    // example, "2.6" read as int becomes 3 and "1e3" becomes 1000. An overflowing
-                    // value throws and falls into the default-value catch.
+                    // All numeric types from SByte through Decimal are read with the invariant
+                    // culture, 64-bit and decimal ones as decimal and the rest through double, and
+                    // Convert.ChangeType then rounds the value. For example, "2.6" read as int
+                    // becomes 3 and "1e3" becomes 1000. An overflowing value throws and falls into
+                    // the default-value catch.
                     if (typeCode >= TypeCode.SByte && typeCode <= TypeCode.Decimal)
                     {
-                        if (double.TryParse(parsedValue.valueString,
+                        if ((typeCode == TypeCode.Int64 || typeCode == TypeCode.UInt64 || typeCode == TypeCode.Decimal) &&
+                            decimal.TryParse(parsedValue.valueString,
+                            System.Globalization.NumberStyles.Any,
+                            System.Globalization.CultureInfo.InvariantCulture,
+                            out var decimalValue))
+                        {
+                            value = Convert.ChangeType(decimalValue, valueType);
+                        }
+                        else if (double.TryParse(parsedValue.valueString,
                             System.Globalization.NumberStyles.Any,
                             System.Globalization.CultureInfo.InvariantCulture,
                             out var doubleValue))
@@ -644,7 +656,8 @@ namespace ModHelper
             }
             index++;
 
-            do
+            index = SkipSpaceChars(s, index, true, true);
+            while (index < s.Length && s[index] != endArray && s[index] != endClass)
             {
                 var nextValue = GetNextValue(itemType, s, index);
                 // Missed items, such as the empty slot after a trailing comma in "[1,2,]", are not
@@ -657,7 +670,7 @@ namespace ModHelper
 
                 index = SkipSpaceChars(s, index, true, true);
 
-            } while (index < s.Length && s[index] != endArray && s[index] != endClass);
+            }
 
             // + 1 steps past the closing ']'.
             return new ContainerObjAndInt { valueObj = list, valueInt = index + 1 };
