@@ -205,10 +205,15 @@ namespace ModHelper
                         case TypeCode.Byte:
                         case TypeCode.SByte:
                             double doubleParse;
-                            // All numbers go through double, so Int64 values beyond 2^53 lose
-                            // precision. Out-of-range values, such as 300 for a Byte, throw in
-                            // ChangeType and fall back to the default.
-                            if (Double.TryParse(container.valueString, NumberStyles.Any, CultureInfo.InvariantCulture, out doubleParse)) {
+                            decimal decimalParse;
+                            // Int64, UInt64 and Decimal values are read as decimal, so they keep
+                            // every digit; other numbers go through double. Out-of-range values,
+                            // such as 300 for a Byte, throw in ChangeType and fall back to the
+                            // default.
+                            if ((valueType == typeof(long) || valueType == typeof(ulong) || valueType == typeof(decimal)) &&
+                                Decimal.TryParse(container.valueString, NumberStyles.Any, CultureInfo.InvariantCulture, out decimalParse)) {
+                                value = Convert.ChangeType(decimalParse, valueType);
+                            } else if (Double.TryParse(container.valueString, NumberStyles.Any, CultureInfo.InvariantCulture, out doubleParse)) {
                                 value = Convert.ChangeType(doubleParse, valueType);
                             } else {
                                 value = Activator.CreateInstance(valueType);
