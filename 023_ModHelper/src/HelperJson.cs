@@ -239,6 +239,11 @@ namespace ModHelper
                 var container = ParseNextStringValue(s, indexAfterSkip, isSkipSep: isSkipSep);
                 return new ContainerObjAndInt() {valueObj = container.valueString, valueInt = container.valueInt};
             }
+            // A bare null token, with no bracket before it, gives null for an object or collection.
+            if (indexAfterSkip < s.Length && string.CompareOrdinal(s, indexAfterSkip, "null", 0, 4) == 0 &&
+                s.IndexOfAny(new[] {startClass, startArray}, index, indexAfterSkip - index) < 0) {
+                return new ContainerObjAndInt() {valueObj = null, valueInt = ParseNextStringValue(s, indexAfterSkip, isSkipSep: isSkipSep).valueInt};
+            }
             // Any other type is parsed as a nested object, list, or dictionary.
             var container2 = GetFromString(valueType, s, indexAfterSkip);
             return new ContainerObjAndInt() {valueObj = container2.valueObj, valueInt = container2.valueInt};
