@@ -202,7 +202,7 @@ namespace ModHelper
 
             // IsPrimitive covers bool and char, which fall to the default branch and go through
             // Convert.ChangeType on the raw text.
-            if (valueType.IsPrimitive)
+            if (valueType.IsPrimitive || valueType == typeof(decimal))
             {
                 var containerStringAndInt = ParseNextStringValue(s, nextStringStartingIndex, isSkipSep);
                 try
@@ -319,6 +319,56 @@ namespace ModHelper
                 }
 
                 return i;
+            }
+
+            return s.Length;
+        }
+
+        /// <summary>
+        /// Skips a nested object or array value that starts after any ignored characters and
+        /// colons, and returns the index past its trailing separators, or -1 when none starts there.
+        /// </summary>
+        private int SkipNestedValue(string s, int index)
+        {
+            var i = index;
+            while (i < s.Length && (s[i] == nameValueSeparator || (ignoreChars.Contains(s[i]) && s[i] != startClass && s[i] != startArray)))
+            {
+                i++;
+            }
+
+            if (i >= s.Length || (s[i] != startClass && s[i] != startArray))
+            {
+                return -1;
+            }
+
+            var depth = 0;
+            var isInString = false;
+            for (; i < s.Length; i++)
+            {
+                var c = s[i];
+                if (isInString)
+                {
+                    if (c == special)
+                    {
+                        i++;
+                    }
+                    else if (c == startString)
+                    {
+                        isInString = false;
+                    }
+                }
+                else if (c == startString)
+                {
+                    isInString = true;
+                }
+                else if (c == startClass || c == startArray)
+                {
+                    depth++;
+                }
+                else if ((c == endClass || c == endArray) && --depth == 0)
+                {
+                    return SkipIgnoredChars(s, i + 1, true, true);
+                }
             }
 
             return s.Length;
@@ -449,7 +499,8 @@ namespace ModHelper
             var itemKeyType = typeGenerics[0];
             var itemValueType = typeGenerics[1];
 
-            do
+            index = SkipIgnoredChars(s, index, true, true);
+            while (index < s.Length && s[index] != endClass && s[index] != endArray)
             {
                 var containerObjAndInt0 = GetNextValue(itemKeyType, s, index, false);
                 index = containerObjAndInt0.valueInt;
@@ -462,7 +513,7 @@ namespace ModHelper
                 resultDict.Add(containerObjAndInt0.valueObj, containerObjAndInt1.valueObj);
                 DebugLog($"debug {logMsgBase} dict add key {containerObjAndInt0.valueObj}");
                 index = SkipIgnoredChars(s, index, true, true);
-            } while (index < s.Length && s[index] != endClass && s[index] != endArray);
+            }
 
             return new ContainerObjAndInt()
             {
@@ -581,13 +632,14 @@ namespace ModHelper
                         }
                     }
 
-                    // An unknown field's value is skipped as a string token; a nested object or
-                    // array value there is not skipped as a unit.
+                    // An unknown field's value is skipped as a string token, or as a unit when it
+                    // is a nested object or array.
                     if (fieldInfo == null)
                     {
                         logger?.Log(
                             $"{logMsgBaseError} can't find field {fieldName} for type {resultType.Name}. Try to skip.");
-                        itt = GetNextValue(typeof(string), s, itt, true).valueInt;
+                        var skipped = SkipNestedValue(s, itt);
+                        itt = skipped >= 0 ? skipped : GetNextValue(typeof(string), s, itt, true).valueInt;
                         continue;
                     }
 
