@@ -284,6 +284,17 @@ namespace ModHelper
                 };
             }
 
+            // A bare null token, with no bracket before it, gives null for an object or collection.
+            if (nextStringStartingIndex < s.Length && string.CompareOrdinal(s, nextStringStartingIndex, "null", 0, 4) == 0 &&
+                s.IndexOfAny(new[] { startClass, startArray }, index, nextStringStartingIndex - index) < 0)
+            {
+                return new ContainerObjAndInt()
+                {
+                    valueObj = null,
+                    valueInt = ParseNextStringValue(s, nextStringStartingIndex, isSkipSep).valueInt
+                };
+            }
+
             var parseValue = GetFromString(valueType, s, nextStringStartingIndex);
             return new ContainerObjAndInt()
             {
