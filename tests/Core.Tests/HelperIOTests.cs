@@ -48,6 +48,21 @@ namespace Core.Tests
             Assert.Equal(new[] { "a.dll", Path.Combine("sub", "b.dll") }, files);
         }
 
+        [Fact]
+        public void CopyDir_IgnoredFolder_SkipsItsSubfolders()
+        {
+            var src = Files.NewDir();
+            var dest = Path.Combine(Files.NewDir(), "dest");
+            Files.Put(src, "Data/a.esp", "A");
+            Files.Put(src, "Data/Source/b.psc", "B");
+            Files.Put(src, "Data/Source/Scripts/c.psc", "C");
+
+            HelperUpdater.CopyDir(src, dest, isIgnoreDir: name => name == "Source");
+
+            Assert.True(File.Exists(Path.Combine(dest, "Data", "a.esp")));
+            Assert.False(Directory.Exists(Path.Combine(dest, "Data", "Source")));
+        }
+
         static readonly byte[] Body = Enumerable.Range(0, 200000).Select(i => (byte)i).ToArray();
 
         [Fact]
