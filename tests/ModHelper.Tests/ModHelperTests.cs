@@ -181,6 +181,26 @@ namespace ModHelper.Tests
         }
 
         [Fact]
+        public void SchedulerFinishActionStartsNextTimer()
+        {
+            var log = new List<string>();
+            var manager = new ScheduleManager();
+            manager.NewTimerTask(new TimerTaskData
+            {
+                id = "first", durationInSec = 0.5f, finishAction = () =>
+                {
+                    log.Add("first");
+                    manager.NewTimerTask(new TimerTaskData { id = "second", durationInSec = 0.5f, finishAction = () => log.Add("second") });
+                },
+            });
+
+            manager.OnUpdate(0.5f);
+            manager.OnUpdate(0.5f);
+            manager.OnUpdate(0.5f);
+            Assert.Equal(new[] { "first", "second" }, log);
+        }
+
+        [Fact]
         public void LoggersWriteWhereTheySay()
         {
             var dir = TempDir();
