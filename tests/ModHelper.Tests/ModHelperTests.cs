@@ -262,6 +262,23 @@ namespace ModHelper.Tests
             public string room = "none";
         }
 
+        public class RoomsSettings
+        {
+            public List<int> ports;
+            public string room = "none";
+        }
+
+        [Fact]
+        public void SettingsListBeforeRoom_KeepsRoom()
+        {
+            var dir = TempDir();
+            SettingsUtils.BaseFolder = dir;
+            File.WriteAllText(Path.Combine(dir, "settings.txt"), "{\"ports\": [13716, 13717], \"room\": \"garvivik_test\"}");
+            var settings = SettingsUtils.LoadSettings<RoomsSettings>(null);
+            Assert.Equal(new[] { 13716, 13717 }, settings.ports);
+            Assert.Equal("garvivik_test", settings.room);
+        }
+
         [Fact]
         public void SettingsGroupsRandomAndDict()
         {
