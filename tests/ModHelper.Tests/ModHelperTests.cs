@@ -280,6 +280,14 @@ namespace ModHelper.Tests
         }
 
         [Fact]
+        public void TranslationsAfterNullEntryAreRead()
+        {
+            ITranslation langs = new TranslationManager(null);
+            langs.InitFromString("{\"hi\": null, \"bye\": {\"en\": \"Bye\"}}");
+            Assert.Equal("Bye", langs.GetTrans("bye", "en"));
+        }
+
+        [Fact]
         public void SettingsGroupsRandomAndDict()
         {
             var dir = TempDir();
