@@ -398,7 +398,9 @@ namespace ModHelperUnity.TypedNotify
         /// </summary>
         public virtual void StopCurrentNotify()
         {
-            // The message is not dequeued here and stays at the head of the queue.
+            // The stopped message is removed from the queue head so it is not replayed.
+            if (CurrentMessage != null && messages.Count > 0 && messages.Peek() == CurrentMessage)
+                messages.Dequeue();
             CurrentMessage = null;
             isShowAnimationStageFinished = true;
             isShowMessageStageFinished = true;
