@@ -320,11 +320,15 @@ namespace plugin_command_manager.NotifyManager
         }
 
         /// <summary>
-        /// Marks all stages finished without setting isMessageProcessed, so Update does not
-        /// dequeue; the next Update picks up the queue head afresh.
+        /// Marks all stages finished without setting isMessageProcessed and removes the stopped
+        /// message from the queue head, so the next Update picks up the following one.
         /// </summary>
         public void StopCurrentNotify()
         {
+            if (CurrentMessage != null && messages.TryPeek(out TypedNotifyMessage head) && head == CurrentMessage)
+            {
+                messages.TryDequeue(out TypedNotifyMessage _);
+            }
             CurrentMessage = null;
             isShowAnimationStageFinished = true;
             isShowMessageStageFinished = true;
@@ -393,7 +397,11 @@ namespace plugin_command_manager.NotifyManager
 
                 if (IsMessageProcessed())
                 {
-                    messages.TryDequeue(out TypedNotifyMessage _);
+                    // Only when it is still the head: a cleared queue may hold new messages.
+                    if (messages.TryPeek(out TypedNotifyMessage head) && head == CurrentMessage)
+                    {
+                        messages.TryDequeue(out TypedNotifyMessage _);
+                    }
                     CurrentMessage = null;
                     isMessageProcessed = false;
                 }
@@ -510,7 +518,10 @@ namespace plugin_command_manager.NotifyManager
                 return;
             }
 
-            ClearMessageTextures();
+            if (disposing)
+            {
+                ClearMessageTextures();
+            }
             messageTextures = null;
 
             isDisposed = true;
