@@ -63,10 +63,8 @@ namespace ModHelperTextGUI {
 
         protected virtual Vector3 GetDefaultInitLocalPosition() {
             Vector3 parentSize = GetParentSize();
-            // The root's position before Init moves it, which is zero on the first call. A second
-            // Init adds the height and offset on top of the previous result, so the label climbs
-            // with each call.
-            Vector3 rootPos = root.transform.localPosition;
+            // Starts from the parent's origin, so repeated Init calls give the same position.
+            Vector3 rootPos = Vector3.zero;
             rootPos.y += parentSize.y;
             return rootPos + textOffset;
         }
