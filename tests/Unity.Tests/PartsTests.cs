@@ -101,6 +101,25 @@ namespace Unity.Tests
             Assert.Equal(300f, width);
         }
 
+        [Theory]
+        [InlineData("TypedNotify")]
+        [InlineData("UtilityGUI")]
+        public void AClearedNotifyQueueStillShowsTheNoticeQueuedAfterIt(string generation)
+        {
+            Player.LoadScene("Notify");
+            var add = Notify(generation, NotifyFolder());
+            var go = GameObject.Find("notify");
+            Action clear = generation == "TypedNotify"
+                ? (Action)go.GetComponent<ModHelperUnity.TypedNotify.TypedNotifyBase>().ClearNotifyQueue
+                : go.GetComponent<ModHelperUnity.TypedNotifyBase>().ClearNotifyQueue;
+            add("first", "default");
+            Player.RunFrames(10);
+            clear();
+            add("second", "default");
+
+            Assert.Equal(new[] { "first", null, "second", null }, Shown(100, out _, out _).Select(s => s.text));
+        }
+
         [Fact]
         public void NotificationQueuedBeforeInitIsDroppedAndAnUnknownTypeTakesTheFirstSettings()
         {
