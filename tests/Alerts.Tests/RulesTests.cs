@@ -54,6 +54,23 @@ namespace Alerts.Tests
         }
 
         [Fact]
+        public void BreakQueueWithAppendOfThePlayingIdPlaysTheNewAlert()
+        {
+            var alerts = Window.Layout("breakappend");
+            using (var client = new Client())
+            {
+                var run = Window.Run(alerts, "--frames", "420");
+                client.WaitForPluginConfigsRequest();
+                client.Send("alert_data", Image("a", "q1", 5000, Picture(alerts, 1)));
+                Thread.Sleep(500);
+                client.Send("alert_data", Image("a", "q1", 1000, Picture(alerts, 2), breakQueue: true, append: true));
+                var output = run.Result;
+
+                Assert.InRange(Window.Showing(output, "q1_image: image 2x2").Value, 0.8f, 1.2f);
+            }
+        }
+
+        [Fact]
         public void PauseHidesAndHoldsAlertsAndCommandsResumeGoesOnCancelEndsThem()
         {
             var alerts = Window.Layout("pause");
