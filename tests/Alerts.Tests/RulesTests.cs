@@ -71,6 +71,22 @@ namespace Alerts.Tests
         }
 
         [Fact]
+        public void CommandsAfterAGroupWithADelayWaitForTheWholeGroup()
+        {
+            var alerts = Window.Layout("group");
+            using (var client = new Client())
+            {
+                var run = Window.Run(alerts, "--frames", "420");
+                client.WaitForPluginConfigsRequest();
+                client.Commands("gift", "random_group_with_weight group 1 echo(first); delay(1); echo(late); group_end random_group_with_weight_end echo(after);");
+                var output = run.Result;
+
+                Assert.Contains("echo command: late", output);
+                Assert.True(output.IndexOf("echo command: after") > output.IndexOf("echo command: late"));
+            }
+        }
+
+        [Fact]
         public void PauseHidesAndHoldsAlertsAndCommandsResumeGoesOnCancelEndsThem()
         {
             var alerts = Window.Layout("pause");
