@@ -116,9 +116,9 @@ namespace InteractiveGTA5
                 _ped = World.CreatePed(model, _pos, _heading + additionalHeading);
             }
 
-            // The retry may still fail, so null is checked here and the model released before
-            // returning.
-            if (_ped == null)
+            // The retry may still fail, so a null or zero-handle ped is rejected here and the model
+            // released before returning.
+            if (!Tools.IsValidSpawnedEntity(_ped))
             {
                 model.MarkAsNoLongerNeeded();
                 Tools.LogError("error ped limit, can't spawn");
@@ -180,7 +180,7 @@ namespace InteractiveGTA5
             }
 
             // Unlike SpawnPedForward, this path returns without releasing the model.
-            if (veh == null)
+            if (!Tools.IsValidSpawnedEntity(veh))
             {
                 Tools.LogError("error, can't spawn ped");
                 return null;
