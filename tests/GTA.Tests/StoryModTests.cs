@@ -295,6 +295,16 @@ namespace GTA.Tests
         }
 
         [Fact]
+        public void PedsVanish_GivesThePopulationBackWhenItEnds()
+        {
+            game.Run("peds_vanish 1");
+            game.Until(() => !game.IsActive("peds_vanish"), 3);
+            game.Frames(0.1);
+            Assert.Equal(3, (int)Function.Calls.FindLast(c => c.hash == Hash.SET_PED_POPULATION_BUDGET).args[0].Value);
+            Assert.Equal(3, (int)Function.Calls.FindLast(c => c.hash == Hash.SET_VEHICLE_POPULATION_BUDGET).args[0].Value);
+        }
+
+        [Fact]
         public void SpawnedVehicles_KeepTwentyWithThePlayersOwn()
         {
             game.Run("give_vehicle");
