@@ -305,6 +305,22 @@ namespace GTA.Tests
         }
 
         [Fact]
+        public void VehicleInvisible_ShowsTheCarTakenDuringTheEffectWhenItEnds()
+        {
+            var first = World.CreateVehicle(VehicleHash.Adder, Player.Position + new GTA.Math.Vector3(0, 5, 0));
+            Player.SetIntoVehicle(first, VehicleSeat.Driver);
+            game.Run("vehicle_invisible 1");
+            game.Frames(0.1);
+            var second = World.CreateVehicle(VehicleHash.Adder, Player.Position + new GTA.Math.Vector3(0, 5, 0));
+            Player.SetIntoVehicle(second, VehicleSeat.Driver);
+            game.Until(() => second.Opacity == 17, 1);
+            game.Until(() => !game.IsActive("vehicle_invisible"), 3);
+            Assert.Equal(255, first.Opacity);
+            Assert.Equal(255, second.Opacity);
+            Player.CurrentVehicle = null;
+        }
+
+        [Fact]
         public void SpawnedVehicles_KeepTwentyWithThePlayersOwn()
         {
             game.Run("give_vehicle");
