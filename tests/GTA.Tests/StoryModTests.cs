@@ -321,6 +321,15 @@ namespace GTA.Tests
         }
 
         [Fact]
+        public void Drugs_GivesTheWalkBackWhenItEnds()
+        {
+            game.Run("drugs 1");
+            game.Until(() => !game.IsActive("drugs"), 3);
+            var set = Function.Calls.FindLastIndex(c => c.hash == Hash.SET_PED_MOVEMENT_CLIPSET);
+            Assert.Contains(Function.Calls.Skip(set), c => c.hash == Hash.RESET_PED_MOVEMENT_CLIPSET);
+        }
+
+        [Fact]
         public void SpawnedVehicles_KeepTwentyWithThePlayersOwn()
         {
             game.Run("give_vehicle");
