@@ -190,6 +190,17 @@ namespace GTAChallenge.Tests
         }
 
         [Fact]
+        public void RandomVehicle_FromAPresetListSpawnsOneOfThatList()
+        {
+            var mod = game.host.Scripts.Single();
+            var console = (ModHelper.UtilityConsole)mod.GetType().GetField("console").GetValue(mod);
+            console.RunCommand("spawn_random_veh all_boats", new EventsDataParser().ParseEvent("UserName=rupert&EventID=x&Lang=en"));
+            game.Until(() => World.GetAllVehicles().Any(v => v.Model.IsBoat));
+            foreach (var boat in World.GetAllVehicles().Where(v => v.Model.IsBoat))
+                boat.Delete();
+        }
+
+        [Fact]
         public void SpawnedVehicles_PushOnTheirFirstCollisionAndGoAfterTheirLifetime()
         {
             game.Event("trent", "spawn_forklift");
