@@ -25,9 +25,9 @@ namespace InteractiveGameClientWPF.Feature
         /// <summary>
         /// Volume starts at 50.
         /// </summary>
-        public static readonly DependencyProperty VolumeProperty = DependencyProperty.Register("VolumeProperty", typeof(double), typeof(ParametersViewModelUGC), new PropertyMetadata(50.0, new PropertyChangedCallback(OnPropertyChanged)));
+        public static readonly DependencyProperty VolumeProperty = DependencyProperty.Register("Volume", typeof(double), typeof(ParametersViewModelUGC), new PropertyMetadata(50.0, new PropertyChangedCallback(OnPropertyChanged)));
         public static readonly DependencyProperty SelectedDisplayProperty = DependencyProperty.Register("SelectedDisplay", typeof(string), typeof(ParametersViewModelUGC), new PropertyMetadata(GetSelectedDisplayFromParameter(0), new PropertyChangedCallback(OnPropertyChanged)));
-        public static readonly DependencyProperty IsEnabledAlertAnimationProperty = DependencyProperty.Register("IsEnabledAlertAnimationProperty", typeof(bool), typeof(ParametersViewModelUGC), new PropertyMetadata(true, new PropertyChangedCallback(OnPropertyChanged)));
+        public static readonly DependencyProperty IsEnabledAlertAnimationProperty = DependencyProperty.Register("IsEnabledAlertAnimation", typeof(bool), typeof(ParametersViewModelUGC), new PropertyMetadata(true, new PropertyChangedCallback(OnPropertyChanged)));
         public static readonly DependencyProperty IsEnabledAppStopAlertsHotkeyProperty = DependencyProperty.Register("IsEnabledAppStopAlertsHotkey", typeof(bool), typeof(ParametersViewModelUGC), new PropertyMetadata(true, new PropertyChangedCallback(OnPropertyChanged)));
         public static readonly DependencyProperty IsEventAlertsDisabledProperty = DependencyProperty.Register("IsEventAlertsDisabled", typeof(bool), typeof(ParametersViewModelUGC), new PropertyMetadata(false, new PropertyChangedCallback(OnPropertyChanged)));
         public static readonly DependencyProperty IsCaptureWindowDisabledProperty = DependencyProperty.Register("IsCaptureWindowDisabled", typeof(bool), typeof(ParametersViewModelUGC), new PropertyMetadata(false, new PropertyChangedCallback(OnPropertyChanged)));
