@@ -1,6 +1,9 @@
 using System.IO;
 using System.IO.MemoryMappedFiles;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using EventsIO;
 using HelperIO;
 using InteractiveGameClientWPF.Feature;
@@ -48,6 +51,54 @@ namespace Client.Tests
             }
             // Disconnecting from the game, so the next session starts a new file.
             sender.StopSender();
+        }
+
+        [Fact]
+        public void NetSender_StringLengthCountsTheBytesOfANonLatinName()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 37001);
+            listener.Start();
+            try
+            {
+                ClientApp.Models[GameNames.witcher3] = new GameSettingsModelWitcher3(GameNames.witcher3) { EventSender = new InteractiveGameClientWPF.Feature.WitcherSender.NetSender() };
+                var thread = new Thread(() => Trigger(GameNames.witcher3, "Дэйв", "spawn_wolves"));
+                thread.Start();
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    var stream = client.GetStream();
+                    stream.ReadTimeout = 10000;
+                    byte[] Frame()
+                    {
+                        var head = new byte[4];
+                        for (int n = 0; n < 4;) n += stream.Read(head, n, 4 - n);
+                        var rest = new byte[(head[2] << 8 | head[3]) - 4];
+                        for (int n = 0; n < rest.Length;) n += stream.Read(rest, n, rest.Length - n);
+                        return rest;
+                    }
+                    Frame();
+                    // The record: "Remote", two Int32 records, the event line, then the tail.
+                    byte[] record = Frame();
+                    int pos = 0;
+                    string ReadString()
+                    {
+                        Assert.Equal(new byte[] { 0xAC, 0x08, 0x81, 0x16 }, new[] { record[pos], record[pos + 1], record[pos + 2], record[pos + 3] });
+                        int length = record[pos + 4] << 8 | record[pos + 5];
+                        pos += 6 + length;
+                        return Encoding.UTF8.GetString(record, pos - length, length);
+                    }
+                    Assert.Equal("Remote", ReadString());
+                    pos += 12;
+                    string line = ReadString();
+                    Assert.Contains("Дэйв", line);
+                    Assert.Contains("spawn_wolves", line);
+                    Assert.Equal(record.Length - 2, pos);
+                }
+                thread.Join(10000);
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
     }
 }
