@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.IO.MemoryMappedFiles;
 using System.Net;
 using System.Net.Sockets;
@@ -7,6 +10,7 @@ using System.Threading;
 using EventsIO;
 using HelperIO;
 using InteractiveGameClientWPF.Feature;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Client.Tests
@@ -99,6 +103,28 @@ namespace Client.Tests
             {
                 listener.Stop();
             }
+        }
+
+        [Fact]
+        public void Update_WhenTheReleaseDoesNotDownload_DoesNotStartTheUpdater()
+        {
+            string url = ClientApp.Backend.Url + "/files/";
+            ClientApp.Backend.Files["update_settings.json"] = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { appUrl = url + "missing_release.zip", appVersionUrl = url + "versions.json", modsVersionsUrl = url + "mod_versions.json" }));
+            ClientApp.Backend.Files["mod_versions.json"] = Encoding.UTF8.GetBytes("{}");
+            ClientApp.Backend.Files["versions.json"] = Encoding.UTF8.GetBytes("{}");
+            var model = new UpdateModel(null, null, null, ClientApp.Models);
+            // The check lists the files of this folder in data/versions.json.
+            model.NeedUpdate().Wait();
+            // The release holds another client exe, but its zip is not there.
+            var current = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(Path.Combine(HelperUpdater.AppRootFolder, "data", "versions.json")));
+            current[current.Keys.Single(k => string.Equals(Path.GetFileName(k), HelperUpdater.ClientFileName, StringComparison.OrdinalIgnoreCase))] = "0123456789abcdef";
+            ClientApp.Backend.Files["versions.json"] = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(current));
+            Assert.True(model.NeedUpdate().Result);
+
+            // UpdateApp, which starts the updater and closes the window, reaches WPF: Mono can't
+            // compile it, so reaching it throws here.
+            model.InstallUpdate().Wait();
+            Assert.Empty(ClientApp.Get<Dictionary<string, string>>(model, "processUpdateData"));
         }
     }
 }
