@@ -207,9 +207,8 @@ namespace InteractiveGameClientWPF.Feature.Popup.TikTokBrowser
         (TikTokMessage msg, TikTokConfigModel config, IGameInfo gameInfo)
         {
             var randomTriggers = await config.GetRandomEventsTriggersCopyAsync();
-            // This query is lazy: NeedTrigger and UpdateCooldown run each time it is enumerated,
-            // so Any() below and the caller's AddRange both evaluate it, which can update
-            // cooldowns twice.
+            // This query is materialized once, so NeedTrigger and UpdateCooldown run a single
+            // time for both Any() below and the caller's AddRange.
             var randomEventIDs = randomTriggers
                 .Where(
                     trigger =>
@@ -228,7 +227,8 @@ namespace InteractiveGameClientWPF.Feature.Popup.TikTokBrowser
                         }
                     })
                 .Select(trigger => trigger.GetTriggeredEventId(gameInfo))
-                .Where(id => id != null);
+                .Where(id => id != null)
+                .ToList();
             if (!randomEventIDs.Any()) EventsLimitedLogInfo(
                 $"TikTokBrowserController->GetRandomEventIDs warning: found 0 events for random triggers count {randomTriggers.Count}");
             return randomEventIDs;
