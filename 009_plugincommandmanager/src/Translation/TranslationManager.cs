@@ -90,6 +90,13 @@ namespace plugin_command_manager.Translation
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
             var trans = new Dictionary<string, string>();
+            // A null or any other non-object token is consumed whole and yields an empty Text.
+            if (reader.TokenType != JsonToken.StartObject)
+            {
+                reader.Skip();
+                return new Text(trans);
+            }
+
             while (reader.Read())
             {
                 if (reader.TokenType != JsonToken.PropertyName)
