@@ -1,15 +1,20 @@
 using System;
+using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using HelperIO;
 using InteractiveGameClientWPF.Service;
+using InteractiveGameClientWPF.Service.ModPacks;
 using Xunit;
 
 namespace Client.Tests
 {
     /// <summary>
-    /// The external events socket as an outside app uses it.
+    /// The external events socket as an outside app uses it, and a mod pack unpacked as a game's
+    /// page does it, in this test's folder as the app folder.
     /// </summary>
     public class MendsServiceTests
     {
@@ -47,6 +52,29 @@ namespace Client.Tests
                 room.Cancel();
             }
             Assert.Equal("last", received);
+        }
+
+        [Fact]
+        public void ModPacks_UnpacksFilesInFoldersTheArchiveHasNoEntriesFor()
+        {
+            string mods = Directory.CreateDirectory(HelperUpdater.GetAppPath(HelperUpdater.NameModFolder)).FullName;
+            string packFile = Path.Combine(mods, ModPacksService.HYTALE_PACK_FILE_NAME);
+            // Files only, as ZipFile.CreateFromDirectory writes a folder of files.
+            using (var archive = ZipFile.Open(packFile, ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(archive.CreateEntry("mods/events.jar").Open()))
+                writer.Write("mod");
+            string unpacked = HelperUpdater.GetAppPath(HelperUpdater.NameModPacksFolder, ModPacksService.HYTALE_PACK_NAME);
+            try
+            {
+                Assert.True(new ModPacksService().UnpackModPackSafe(ModPacksService.HYTALE_PACK_FILE_NAME).Result);
+                Assert.Equal("mod", File.ReadAllText(Path.Combine(unpacked, "mods", "events.jar")));
+            }
+            finally
+            {
+                File.Delete(packFile);
+                if (Directory.Exists(unpacked))
+                    Directory.Delete(unpacked, true);
+            }
         }
     }
 }
