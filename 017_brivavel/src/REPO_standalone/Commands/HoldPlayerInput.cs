@@ -62,7 +62,7 @@ internal class HoldPlayerInput : IRepoStandaloneCommand, IForceEnd
 	{
 		// Keys stay in the dictionary after their timers end, so every key used so far is asked to
 		// finish.
-		foreach(var key in isActive.Keys)
+		foreach(var key in isActive.Keys.ToList())
 		{
 			inst.scheduleManager.FinishImmediatlyTimerTask(GetTimerKey(key));
 		}
