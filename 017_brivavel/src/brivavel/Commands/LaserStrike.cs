@@ -35,6 +35,7 @@ namespace brivavel.Commands
 
         public bool ExecuteHostAction(IEnumerable<string> args, PlayerInfo targetPlayer)
         {
+            targetPlayer = targetPlayer ?? GameUtils.GetCurrentPlayer();
             var reader = ArgsReaderFactory.NewReader(args);
             // Negative ranges are clamped to zero. Nothing makes sure minRange is at most
             // maxRange.
