@@ -28,6 +28,7 @@ namespace brivavel.Commands
 
         public bool ExecuteHostAction(IEnumerable<string> args, PlayerInfo targetPlayer)
         {
+            targetPlayer = targetPlayer ?? GameUtils.GetCurrentPlayer();
             // Takes its use index from LaserStrike's shared counter, so indices stay unique across
             // both laser commands.
             var laserInfo = new ItemUseId(GameUtils.GetPlayerGUID(targetPlayer), LaserStrike.GetNextLaserIndex(), ItemType.OrbitalLaser);
