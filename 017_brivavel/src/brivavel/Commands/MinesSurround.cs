@@ -25,6 +25,7 @@ namespace brivavel.Commands
 
         public bool ExecuteHostAction(IEnumerable<string> args, PlayerInfo targetPlayer)
         {
+            targetPlayer = targetPlayer ?? GameUtils.GetCurrentPlayer();
             CommandArgsReader reader = Services.ArgsReaderFactory.NewReader(args);
 
             var minRadius = Mathf.Max(0, reader.ReadInt(0));
