@@ -37,6 +37,7 @@ namespace brivavel.Commands
 
         public bool ExecuteHostAction(IEnumerable<string> args, PlayerInfo originalPlayer)
         {
+            originalPlayer = originalPlayer ?? GameUtils.GetCurrentPlayer();
             // If a teleport is still waiting, new triggers within 1.5 s are ignored. After that, a
             // new trigger replaces the waiting one.
             if (!teleportEnds)
