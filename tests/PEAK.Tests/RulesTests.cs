@@ -77,5 +77,14 @@ namespace PEAK.Tests
             Assert.Equal(CharacterAfflictions.STATUSTYPE.Injury, peak_standalone.GameUtils.NameToPlayerStatusType("injury"));
             Assert.Equal(CharacterAfflictions.STATUSTYPE.Crab, peak_standalone.GameUtils.NameToPlayerStatusType("Sleepy"));
         }
+
+        [Fact]
+        public void AddThornGivesAsManyThornsAsAsked()
+        {
+            var afflictions = Character.localCharacter.refs.afflictions;
+            int before = afflictions.thorns;
+            Commands["add_thorn"].Execute(new[] { "2" });
+            Assert.Equal(before + 2, afflictions.thorns);
+        }
     }
 }
