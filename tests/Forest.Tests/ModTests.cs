@@ -230,6 +230,18 @@ namespace ForestMod.Tests
         }
 
         [Fact]
+        public void EnemyWithoutPropertiesIsStillSpawnedByItsName()
+        {
+            var game = MakeGame("TheForest", Bin);
+            File.WriteAllText(Path.Combine(game, Data, "commands.data"), "{\"spawn_enemy\": \"spawn_enemy dynamiteman 4 1\"}");
+            InGame(game, Game.WorldScene, () =>
+            {
+                Send(game, "spawn_enemy");
+                WaitFor(() => Objects("fireman").Count() == 1);
+            });
+        }
+
+        [Fact]
         public void KeyFileRunsAtOnceKeepsItsLinesAndOverlappingGodModeEndsWithTheLastTimer()
         {
             var game = MakeGame("TheForest", Bin);
