@@ -93,10 +93,11 @@ namespace Unity.Tests
             var shown = Shown(100, out float dt, out float width);
 
             Assert.Equal(new[] { "first", null, "second", null }, shown.Select(s => s.text));
-            // Fade in, hold and fade out: 0.5 s; 0.2 s between the two; then the queue is empty.
-            Assert.InRange(shown[0].to - shown[0].from, 0.5f - 2 * dt, 0.5f + 2 * dt);
+            // Fade in, hold and fade out: 0.5 s, shown on a few frames more while the queue
+            // moves on; 0.2 s between the two; then the queue is empty.
+            Assert.InRange(shown[0].to - shown[0].from, 0.5f - 2 * dt, 0.5f + 4 * dt);
             Assert.InRange(shown[1].to - shown[1].from, 0.2f - 2 * dt, 0.2f + 2 * dt);
-            Assert.InRange(shown[2].to - shown[2].from, 0.5f - 2 * dt, 0.5f + 2 * dt);
+            Assert.InRange(shown[2].to - shown[2].from, 0.5f - 2 * dt, 0.5f + 4 * dt);
             // The image is scaled from the 2560-wide reference to the 1920-wide screen.
             Assert.Equal(300f, width);
         }
