@@ -24,7 +24,7 @@ namespace brivavel.Command
             var enumerator = args?.GetEnumerator();
             var reader = Helper.CommandArgsReaderFactory.Reader;
             // Duration defaults to 30 when the argument is absent or unreadable.
-            int time = reader.ReadInt(enumerator, (int)30);
+            int time = reader.ReadInt(enumerator, 30);
             // Captures base values only when idle, so a retrigger while active does not save the
             // zeroed values as the base.
             if (!isActive)

@@ -24,7 +24,7 @@ namespace brivavel.Command
             // Factor defaults to 1, which leaves gravity unchanged; 0 removes gravity and a
             // negative value inverts it.
             float gravityCoeff = reader.ReadFloat(enumerator, 1f);
-            int time = reader.ReadInt(enumerator, (int)30);
+            int time = reader.ReadInt(enumerator, 30);
             // Base is taken only when idle, so repeats scale from the original, e.g. base 20 with
             // factor 0.5 gives 10, not 5 on the second call.
             if (!isActive)

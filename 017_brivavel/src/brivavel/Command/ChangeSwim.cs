@@ -23,7 +23,7 @@ namespace brivavel.Command
             var reader = Helper.CommandArgsReaderFactory.Reader;
             // Factor defaults to 1 and duration to 30.
             float swimSpeedCoeff = reader.ReadFloat(enumerator, 1f);
-            int time = reader.ReadInt(enumerator, (int)30);
+            int time = reader.ReadInt(enumerator, 30);
             // Base is captured only when idle so overlapping calls keep the true original, e.g.
             // base 4 with factor 2 gives 8 every time.
             if (!isActive)
