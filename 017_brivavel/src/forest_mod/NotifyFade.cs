@@ -111,7 +111,7 @@ namespace forest_mod
         {
             if (baseScreenSize != currentScreenSize)
             {
-                return (float)((float)currentScreenSize / (float)baseScreenSize);
+                return (float)currentScreenSize / (float)baseScreenSize;
             }
             return 1f;
         }
@@ -127,8 +127,8 @@ namespace forest_mod
                 GUI.color = tempColor;
                 Texture2D picture = eventBadOrGood == "badEvent" ? textureNegativePicture : texturePositivePicture;
 
-                var screenFactorX = calcScreenFactor((int)ModHelperUnity.UtilityUI.StandardScreenWidth, Screen.width);
-                var screenFactorY = calcScreenFactor((int)ModHelperUnity.UtilityUI.StandardScreenHeight, Screen.height);
+                var screenFactorX = calcScreenFactor(ModHelperUnity.UtilityUI.StandardScreenWidth, Screen.width);
+                var screenFactorY = calcScreenFactor(ModHelperUnity.UtilityUI.StandardScreenHeight, Screen.height);
 
                 float pictureWidthPositioned = picture.width * screenFactorX;
                 float pictureHeightPositioned = picture.height * screenFactorY;

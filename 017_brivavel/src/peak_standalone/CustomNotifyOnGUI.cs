@@ -72,6 +72,6 @@ internal static class CustomNotifyOnGUI
         Vector2 sizes = style.CalcSize(content);
         // The x position is the screen width minus the measured width, so the box sits flush
         // against the top-right corner whatever its size.
-        GUI.Label(new Rect((float)Screen.width - sizes.x, 0, sizes.x, sizes.y), fullText, style);
+        GUI.Label(new Rect(Screen.width - sizes.x, 0, sizes.x, sizes.y), fullText, style);
     }
 }

@@ -30,7 +30,7 @@ public class BepInExPlugin : BaseUnityPlugin
             // settings; a failure here is only logged, so the mod object is still created below.
             UtilitySettings.BaseFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
-            ((ILogger)LoggerFactory.Logger).LogClear();
+            LoggerFactory.Logger.LogClear();
         }
         catch (Exception e)
         {

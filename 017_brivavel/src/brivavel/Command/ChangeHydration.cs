@@ -53,7 +53,7 @@ namespace brivavel.Command
 
         public void SetHydration(int hydration) 
         {
-            Helper.Game.PlayerCondition.m_Hydration = (float)hydration;
+            Helper.Game.PlayerCondition.m_Hydration = hydration;
         }
 
     }

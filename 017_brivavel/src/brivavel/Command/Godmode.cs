@@ -44,12 +44,12 @@ namespace brivavel.Command
             {
                 id = this.Id,
                 durationInSec = timer,
-                finishAction = (Action)(() =>
+                finishAction = () =>
                 {
                     Cheats.m_GodMode = false;
                     this.isActive = false;
                     Helper.LoggerFactory.Logger.Log("Godemode is set to false");
-                })
+                }
             }, false);
         }
     }

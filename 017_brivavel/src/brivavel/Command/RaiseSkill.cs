@@ -75,7 +75,7 @@ namespace brivavel.Command
                     // levels. With equal bounds they all get the same one.
                     int randomLvl = UnityEngine.Random.Range(lvlMin, lvlMax);
                     item.m_Value = randomLvl;
-                    Helper.LoggerFactory.Logger.Log(string.Format("RaiseAllSkills skill {0} lvl {1}",item.m_Name, (object)item.m_Value));
+                    Helper.LoggerFactory.Logger.Log(string.Format("RaiseAllSkills skill {0} lvl {1}",item.m_Name, item.m_Value));
                 }               
             }
             else
@@ -120,7 +120,7 @@ namespace brivavel.Command
                 Helper.LoggerFactory.Logger.Log(string.Format("Set Random Skill at {0} skill {1}",lvl, randomSkill.m_Name));
                 // Only the upper bound is capped here: 150 becomes 100, while values below 1 are
                 // written unchanged.
-                randomSkill.m_Value = (float)(lvl <= 100 ? lvl : 100);
+                randomSkill.m_Value = lvl <= 100 ? lvl : 100;
                 return;
             }
             Helper.LoggerFactory.Logger.Log("RaiseRandomSkill skill list is empty");
@@ -147,7 +147,7 @@ namespace brivavel.Command
                     {
                         float newLvl = item.m_Value + lvl;
                         item.m_Value = newLvl <= 0f ? 1 : newLvl;
-                        Helper.LoggerFactory.Logger.Log(string.Format("RaiseAllSkills skill {0} lvl {1}", item.m_Name, (object)item.m_Value));
+                        Helper.LoggerFactory.Logger.Log(string.Format("RaiseAllSkills skill {0} lvl {1}", item.m_Name, item.m_Value));
                     }
                 }
             }

@@ -49,7 +49,7 @@ namespace valheim_mod.Commands
                     LoggerFactory.Logger.Log("SwitchPlayerModel target " + player.GetPlayerName());
                     // Model 0 becomes 1. Any other value becomes 0, so repeated calls alternate
                     // between 0 and 1.
-                    int type = (int) player.GetPlayerModel();
+                    int type = player.GetPlayerModel();
                     int newModel = type == 0 ? 1 : 0;
                     player.SetPlayerModel(newModel);
                 }

@@ -153,7 +153,7 @@ namespace valheim_mod.Commands
             TimerTaskData ttd = new TimerTaskData
             {
                 id = "god_mod",
-                durationInSec = (float)timer / 1000f,
+                durationInSec = timer / 1000f,
                 finishAction = delegate ()
                 {
                     // Uses the player captured at start, not whoever is current when the timer
