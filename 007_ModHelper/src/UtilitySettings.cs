@@ -47,7 +47,7 @@ namespace ModHelper
             T defaultSettings = default(T);
             // Falls back to a fresh instance built with T's parameterless constructor; if that
             // fails too, null is returned.
-            try { defaultSettings = (T)Activator.CreateInstance<T>(); }
+            try { defaultSettings = Activator.CreateInstance<T>(); }
             catch (Exception ex) { if (logger != null) logger.Log(string.Format("error: {0}. \n Can't create default data class.", ex)); }
             return defaultSettings;
         }
