@@ -816,10 +816,10 @@ namespace InteractiveGameClientWPF.Feature
 
         protected async Task TriggerNotifyMenuVM()
         {
-            await DispatcherUtilityUI.RunAsyncDispatchedTask((Action)(() =>
+            await DispatcherUtilityUI.RunAsyncDispatchedTask(() =>
             {
                 this.MenuViewModel.PreviewMenuVM.ForceOnPropertyChanged();
-            }));
+            });
         }
         #endregion
 

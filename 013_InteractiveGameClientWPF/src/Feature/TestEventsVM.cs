@@ -317,7 +317,7 @@ namespace InteractiveGameClientWPF.Feature
                     await testGame.ConnectToGame();
 
                     HelperLog.LogWithConsole($"TestEventsVM->{funcPrefix}: delay {delayInMs} ms");
-                    await Task.Delay((int)delayInMs);
+                    await Task.Delay(delayInMs);
 
                     HelperLog.LogWithConsole($"TestEventsVM->{funcPrefix}: try to trigger event " + data.EventId + " " + data.EventName + " after delay");
 
