@@ -268,7 +268,7 @@ public class SocketController : MonoBehaviour
                 this.isNeedTriggerOnFirstConnect = false;
                 Debug.Log($"SocketController first connect finished");
             }
-            ((EventsReaderOnFrame)eventsReader).ReadAndProcessAllWithDelayOnFrame(Time.deltaTime);
+            eventsReader.ReadAndProcessAllWithDelayOnFrame(Time.deltaTime);
             ProcessPluginTasks();
             // Only one event of each kind is handled per frame, so a burst of events is spread
             // over the following frames.
