@@ -71,7 +71,7 @@ namespace ModHelperUnity
             // Angle is relative to the forward direction: forward (0,0,1) has angleNormal 90 deg,
             // so 0 deg offset points along +Z. Y stays 0 and the result is an offset, not a world
             // position.
-            float angle = 0.017453292f * angleInDeg; // deg to rad
+            float angle = Mathf.Deg2Rad * angleInDeg; // deg to rad
             float angleNormal = Mathf.Atan2(flatForward.z, flatForward.x);
             angle += angleNormal;
             result.x = radius * Mathf.Cos(angle);

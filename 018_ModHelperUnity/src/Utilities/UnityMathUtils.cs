@@ -61,8 +61,7 @@ namespace ModHelperUnity.Utilities
 
             // While Angle in deg convert to rad
             // Because unity using radians
-            float deg2rad = 0.017453293f;
-            float numberInRadians = deg2rad * rotateAngleInDeg;
+            float numberInRadians = Mathf.Deg2Rad * rotateAngleInDeg;
 
             // numberRad atan2 by look direction
             float atan2 = Mathf.Atan2(direction.z, direction.x);
