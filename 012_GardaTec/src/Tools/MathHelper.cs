@@ -42,7 +42,7 @@ namespace GardaTec.Tools
         public static Vector3 PointOnCircle(Vector3 myPos, float radius, float angle)
         {
             // Converts degrees to radians; Z stays at the centre height.
-            double num = angle * 3.1415926535897931 / 180.0;
+            double num = angle * Math.PI / 180.0;
             Vector3 result;
             result.X = (float)(radius * Math.Cos(num) + myPos.X);
             result.Y = (float)(radius * Math.Sin(num) + myPos.Y);
