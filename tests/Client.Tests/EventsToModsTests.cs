@@ -57,9 +57,9 @@ namespace Client.Tests
             // Tools.cs names, and the mod parameters the client keeps in scripts/settings.txt.
             string game = Folder("gta5"), scripts = Path.Combine(game, "scripts");
             Directory.CreateDirectory(scripts);
-            foreach (string file in Directory.GetFiles(Repo("011_InteractiveGTA5", "bin", "Debug")))
+            foreach (string file in Directory.GetFiles(Repo("InteractiveGTA5", "bin", "Debug")))
                 File.Copy(file, Path.Combine(scripts, Path.GetFileName(file)), true);
-            string logFolder = Regex.Match(File.ReadAllText(Repo("011_InteractiveGTA5", "src", "Tools.cs")), "logFolder = Path.Combine\\(\"scripts\", \"(\\w+)\"\\)").Groups[1].Value;
+            string logFolder = Regex.Match(File.ReadAllText(Repo("InteractiveGTA5", "src", "Tools.cs")), "logFolder = Path.Combine\\(\"scripts\", \"(\\w+)\"\\)").Groups[1].Value;
             string log = Path.Combine(Directory.CreateDirectory(Path.Combine(scripts, logFolder)).FullName, "latest_log.txt");
             File.Delete(log);
             GameSettingsModel model = ClientApp.Models[GameNames.gta5];

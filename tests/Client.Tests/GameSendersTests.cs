@@ -57,7 +57,7 @@ namespace Client.Tests
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!File.Exists(Path.Combine(dir.FullName, "InteractiveGame.sln")))
                 dir = dir.Parent;
-            string text = File.ReadAllText(Path.Combine(dir.FullName, "013_InteractiveGameClientWPF", "src", "Feature", "ComplexVM.cs"));
+            string text = File.ReadAllText(Path.Combine(dir.FullName, "InteractiveGameClientWPF", "src", "Feature", "ComplexVM.cs"));
             return Regex.Replace(text, @"//[^\n]*", "");
         }
 

@@ -25,7 +25,7 @@ namespace Client.Tests
             string configuration = dir.Name;
             while (!File.Exists(Path.Combine(dir.FullName, "InteractiveGame.sln")))
                 dir = dir.Parent;
-            return Path.Combine(dir.FullName, "013_InteractiveGameClientWPF", "bin", configuration);
+            return Path.Combine(dir.FullName, "InteractiveGameClientWPF", "bin", configuration);
         }
 
         /// <summary>The client's exe, its config, its bin/ and data/ folders.</summary>

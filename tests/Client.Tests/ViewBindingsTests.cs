@@ -37,7 +37,7 @@ namespace Client.Tests
                 .First(m => m.GetType("InteractiveGameClientWPF.MainWindow") != null);
             while (!File.Exists(Path.Combine(dir.FullName, "InteractiveGame.sln")))
                 dir = dir.Parent;
-            src = Path.Combine(dir.FullName, "013_InteractiveGameClientWPF", "src");
+            src = Path.Combine(dir.FullName, "InteractiveGameClientWPF", "src");
         }
 
         private IEnumerable<string> XamlFiles() => Directory.GetFiles(src, "*.xaml", SearchOption.AllDirectories).OrderBy(f => f);

@@ -20,15 +20,15 @@ using Xunit;
 
 namespace ForestMod.Tests
 {
-    /// <summary>The Forest mods started by 018's loader in made-up game folders, events written to the file the client
+    /// <summary>The Forest mods started by ModHelperUnity's loader in made-up game folders, events written to the file the client
     /// writes for this game.</summary>
     public class ModTests
     {
         private const string Data = "GarviVik_InteractiveModData";
-        /// <summary>The folder 018's loader logs to, read before the mod points ModHelper at its own.</summary>
+        /// <summary>The folder ModHelperUnity's loader logs to, read before the mod points ModHelper at its own.</summary>
         private static readonly string LoaderFolder = ModHelper.UtilitySettings.BaseFolder;
         private static string Bin => AppDomain.CurrentDomain.BaseDirectory;
-        private static string ServerBin => Path.GetFullPath(Path.Combine(Bin, "..", "..", "..", "..", "017_brivavel", "bin", "forest_server_mod"));
+        private static string ServerBin => Path.GetFullPath(Path.Combine(Bin, "..", "..", "..", "..", "brivavel", "bin", "forest_server_mod"));
 
         private static string Line(string eventId)
         {
@@ -48,7 +48,7 @@ namespace ForestMod.Tests
                     writer.WriteLine(Line(id));
         }
 
-        /// <summary>game/TheForest.exe, the engine and the game in its _Data/Managed, 018's loader with a mod in game/mods.</summary>
+        /// <summary>game/TheForest.exe, the engine and the game in its _Data/Managed, ModHelperUnity's loader with a mod in game/mods.</summary>
         private static string MakeGame(string exe, string mods)
         {
             var game = Path.Combine(Bin, "scratch", Guid.NewGuid().ToString("N"), "game");

@@ -21,7 +21,7 @@ namespace GTA.Tests
 {
     /// <summary>
     /// One game session: the client's WebSocket room on 127.0.0.1:13719 /garvivik_gta5, and the
-    /// script-hook host running 011 from its output folder as from a scripts folder.
+    /// script-hook host running InteractiveGTA5 from its output folder as from a scripts folder.
     /// </summary>
     public class GameSession : IDisposable
     {
@@ -49,11 +49,11 @@ namespace GTA.Tests
             server.AddWebSocketService<Room>("/garvivik_gta5");
             server.Start();
             var root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(root, "011_InteractiveGTA5")))
+            while (!Directory.Exists(Path.Combine(root, "InteractiveGTA5")))
                 root = Path.GetDirectoryName(root);
-            scripts = Path.Combine(root, "011_InteractiveGTA5", "bin", "Debug");
+            scripts = Path.Combine(root, "InteractiveGTA5", "bin", "Debug");
             // The mod logs under the scripts/ folder its Tools.cs names, when that folder exists.
-            var logFolder = System.Text.RegularExpressions.Regex.Match(File.ReadAllText(Path.Combine(root, "011_InteractiveGTA5", "src", "Tools.cs")),
+            var logFolder = System.Text.RegularExpressions.Regex.Match(File.ReadAllText(Path.Combine(root, "InteractiveGTA5", "src", "Tools.cs")),
                 "logFolder = Path.Combine\\(\"scripts\", \"(\\w+)\"\\)").Groups[1].Value;
             Directory.CreateDirectory(Path.Combine("scripts", logFolder));
             log = Path.Combine("scripts", logFolder, "latest_log.txt");

@@ -19,7 +19,7 @@ namespace GTAChallenge.Tests
 {
     /// <summary>
     /// One game session: the client's WebSocket room /garvivik_gta5_challenge (on a free port that
-    /// ChaosWebSocketConfig.txt beside the script names), and the script-hook host running 012 from
+    /// ChaosWebSocketConfig.txt beside the script names), and the script-hook host running GardaTec from
     /// a copy of its output folder.
     /// </summary>
     public class ChallengeSession : IDisposable
@@ -50,11 +50,11 @@ namespace GTAChallenge.Tests
         public ChallengeSession()
         {
             var root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(System.IO.Path.Combine(root, "012_GardaTec")))
+            while (!Directory.Exists(System.IO.Path.Combine(root, "GardaTec")))
                 root = System.IO.Path.GetDirectoryName(root);
             scripts = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "gta5_challenge_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(scripts);
-            foreach (var file in Directory.GetFiles(System.IO.Path.Combine(root, "012_GardaTec", "bin", "Debug")))
+            foreach (var file in Directory.GetFiles(System.IO.Path.Combine(root, "GardaTec", "bin", "Debug")))
                 File.Copy(file, System.IO.Path.Combine(scripts, System.IO.Path.GetFileName(file)));
 
             var listener = new TcpListener(IPAddress.Loopback, 0);

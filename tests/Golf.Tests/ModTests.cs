@@ -10,7 +10,7 @@ using SharedTests;
 namespace Golf.Tests
 {
     /// <summary>
-    /// The mod runs as the game runs it: examples/DoorstopHost starts 016's Doorstop entry in a made-up game
+    /// The mod runs as the game runs it: examples/DoorstopHost starts ModLoader's Doorstop entry in a made-up game
     /// folder, the game stand-in builds the menu and then the course, and a websocket-sharp server on
     /// 127.0.0.1 does the client's part on the room /garvivik_sbgolf.
     /// </summary>
@@ -18,7 +18,7 @@ namespace Golf.Tests
     {
         private const string Player2 = "76561198000000002";
 
-        /// <summary>The menu, where 016 attaches the mod after 5 s, then the course; frames (at least 360) for each.</summary>
+        /// <summary>The menu, where ModLoader attaches the mod after 5 s, then the course; frames (at least 360) for each.</summary>
         public ModTests() : base("Game", new[] { "UnityEngine.CoreModule", "Assembly-CSharp", "Mirror", "Unity.InputSystem" },
             new[] { "InteractiveMod", "ModLoader", "ModHelperUnity", "ModHelper", "EventsIO", "WebSocketIO", "websocket-sharp", "0Harmony", "Newtonsoft.Json", "Mono.Cecil" },
             "{\"applyEffectsToAll\": true}", "/garvivik_sbgolf", "mods/ModLoader.dll", "menu,course", new[] { "MIRROR_SESSION", "MIRROR_PLAYER", "MIRROR_PLAYERS" })

@@ -19,7 +19,7 @@ namespace Golf.Tests
 
         static RulesTests()
         {
-            // The mod's folder is the one 016's preloader found; here a scratch folder.
+            // The mod's folder is the one ModLoader's preloader found; here a scratch folder.
             Directory.CreateDirectory(Folder);
             typeof(ModLoader.Preloader).GetField("baseFolderFullPath", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Folder);
         }

@@ -43,7 +43,7 @@ namespace ModHelper.Tests
             Assert.Equal("trans_error", langs.GetTrans("none", "ru"));
             Assert.Equal("missed_text", langs.GetTrans("none", "ru", "missed_text"));
 
-            // 007's constructors read the file under the settings folder.
+            // legacy ModHelper's constructors read the file under the settings folder.
             UtilitySettings.BaseFolder = dir;
             Assert.Equal("b y", new HelperCommandManagerFormatted(null, "commands.data").GetCommandData("SMALL"));
             Assert.Equal("Gift", new HelperLanguagesFormatted(null, "langs.data").GetTrans("gift_big", "en"));
@@ -219,7 +219,7 @@ namespace ModHelper.Tests
             buffered.LogClear();
             Assert.Equal("", Read("buffered.txt"));
 
-            // 007's form: buffer size first, the file under the settings folder, debug lines on.
+            // legacy ModHelper's form: buffer size first, the file under the settings folder, debug lines on.
             UtilitySettings.BaseFolder = dir;
             var debug = new BufferedLogger(1, "debug.txt", true) { isLogConsole = false };
             debug.LogDebugInfo("shown");

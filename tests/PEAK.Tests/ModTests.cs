@@ -10,7 +10,7 @@ using SharedTests;
 namespace PEAK.Tests
 {
     /// <summary>
-    /// The mod runs as the game runs it: examples/DoorstopHost starts 016's loader in a made-up PEAK
+    /// The mod runs as the game runs it: examples/DoorstopHost starts ModLoader in a made-up PEAK
     /// folder, the game stand-in builds the scenes Title, Airport and Level, and a websocket-sharp server
     /// on 127.0.0.1 does the client's part on the room /garvivik_peak.
     /// </summary>

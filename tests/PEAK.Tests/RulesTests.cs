@@ -19,7 +19,7 @@ namespace PEAK.Tests
 
         static RulesTests()
         {
-            // The mod's folder is the one 016's preloader found; here a scratch folder.
+            // The mod's folder is the one ModLoader's preloader found; here a scratch folder.
             var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "scratch", "rules");
             Directory.CreateDirectory(folder);
             typeof(ModLoader.Preloader).GetField("baseFolderFullPath", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, folder);

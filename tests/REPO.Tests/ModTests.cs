@@ -10,7 +10,7 @@ using SharedTests;
 namespace REPO.Tests
 {
     /// <summary>
-    /// The mod runs as the game runs it: examples/DoorstopHost starts 018's preloader in a made-up
+    /// The mod runs as the game runs it: examples/DoorstopHost starts ModHelperUnity's preloader in a made-up
     /// REPO folder, the game stand-in builds the level, and a websocket-sharp server on 127.0.0.1
     /// does the client's part on the room /garvivik_repo.
     /// </summary>

@@ -14,7 +14,7 @@ namespace REPO.Tests
     {
         static RulesTests()
         {
-            // The mod's folder is the one 018's preloader found; here a scratch folder.
+            // The mod's folder is the one ModHelperUnity's preloader found; here a scratch folder.
             var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "scratch", "rules");
             Directory.CreateDirectory(folder);
             typeof(ModHelperUnity.Preloader).GetField("baseFolderFullPath", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, folder);

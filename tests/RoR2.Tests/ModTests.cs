@@ -18,11 +18,11 @@ using Xunit;
 
 namespace RoR2Mod.Tests
 {
-    /// <summary>The Risk of Rain 2 mod started by 018's loader in a made-up game folder, events sent as the client sends them.</summary>
+    /// <summary>The Risk of Rain 2 mod started by ModHelperUnity's loader in a made-up game folder, events sent as the client sends them.</summary>
     public class ModTests
     {
         private const string Data = "MireZa_InteractiveModData";
-        /// <summary>The folder 018's loader logs to, read before the mod points ModHelper at its own.</summary>
+        /// <summary>The folder ModHelperUnity's loader logs to, read before the mod points ModHelper at its own.</summary>
         private static readonly string LoaderFolder = ModHelper.UtilitySettings.BaseFolder;
         private static string Bin => AppDomain.CurrentDomain.BaseDirectory;
 
@@ -49,7 +49,7 @@ namespace RoR2Mod.Tests
             return generator.Generate();
         }
 
-        /// <summary>game/Game.exe, the engine and the game in game/Game_Data/Managed, 018's loader with the mod in game/mods,
+        /// <summary>game/Game.exe, the engine and the game in game/Game_Data/Managed, ModHelperUnity's loader with the mod in game/mods,
         /// and the mod's data folder.</summary>
         private static string MakeGame()
         {

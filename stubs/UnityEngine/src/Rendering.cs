@@ -283,6 +283,6 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    // 001 names this namespace in a using and takes nothing from it; it holds one engine type so it exists.
+    // assets_loader_plugin names this namespace in a using and takes nothing from it; it holds one engine type so it exists.
     public enum ShadowCastingMode { Off, On }
 }

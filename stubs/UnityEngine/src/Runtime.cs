@@ -12,7 +12,7 @@ namespace UnityEngine
     public static class Application
     {
         // Plain static fields, no initializers: this class has no static constructor of its own, so the one
-        // 018's patcher adds is the only one, and it runs when the player first touches Application.
+        // ModHelperUnity's patcher adds is the only one, and it runs when the player first touches Application.
         private static int targetFrameRateValue;
         private static bool runInBackgroundValue;
         internal static bool playerStarted;
