@@ -147,14 +147,14 @@ public class PluginManager : MonoBehaviour
                 }
                 if (plugin is IScriptPlugin scriptPlugin)
                 {
-                    Debug.Log("PluginManager " + ((IBasePlugin)plugin).Id + " adding script");
+                    Debug.Log("PluginManager " + plugin.Id + " adding script");
                     // Script plugins get their own persistent GameObject that survives scene
                     // loads.
                     var gameObject = new GameObject();
                     DontDestroyOnLoad(gameObject);                    
                     scriptPlugin.AddScript(gameObject);
                     gameObject.SetActive(true);
-                    Debug.Log("PluginManager " + ((IBasePlugin)plugin).Id + " adding script is finished");
+                    Debug.Log("PluginManager " + plugin.Id + " adding script is finished");
                 }
             }
             catch (Exception e)
@@ -172,13 +172,13 @@ public class PluginManager : MonoBehaviour
             {
                 try
                 {
-                    Debug.Log("PluginManager initiating " + ((IBasePlugin)plugin).Id);
+                    Debug.Log("PluginManager initiating " + plugin.Id);
                     await plugin.Init(token);
-                    Debug.Log("PluginManager initiating " + ((IBasePlugin)plugin).Id + " is finished");
+                    Debug.Log("PluginManager initiating " + plugin.Id + " is finished");
                 }
                 catch (Exception e)
                 {
-                    Debug.LogError($"PluginManager id {((IBasePlugin)plugin).Id} initiating unexpected error: {e}");
+                    Debug.LogError($"PluginManager id {plugin.Id} initiating unexpected error: {e}");
                 }
             }, token, TaskCreationOptions.None, TaskScheduler.FromCurrentSynchronizationContext()).Unwrap());
         }        

@@ -231,10 +231,10 @@ namespace ModHelperUnity.TypedNotify
                 // The lazy ".+?" gives "%template_a% and %template_b%" two matches, not one. The
                 // whole match, including the % signs, is the translation key. On any exception the
                 // message is returned unchanged.
-                return Regex.Replace(message, @"%template_.+?%", (MatchEvaluator)((Match s) =>
+                return Regex.Replace(message, @"%template_.+?%", (Match s) =>
                 {
                     return translation.GetTrans(s.Value, eventData.Lang, "missed_text");
-                }));
+                });
             }
             catch (Exception ex)
             {
