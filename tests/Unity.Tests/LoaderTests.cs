@@ -15,7 +15,7 @@ namespace Unity.Tests
     /// <summary>The loaders run as a game runs them: examples/DoorstopHost in a made-up game folder.</summary>
     public class LoaderTests
     {
-        private const string Mod016 = @"using System; using UnityEngine;
+        private const string ModForModLoader = @"using System; using UnityEngine;
 public class InteractiveMod : MonoBehaviour {
     int frames;
     void Awake() { Debug.Log(""mod awake""); DontDestroyOnLoad(gameObject); }
@@ -28,7 +28,7 @@ public class InteractiveMod : MonoBehaviour {
     void OnDestroy() { Debug.Log(""mod destroyed""); }
 }";
 
-        private const string Mod018 = @"using UnityEngine;
+        private const string ModForModHelperUnity = @"using UnityEngine;
 public class InteractiveMod : MonoBehaviour {
     void Awake() { Debug.Log(""mod awake, hooked: "" + (ModHelperUnity.Loader.HookObj == gameObject)); }
 }";
@@ -105,7 +105,7 @@ public class InteractiveMod : MonoBehaviour {
         public void DoorstopStartsModLoaderWhichAttachesTheModOnTheFirstSceneAndHotReloadReplacesIt()
         {
             var game = MakeGame("doorstop", typeof(ModLoader.Loader), typeof(ModHelper.Interfaces.ILogger), typeof(EventsIO.EventsData));
-            CompileMod(game, "InteractiveMod", Mod016, typeof(ModLoader.Loader));
+            CompileMod(game, "InteractiveMod", ModForModLoader, typeof(ModLoader.Loader));
 
             var output = RunHost(game, "mods/ModLoader.dll", "--frames", "480");
 
@@ -119,7 +119,7 @@ public class InteractiveMod : MonoBehaviour {
         public void ModWhoseAssemblyHasAnotherNameIsNotAttached()
         {
             var game = MakeGame("wrongname", typeof(ModLoader.Loader), typeof(ModHelper.Interfaces.ILogger), typeof(EventsIO.EventsData));
-            CompileMod(game, "OtherMod", Mod016, typeof(ModLoader.Loader));
+            CompileMod(game, "OtherMod", ModForModLoader, typeof(ModLoader.Loader));
 
             var output = RunHost(game, "mods/ModLoader.dll", "--frames", "20");
 
@@ -131,7 +131,7 @@ public class InteractiveMod : MonoBehaviour {
         public void PatcherAddsTheLoaderToTheEngineWhichAttachesTheModWhenThePlayerStarts()
         {
             var game = MakeGame("patch", typeof(ModHelperUnity.Loader), typeof(ModHelper.Interfaces.ILogger), typeof(EventsIO.EventsData), typeof(AssemblyDefinition));
-            CompileMod(game, "InteractiveMod", Mod018, typeof(ModHelperUnity.Loader));
+            CompileMod(game, "InteractiveMod", ModForModHelperUnity, typeof(ModHelperUnity.Loader));
 
             var output = RunHost(game, "mods/ModHelperUnity.dll", "--entry", "ModHelperUnity.Preloader.Main", "--frames", "5");
 
