@@ -140,8 +140,8 @@ namespace Client.Tests
             }
         }
 
-        [Fact]
-        public void NetSender_BindsThenSendsTheFramedLine()
+        /// <summary>The frames the Witcher 3 mod reads when user's event is sent: the bind, then the record.</summary>
+        private List<byte[]> WitcherFrames(string user)
         {
             var listener = new TcpListener(IPAddress.Loopback, 37001);
             listener.Start();
@@ -149,7 +149,7 @@ namespace Client.Tests
             {
                 // The Witcher 3 model as ComplexVM.GenerateGameModels makes it.
                 ClientApp.Models[GameNames.witcher3] = new GameSettingsModelWitcher3(GameNames.witcher3) { EventSender = new InteractiveGameClientWPF.Feature.WitcherSender.NetSender() };
-                var thread = new Thread(() => Trigger(GameNames.witcher3, "dave", "spawn_wolves"));
+                var thread = new Thread(() => Trigger(GameNames.witcher3, user, "spawn_wolves"));
                 thread.Start();
                 using (TcpClient client = listener.AcceptTcpClient())
                 {
@@ -166,18 +166,70 @@ namespace Client.Tests
                         Assert.Equal(new byte[] { 0xBE, 0xEF }, rest.Skip(rest.Length - 2));
                         return rest;
                     }
-                    Assert.Contains("BIND", Encoding.UTF8.GetString(Frame()));
-                    string record = Encoding.UTF8.GetString(Frame());
-                    Assert.Contains("Remote", record);
-                    Assert.Contains("dave", record);
-                    Assert.Contains("spawn_wolves", record);
+                    var frames = new List<byte[]> { Frame(), Frame() };
+                    thread.Join(10000);
+                    return frames;
                 }
-                thread.Join(10000);
             }
             finally
             {
                 listener.Stop();
             }
+        }
+
+        [Fact]
+        public void NetSender_BindsThenSendsTheFramedLine()
+        {
+            var frames = WitcherFrames("dave");
+            Assert.Contains("BIND", Encoding.UTF8.GetString(frames[0]));
+            string record = Encoding.UTF8.GetString(frames[1]);
+            Assert.Contains("Remote", record);
+            Assert.Contains("dave", record);
+            Assert.Contains("spawn_wolves", record);
+        }
+
+        [Fact]
+        public void NetSender_StringLengthCountsTheBytesOfANonLatinName()
+        {
+            byte[] record = WitcherFrames("Дэйв")[1];
+            // The record: "Remote", two Int32 records, the event line, then the tail.
+            int pos = 0;
+            string ReadString()
+            {
+                Assert.Equal(new byte[] { 0xAC, 0x08, 0x81, 0x16 }, new[] { record[pos], record[pos + 1], record[pos + 2], record[pos + 3] });
+                int length = record[pos + 4] << 8 | record[pos + 5];
+                pos += 6 + length;
+                return Encoding.UTF8.GetString(record, pos - length, length);
+            }
+            Assert.Equal("Remote", ReadString());
+            pos += 12;
+            string line = ReadString();
+            Assert.Contains("Дэйв", line);
+            Assert.Contains("spawn_wolves", line);
+            Assert.Equal(record.Length - 2, pos);
+        }
+
+        [Fact]
+        public void MemoryFileSender_ReconnectedWhileTheModHoldsTheFile_StillWritesTheEvent()
+        {
+            // Connecting to the game, as GameSettingsVM.InternalConnectToGame does.
+            var sender = (ISenderStarter)ClientApp.Models[GameNames.forest2].GetEventSender();
+            sender.StartSender(true);
+            // The mod keeps the memory file open while the client connects again.
+            using (var file = MemoryMappedFile.OpenExisting("garvivik_events_file"))
+            {
+                sender.StartSender(true);
+                Trigger(GameNames.forest2, "erin", "spawn_kelvin");
+
+                using (var reader = new BinaryReader(file.CreateViewStream(), Encoding.UTF8))
+                {
+                    Assert.Equal('1', reader.ReadChar());
+                    string line = Encoding.UTF8.GetString(reader.ReadBytes(reader.ReadInt32()));
+                    Assert.Equal("erin", new EventsDataParser().ParseEvent(line).Username);
+                }
+            }
+            // Disconnecting from the game, so the next session starts a new file.
+            sender.StopSender();
         }
     }
 }

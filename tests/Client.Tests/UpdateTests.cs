@@ -61,5 +61,27 @@ namespace Client.Tests
             Assert.Equal("next release", File.ReadAllText(Path.Combine(staged["-prog"], "data", "release.txt")));
             Directory.Delete(staged["-prog"], true);
         }
+
+        [Fact]
+        public void Update_WhenTheReleaseDoesNotDownload_DoesNotStartTheUpdater()
+        {
+            string url = ClientApp.Backend.Url + "/files/";
+            Publish("update_settings.json", new { appUrl = url + "missing_release.zip", appVersionUrl = url + "versions.json", modsVersionsUrl = url + "mod_versions.json" });
+            Publish("mod_versions.json", "{}");
+            Publish("versions.json", "{}");
+            var model = new UpdateModel(null, null, null, ClientApp.Models);
+            // The check lists the files of this folder in data/versions.json.
+            model.NeedUpdate().Wait();
+            // The release holds another client exe, but its zip is not there.
+            var current = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(Path.Combine(HelperUpdater.AppRootFolder, "data", "versions.json")));
+            current[current.Keys.Single(k => string.Equals(Path.GetFileName(k), HelperUpdater.ClientFileName, StringComparison.OrdinalIgnoreCase))] = "0123456789abcdef";
+            Publish("versions.json", current);
+            Assert.True(model.NeedUpdate().Result);
+
+            // UpdateApp, which starts the updater and closes the window, reaches WPF: Mono can't
+            // compile it, so reaching it throws here.
+            model.InstallUpdate().Wait();
+            Assert.Empty(ClientApp.Get<Dictionary<string, string>>(model, "processUpdateData"));
+        }
     }
 }

@@ -11,9 +11,9 @@ namespace Client.Tests
     /// Mod install and restore of a game folder by the game's own model, as the settings page's
     /// install and restore buttons call them.
     /// </summary>
-    public class MendsFeatureTests
+    public class ModInstallTests
     {
-        public MendsFeatureTests()
+        public ModInstallTests()
         {
             ClientApp.Start();
         }

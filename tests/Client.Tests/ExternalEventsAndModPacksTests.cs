@@ -16,9 +16,9 @@ namespace Client.Tests
     /// The external events socket as an outside app uses it, and a mod pack unpacked as a game's
     /// page does it, in this test's folder as the app folder.
     /// </summary>
-    public class MendsServiceTests
+    public class ExternalEventsAndModPacksTests
     {
-        public MendsServiceTests()
+        public ExternalEventsAndModPacksTests()
         {
             ClientApp.Start();
         }
