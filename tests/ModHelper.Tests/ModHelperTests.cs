@@ -259,11 +259,6 @@ namespace ModHelper.Tests
         public class TestSettings
         {
             public int port = 1;
-            public string room = "none";
-        }
-
-        public class RoomsSettings
-        {
             public List<int> ports;
             public string room = "none";
         }
@@ -274,7 +269,7 @@ namespace ModHelper.Tests
             var dir = TempDir();
             SettingsUtils.BaseFolder = dir;
             File.WriteAllText(Path.Combine(dir, "settings.txt"), "{\"ports\": [13716, 13717], \"room\": \"garvivik_test\"}");
-            var settings = SettingsUtils.LoadSettings<RoomsSettings>(null);
+            var settings = SettingsUtils.LoadSettings<TestSettings>(null);
             Assert.Equal(new[] { 13716, 13717 }, settings.ports);
             Assert.Equal("garvivik_test", settings.room);
         }
