@@ -731,6 +731,7 @@ namespace HelperIO
             catch (Exception ex)
             {
                 err?.Invoke($"StreamToFileAsync unexpected error: {ex}");
+                throw;
             }
         }
 
@@ -771,8 +772,8 @@ namespace HelperIO
         }
 
         /// <summary>
-        /// FileMode.Create truncates any existing file. Copy errors are only logged, so a partial
-        /// file may remain.
+        /// FileMode.Create truncates any existing file. Copy errors are logged and thrown, and a
+        /// partial file may remain.
         /// </summary>
         public static async Task FileWriteStream(string path, Stream data)
         {

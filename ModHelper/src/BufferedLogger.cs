@@ -27,9 +27,9 @@ namespace ModHelper
 
         /// <summary>
         /// Without isNeedClearQueue the queue keeps its records, and a later flush writes them
-        /// again.
+        /// again; the default clears it.
         /// </summary>
-        public virtual void Flush(bool isNeedClearQueue = false)
+        public virtual void Flush(bool isNeedClearQueue = true)
         {
             if (queue.Count == 0) {
                 return;
@@ -67,7 +67,7 @@ namespace ModHelper
             if (queue.Count > 0) {
                 // Records left under the batch size are written here; they are not written if the
                 // object is never disposed or finalized.
-                Flush(false);
+                Flush(true);
             }
         }
 

@@ -206,6 +206,7 @@ namespace StreamerConfigUtility
         /// </summary>
         public void SetCustomPreset(IEventTypeConfig config, string presetFileName)
         {
+            ThrowIfDefaultPreset(presetFileName);
             SaveCustomPresetFile(presetFileName, config);
         }
 
@@ -214,12 +215,23 @@ namespace StreamerConfigUtility
         /// </summary>
         public void SetEventEnableStatus(string eventID, bool isEnable, string presetFileName)
         {
+            ThrowIfDefaultPreset(presetFileName);
             // A null or empty name makes GetPreset return null, and the next line then throws.
             var preset = GetPreset(presetFileName);
             preset.SetEventEnableStatus(eventID, isEnable);
-            // The result is always saved under the custom folder, even when the name belongs to a
-            // default preset.
             SaveCustomPresetFile(presetFileName, preset);
+        }
+
+        /// <summary>
+        /// A built-in preset is never changed: its cached copy is shared and its file is read again
+        /// at the next start, so a change is made to a custom copy instead.
+        /// </summary>
+        private void ThrowIfDefaultPreset(string presetFileName)
+        {
+            if (defaultPresetService.ContainsPreset(presetFileName))
+            {
+                throw new ArgumentException("A built-in preset can't be changed; change a custom copy of it.", nameof(presetFileName));
+            }
         }
     }
 }

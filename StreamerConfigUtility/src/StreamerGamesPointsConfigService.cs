@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using System.Net.Http;
 using System.Net;
 using System.Web;
+using Newtonsoft.Json;
 using StreamerConfigUtility.Interfaces;
 using HelperIO;
 using StreamerConfigUtility.Models;
@@ -26,12 +27,13 @@ namespace StreamerConfigUtility
         /// <exception cref="UnexpectedException"></exception>
         public async Task ServerSetEvent(string guid, string rewardID, ServerPointsEventData eventData)
         {
-            StringContent emptyContent = new StringContent(string.Empty);
+            // The event goes in the body, as each reward's entry does in ServerSetConfig.
+            StringContent content = new StringContent(JsonConvert.SerializeObject(eventData));
             var query = HttpUtility.ParseQueryString(string.Empty);
             query.Add("reward_id", rewardID);
             using (var client = HerokuHelper.GetHttpClientWithAuth(guid))
             {
-                using (HttpResponseMessage resp = await client.PostAsync($"{BaseURL}/event?{query}", emptyContent))
+                using (HttpResponseMessage resp = await client.PostAsync($"{BaseURL}/event?{query}", content))
                 {
                     if (resp.IsSuccessStatusCode)
                     {

@@ -1,8 +1,11 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Threading.Tasks;
 using HelperIO;
 using InteractiveGameClientWPF.Feature;
+using InteractiveGameClientWPF.Service;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Client.Tests
@@ -41,6 +44,30 @@ namespace Client.Tests
             model.Uninstall();
             Assert.False(File.Exists(Path.Combine(game, "winhttp.dll")));
             Assert.False(model.IsInstalled);
+        }
+
+        [Fact]
+        public void InstallPath_LookupsStartedTogetherOnAFreshListAllFindTheGame()
+        {
+            // The game's uninstall entry, in the registry Mono keeps for this user.
+            var names = ClientApp.Models[GameNames.greenhell].SystemInstallingNames;
+            const string entry = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\TestGame";
+            using (var key = Registry.CurrentUser.CreateSubKey(entry))
+            {
+                key.SetValue("DisplayName", names[0]);
+                key.SetValue("InstallLocation", "/games/greenhell");
+            }
+            try
+            {
+                // As each game page looks for its path at start: the second lookup waits for the first one's load.
+                var apps = new SystemApp();
+                Assert.Equal(new[] { "/games/greenhell", "/games/greenhell" },
+                    Task.WhenAll(apps.GetAppInstalledPath(names), apps.GetAppInstalledPath(names)).Result);
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(entry);
+            }
         }
     }
 }

@@ -71,6 +71,14 @@ namespace Client.Tests
             var loaded = new GameParametersModel<ParametersModelValheim>();
             loaded.LoadParameters(parametersFile);
             Assert.False(loaded.Parameters.IsAllPlayers);
+
+            // Event durations of the UGC games: a save that fails (here to a folder) keeps them for the next save.
+            var durations = InteractiveGameClientWPF.Feature.Pages.Settings.Game.UnityGameChallenger.EventsConfigManagerUGC.instance;
+            durations.SetEventDuration("spawn_troll_time", 30);
+            durations.SaveConfig(data);
+            Assert.True(durations.IsEventVarExists("spawn_troll_time"));
+            durations.SaveConfig(Path.Combine(data, "ugc_events_config.json"));
+            Assert.Contains("spawn_troll_time", File.ReadAllText(Path.Combine(data, "ugc_events_config.json")));
         }
     }
 }

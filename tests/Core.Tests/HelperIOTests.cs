@@ -101,8 +101,14 @@ namespace Core.Tests
                 Assert.Equal(HelperUpdater.DownloadState.error, await HelperUpdater.DownloadFile(srv.Url + "/slow", null, errors.Add, null, true, 1));
                 await served;
 
+                // a body that can't be written out is an error, not a finished download
+                served = srv.Answer(200, Body);
+                Assert.Equal(HelperUpdater.DownloadState.error, await HelperUpdater.DownloadFile(srv.Url + "/file",
+                    s => HelperUpdater.StreamToFileAsync(s, new MemoryStream(new byte[0], false)), errors.Add));
+                await served;
+
                 Assert.Equal(HelperUpdater.DownloadState.error, await HelperUpdater.DownloadFile(" ", null, errors.Add));
-                Assert.Equal(3, errors.Count);
+                Assert.Equal(4, errors.Count);
                 Assert.Contains("FileNotFoundException", errors[0]);
                 Assert.Contains("Canceled", errors[1]);
             }

@@ -62,6 +62,9 @@ namespace Core.Tests
             var id = svc.CreateCustomPreset("sbgolf", "Mine", "sbgolf_all.json", "custom");
             svc.SetEventEnableStatus("e1", false, id);
             svc.SetEventEnableStatus("e2", true, id);
+            // A built-in preset isn't changed by name: the change would be lost at the next start.
+            Assert.Throws<ArgumentException>(() => svc.SetEventEnableStatus("e1", false, "sbgolf_all.json"));
+            Assert.True(svc.GetPreset("sbgolf_all.json").GetEventEnableStatus("e1"));
 
             var again = new StreamerEventTypeConfigService(null);
             Assert.Equal((false, true), (again.GetPreset(id).GetEventEnableStatus("e1"), again.GetPreset(id).GetEventEnableStatus("e2")));
@@ -117,7 +120,8 @@ namespace Core.Tests
                     (() => games.SetEventCost(guid, "g1", "cat", "e1", 5), root + "/config", "game=g1&category=cat&event=e1&cost=5", ""),
                     (() => games.SetGameConfig(guid, "g1", config), root + "/config", "game=g1", config.ConfigToJsonString()),
                     (() => points.ServerSetConfig(guid, pointsConfig), root + "/config/channel_points", "", pointsConfig.ConfigToJsonString()),
-                    (() => points.ServerSetEvent(guid, "r1", new ServerPointsEventData()), root + "/config/channel_points/event", "reward_id=r1", ""),
+                    (() => points.ServerSetEvent(guid, "r1", new ServerPointsEventData { EventID = "e1", Cost = 7 }), root + "/config/channel_points/event", "reward_id=r1",
+                        "{\"event_id\":\"e1\",\"cost\":7}"),
                 };
                 foreach (var c in calls)
                 {

@@ -242,6 +242,21 @@ namespace ForestMod.Tests
         }
 
         [Fact]
+        public void AltEnemyIsTheForestOneOutsideAndTheCaveOneInCaves()
+        {
+            var game = MakeGame("TheForest", Bin);
+            InGame(game, Game.WorldScene, () =>
+            {
+                Send(game, "spawn_enemy_alt");
+                WaitFor(() => Objects("male").Count() == 2);
+                LocalPlayer.IsInCaves = true;
+                Send(game, "spawn_enemy_alt");
+                WaitFor(() => Objects("pale").Count() == 1);
+                Assert.Equal(2, Objects("male").Count());
+            });
+        }
+
+        [Fact]
         public void KeyFileRunsAtOnceKeepsItsLinesAndOverlappingGodModeEndsWithTheLastTimer()
         {
             var game = MakeGame("TheForest", Bin);

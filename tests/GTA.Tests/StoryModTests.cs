@@ -330,6 +330,19 @@ namespace GTA.Tests
         }
 
         [Fact]
+        public void PedsAttack_EveryRecruitTriesToTakeTheCarThePlayerGetsInto()
+        {
+            var peds = Enumerable.Range(2, 3).Select(i => World.CreatePed(PedHash.ChiCold01GMM, Player.Position + new GTA.Math.Vector3(i, 0, 0))).ToList();
+            game.Run("peds_attack 2");
+            game.Frames(0.2);
+            Player.SetIntoVehicle(World.CreateVehicle(VehicleHash.Adder, Player.Position), VehicleSeat.Driver);
+            game.Frames(0.2);
+            Assert.All(peds, p => Assert.Contains(p.Task.Tasks, t => t.Name == "EnterVehicle"));
+            Player.CurrentVehicle = null;
+            peds.ForEach(p => p.Delete());
+        }
+
+        [Fact]
         public void SpawnedVehicles_KeepTwentyWithThePlayersOwn()
         {
             game.Run("give_vehicle");

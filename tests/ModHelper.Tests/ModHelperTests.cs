@@ -219,6 +219,20 @@ namespace ModHelper.Tests
             buffered.LogClear();
             Assert.Equal("", Read("buffered.txt"));
 
+            // A flush with the default argument empties the buffer: a later flush or dispose writes each line once.
+            var flushed = new BufferedLogger(dir, "flushed.txt", false, 10) { isLogConsole = false };
+            var fileFlushed = new BufferedFileLogger(dir, "file_flushed.txt");
+            foreach (var (logger, flush) in new (ILogger, Action)[] { (flushed, () => flushed.Flush()), (fileFlushed, () => fileFlushed.Flush()) })
+            {
+                logger.LogInfo("a");
+                flush();
+                logger.LogInfo("b");
+                flush();
+                ((IDisposable)logger).Dispose();
+            }
+            foreach (var name in new[] { "flushed.txt", "file_flushed.txt" })
+                Assert.Equal(new[] { "a", "b" }, File.ReadAllLines(Path.Combine(dir, name)).Select(l => l.Substring(l.Length - 1)));
+
             // legacy ModHelper's form: buffer size first, the file under the settings folder, debug lines on.
             UtilitySettings.BaseFolder = dir;
             var debug = new BufferedLogger(1, "debug.txt", true) { isLogConsole = false };

@@ -172,8 +172,8 @@ namespace InteractiveGTA5.Events
             {
                 Tools.DebugLog($"no veh {ped.Handle} (player in veh)");
 
-                // isJacking is set after each handled ped, so while the player stays in a vehicle
-                // only the first pass issues enter-vehicle tasks.
+                // isJacking is set after each pass, so while the player stays in a vehicle only
+                // the first pass issues enter-vehicle tasks, to every recruit in it.
                 if (!isJacking)
                 {
                     ped.Task.EnterVehicle(player.LastVehicle, VehicleSeat.Driver, -1, 1f, EnterVehicleFlags.AllowJacking);
@@ -301,9 +301,6 @@ namespace InteractiveGTA5.Events
                 {
                     LogicPedsNoVeh(ped);
                     LogicPedsInVeh(ped);
-
-                    // This is recorded only after a recruit has been processed.
-                    isJacking = Game.Player.Character.IsInVehicle();
                 }
                 else
                 {
@@ -313,6 +310,9 @@ namespace InteractiveGTA5.Events
                     }
                 }
             }
+
+            // This is recorded only after every recruit of the pass has been processed.
+            isJacking = Game.Player.Character.IsInVehicle();
         }
 
         public float DurationInSec => HelperServices.inst.scheduleManager.GetTimerTaskDurationInSec(Id);

@@ -48,6 +48,8 @@ namespace InteractiveGameClientWPF.Feature
                 {
                     model.Parameters.IsAllPlayers = IsAllPlayers;
                 }
+                CreateLocalDirectoryIfNoExist(GameName);
+                model.SaveParameters(GetParametersPath());
                 
                 model.SendCommandUpdateParametersInGame(gameInfo);
             }

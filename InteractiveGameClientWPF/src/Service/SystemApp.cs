@@ -132,8 +132,8 @@ namespace InteractiveGameClientWPF.Service
 
         public async Task<string> GetAppInstalledPath(List<string> names)
         {
-            // The list is taken before waiting, so a cache hit searches the current list without
-            // another load; a reload swaps in a new dictionary instead of changing the old one.
+            // The list is taken again after waiting, so a load that ran meanwhile is searched; a
+            // reload swaps in a new dictionary instead of changing the old one.
             var list = appsSystemInfo;
             try
             {
@@ -142,8 +142,8 @@ namespace InteractiveGameClientWPF.Service
                 if (NeedUpdateCache())
                 {
                     appsSystemInfo = await GetAppsSystemInfo();
-                    list = appsSystemInfo;
                 }
+                list = appsSystemInfo;
             }
             finally
             {

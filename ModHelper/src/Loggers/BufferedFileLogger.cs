@@ -32,12 +32,13 @@ namespace ModHelper.Loggers
                 Flush(true);
         }
 
-        public virtual void Flush(bool clearQueue=false)
+        public virtual void Flush(bool clearQueue=true)
         {
             if (queue.Count == 0)
                 return;
             
-            // Without clearQueue the queue keeps its lines, so a later Flush writes them again.
+            // Without clearQueue the queue keeps its lines, so a later Flush writes them again;
+            // the default clears it.
             base.Log(string.Join("\n", queue.ToArray()));
             if (clearQueue)
                 queue.Clear();
@@ -50,7 +51,7 @@ namespace ModHelper.Loggers
             isDisposed = true;
             // Runs from the finalizer too, where the file write still happens.
             if (queue.Count > 0)
-                Flush(clearQueue: false);
+                Flush(clearQueue: true);
         }
 
         // A file logger has no console: console-only lines are dropped, debug lines are written

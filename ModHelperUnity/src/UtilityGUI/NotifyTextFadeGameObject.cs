@@ -292,6 +292,9 @@ namespace ModHelperUnity.UtilityGUI
 
             try
             {
+                // Load settings file (it falls back to defaults itself, so a missing image can't skip it)
+                LoadSettings(settingsPath);
+
                 imagePath = Path.Combine(ModHelper.UtilitySettings.BaseFolder, imagePath);
 
                 // Load the Raw Data
@@ -302,9 +305,6 @@ namespace ModHelperUnity.UtilityGUI
 
                 // Load the data into the texture (this will resize the texture automatically)
                 result = background.LoadImage(tmp);
-
-                // Load settings file
-                LoadSettings(settingsPath);
             }
 
             catch (FileNotFoundException fe)

@@ -77,9 +77,9 @@ namespace SoundUtility.Models
                     return;
                 }
 
-                // A one-shot sound has finished; this just clears outputDevice, and a second call
+                // A one-shot sound has finished; its device and file are freed, and a second call
                 // does nothing.
-                StopSound();
+                Dispose();
             }
             catch (Exception ex)
             {

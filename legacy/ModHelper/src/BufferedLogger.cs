@@ -29,10 +29,10 @@ namespace ModHelper
 		}
 
 		/// <summary>
-		/// With the default false the queue is kept, so the same lines would be written again by a
-		/// later flush.
+		/// With false the queue is kept, so the same lines would be written again by a later
+		/// flush; the default clears it.
 		/// </summary>
-		public virtual void Flush(bool isNeedClearQueue = false)
+		public virtual void Flush(bool isNeedClearQueue = true)
 		{
 			// A null queue skips this early return, and the following line would then throw.
 			if (queue?.Count == 0)

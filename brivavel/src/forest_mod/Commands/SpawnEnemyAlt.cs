@@ -20,7 +20,7 @@ namespace forest_mod.Commands
             float distanceForest = CommandsArgsReader.ReadFloat(argsIterator, 4);
             int countForest = CommandsArgsReader.ReadInt(argsIterator, 1);
 
-            if (LocalPlayer.IsInCaves) {
+            if (!LocalPlayer.IsInCaves) {
                 SpawnMutants(nameForest, distanceForest, countForest, "");
             } else
             {

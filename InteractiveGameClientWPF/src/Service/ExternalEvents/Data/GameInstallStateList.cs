@@ -15,14 +15,13 @@ namespace InteractiveGameClientWPF.Service.ExternalEvents.Data
         [JsonProperty]
         protected GameInstallData[] games;
         /// <summary>
-        /// Built once and cached for the process, so install state reflects the first request only;
-        /// later installs are not seen until restart.
+        /// Rebuilt for each new list, so installs and uninstalls made since the last list are seen.
         /// </summary>
         private static GameInstallData[] gameDataArray;
 
         public GameInstallStateList()
         {
-            games = GameDataArray;
+            lock (locker) { gameDataArray = null; games = GameDataArray; }
         }
 
         /// <summary>

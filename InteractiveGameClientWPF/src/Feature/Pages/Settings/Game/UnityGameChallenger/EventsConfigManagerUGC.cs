@@ -97,9 +97,8 @@ namespace InteractiveGameClientWPF.Feature.Pages.Settings.Game.UnityGameChalleng
                 }
                 catch (Exception ex)
                 {
-                    // A failed save also drops the in-memory config, so later lookups return 0
-                    // until the next load.
-                    this.config = null;
+                    // A failed save keeps the in-memory config, so lookups and the next save still
+                    // have it.
                     HelperLog.LogWithConsole($"EventsConfigManagerUGC->SaveConfig error: {ex}");
                 }
             }
